@@ -1,0 +1,10 @@
+namespace TransferService.Core.Models
+{
+    /// <summary>
+    /// DisableLoggingAck TYPE = 15398
+    /// </summary>
+    public class DisableLoggingAck : MessageBase
+    {
+
+    }
+}

@@ -1,0 +1,17 @@
+namespace TransferService.Core.Models
+{
+    /// <summary>
+    /// LoggingDataResponse TYPE = 104
+    /// </summary>
+    public class LoggingDataResponse : MessageBase
+    {
+
+        /// <summary>
+        /// Carries only the copied header and no fields of its own.
+        /// </summary>
+        public LoggingDataResponse(MessageBase messageBase) : base(messageBase)
+        {
+
+        }
+    }
+}

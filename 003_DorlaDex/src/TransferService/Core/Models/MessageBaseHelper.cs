@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using MsgPack;
+using MsgPack.Serialization;
+using DorlaDex.Common.TransferService.Core;
+
+namespace TransferService.Core.Models
+{
+    /// <summary>
+    /// Holds process-wide counters in static properties, shared across all callers without locking.
+    /// </summary>
+    public static class MessageBaseHelper
+    {
+        public static int MessageSequenceNumber { get; set; }
+        public static int TransactionSequenceNumber { get; set; }
+
+        /// <summary>
+        /// Pre-increment means the first numbered message gets MSeq 1; without incrementing MSeq
+        /// stays 0. The int counter wraps to negative after int.MaxValue.
+        /// </summary>
+        public static MessageBase CreateMessageBase(int messageType, bool incrementMSeq)
+        {
+            var messageBase = new MessageBase
+            {
+                MessageType = messageType,
+            };
+
+            if (incrementMSeq)
+            {
+                messageBase.MSeq = ++MessageSequenceNumber;
+            }
+
+            return messageBase;
+        }
+
+        /// <summary>
+        /// TSeq follows the same rule with its own counter, independent of MSeq.
+        /// </summary>
+        public static TransactionMessageBase CreateTransactionMessageBase(int messageType, bool incrementMSeq, bool incrementTSeq)
+        {
+            var messageBase = new TransactionMessageBase(CreateMessageBase(messageType, incrementMSeq));
+
+            if (incrementTSeq)
+            {
+                messageBase.TSeq = ++TransactionSequenceNumber;
+            }
+
+            return messageBase;
+        }
+
+        /// <summary>
+        /// Serializes with the key order from the MessagePackMember attributes of T, not of the
+        /// runtime type, so pass the concrete type.
+        /// </summary>
+        public static byte[] PackMessage<T>(T data)
+        {
+            var stream = new MemoryStream();
+            var packer = MessagePackSerializer.Get<T>();
+            packer.Pack(stream, data);
+            var responseBytes = stream.ToArray();
+            return responseBytes;
+        }
+
+        /// <summary>
+        /// Any failure, including a null or truncated reply, yields a new default instance rather
+        /// than an exception, so a zero Status may mean an unreadable reply. T needs a public
+        /// parameterless constructor or the fallback itself throws.
+        /// </summary>
+        public static T UnpackMessage<T>(byte[] response)
+        {
+            T result = default(T);
+            try
+            {
+                using (var memoryStream0 = new MemoryStream(response))
+                {
+                    var unpackHelper = MessagePackSerializer.Get<T>();
+                    result = unpackHelper.Unpack(memoryStream0);
+                }
+            }
+            catch (Exception)
+            {
+                // The hex string is built and discarded.
+                Utils.ByteArrayToString(response);
+                result = (T)Activator.CreateInstance(typeof(T));
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Returns the top-level array elements; a non-list or unreadable reply gives an empty
+        /// list.
+        /// </summary>
+        public static List<MessagePackObject> UnpackRawMessage(byte[] response)
+        {
+            List<MessagePackObject> result = new List<MessagePackObject>();
+            try
+            {
+                using (var memoryStream0 = new MemoryStream(response))
+                {
+                    var objRaw = Unpacking.UnpackObject(memoryStream0);
+                    if (objRaw.IsList)
+                    {
+                        result = objRaw.AsList().ToList();
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                Utils.ByteArrayToString(response);
+            }
+
+            return result;
+        }
+    }
+}

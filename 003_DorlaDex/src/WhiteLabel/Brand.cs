@@ -1,0 +1,15 @@
+/*
+ * Names for the remote-desktop channel and the event log source; the other end of the channel must
+ * use the same name.
+ */
+namespace WhiteLabel
+{
+    /// <summary>
+    /// Brand constantss
+    /// </summary>
+    internal static class Brand
+    {
+        public const string RdpChannelName = "KkSerVC";
+        public const string EventLogSource = "TorsarexCredentialProviderService";
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace TransferService.VirtualChannel.Models.Models
+{
+    /// <summary>
+    /// The adapter address is sent as a string, not as a ulong.
+    /// </summary>
+    public class GetBluetoothAdapterAddressReply : VirtualChannelMessageBase
+    {
+        public GetBluetoothAdapterAddressReply()
+            : base(Enum.MessageType.GetBluetoothAdapterAddressReply)
+        {
+        }
+
+        public string AdapterAddress { get; set; }
+
+    }
+}
