@@ -15,12 +15,8 @@ namespace TransferService.Core.Interfaces
     using DorlaDex.Common.TransferService.Core.Interfaces;
     using DorlaDex.Common.TransferService.Core.Models;
 
-    public delegate void DeviceNotificationHandler(NotificationArgs e);
-    public delegate void PacketNotificationHandler(PacketReceivedArgs e);
-    public delegate void StatusNotificationHandler(StatusReceivedArgs e);
     public delegate void JsonNotificationHandler(JsonReceivedArgs e);
     public delegate void APDUNotificationHandler(APDUReceivedArgs e);
-    public delegate void PacketErrorNotificationHandler(PacketReceivedArgs e);
     /// <summary>
     /// Signals VMP has rejected/timed-out a BRIRETO relay session.
     /// </summary>

@@ -13,6 +13,10 @@ namespace TransferService.Core.Models
         [MessagePackMember(3)]
         public string ResourceURI { get; set; }
 
+        public CMDelCredential()
+        {
+        }
+
         /// <summary>
         /// Copies the header; the URI is set afterwards.
         /// </summary>

@@ -13,6 +13,10 @@ namespace TransferService.Core.Models
         [MessagePackMember(4)]
         public string ResourceURI { get; set; }
 
+        public CMGetCredential()
+        {
+        }
+
         /// <summary>
         /// Copies the header; the payload is set afterwards.
         /// </summary>

@@ -10,6 +10,10 @@ namespace TransferService.Core.Models
         [MessagePackMember(3)]
         public string ResourceURI { get; set; }
 
+        public CMListCredentials()
+        {
+        }
+
         /// <summary>
         /// Copies the header; ResourceURI is set afterwards.
         /// </summary>

@@ -16,6 +16,10 @@ namespace TransferService.Core.Models
         [MessagePackMember(4)]
         public byte[] EncryptedPassword { get; set; }
 
+        public CMNewCredential()
+        {
+        }
+
         /// <summary>
         /// Copies the header; the URI and password are set afterwards.
         /// </summary>

@@ -16,6 +16,10 @@ namespace TransferService.Core.Models
         [MessagePackMember(4)]
         public byte[] EncryptedPassword { get; set; }
 
+        public CMSetCredential()
+        {
+        }
+
         /// <summary>
         /// Copies the header; the payload is set afterwards.
         /// </summary>

@@ -8,6 +8,10 @@ namespace TransferService.Core.Models
     public class CancelTransaction : TransactionMessageBase
     {
 
+    public CancelTransaction()
+    {
+    }
+
     /// <summary>
     /// Sends only the header of the transaction to cancel.
     /// </summary>

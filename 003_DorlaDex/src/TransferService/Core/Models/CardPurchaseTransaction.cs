@@ -7,6 +7,10 @@ namespace TransferService.Core.Models
     /// </summary>
     public class CardPurchaseTransaction : TransactionMessageBase
     {
+        public CardPurchaseTransaction()
+        {
+        }
+
         /// <summary>
         /// Only the header is sent; there are no purchase fields at this level.
         /// </summary>

@@ -5,6 +5,10 @@ namespace TransferService.Core.Models
     /// </summary>
     public class DisableLogging : MessageBase
     {
+        public DisableLogging()
+        {
+        }
+
         /// <summary>
         /// Carries only the header; there is no payload.
         /// </summary>

@@ -7,6 +7,10 @@ namespace TransferService.Core.Models
     /// </summary>
     public class GetPublicKey : TransactionMessageBase
     {
+        public GetPublicKey()
+        {
+        }
+
         /// <summary>
         /// Copies the header from an existing message.
         /// </summary>

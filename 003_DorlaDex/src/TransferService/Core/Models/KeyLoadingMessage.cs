@@ -36,6 +36,8 @@ namespace TransferService.Core.Models {
 		[MessagePackMember(3)]
 		public byte[] PublicKey { get; set; }
 
+		public SetPEDECDSAKeysRequest() { }
+
 		public SetPEDECDSAKeysRequest(MessageBase messageBase) : base(messageBase) { }
 	}
 
@@ -43,6 +45,8 @@ namespace TransferService.Core.Models {
 		[MessagePackMember(2)]
 		public byte[] Signature { get; set; }
 
+
+		public SetPEDKeySignatureRequest() { }
 
 		public SetPEDKeySignatureRequest(MessageBase messageBase) : base(messageBase) { }
 	}
@@ -52,6 +56,8 @@ namespace TransferService.Core.Models {
 		public byte[] PublicKey { get; set; }
 
 
+		public SetGatewayPulicKeyRequest() { }
+
 		public SetGatewayPulicKeyRequest(MessageBase messageBase) : base(messageBase) { }
 	}
 
@@ -59,6 +65,8 @@ namespace TransferService.Core.Models {
 		[MessagePackMember(2)]
 		public byte[] PublicKey { get; set; }
 
+
+		public SetManufacturePublicKeyRequest() { }
 
 		public SetManufacturePublicKeyRequest(MessageBase messageBase) : base(messageBase) { }
 	}
@@ -69,6 +77,8 @@ namespace TransferService.Core.Models {
 		[MessagePackMember(3)]
 		public byte[] Certificate { get; set; }
 
+
+		public SetCertificateRequest() { }
 
 		public SetCertificateRequest(MessageBase messageBase) : base(messageBase) { }
 	}
@@ -81,6 +91,8 @@ namespace TransferService.Core.Models {
 		public byte[] DateTime { get; set; }
 
 
+		public SetTerminalDateTimeRequest() { }
+
 		public SetTerminalDateTimeRequest(MessageBase messageBase) : base(messageBase) { }
 	}
 
@@ -88,6 +100,8 @@ namespace TransferService.Core.Models {
 		[MessagePackMember(2)]
 		public int Restart { get; set; }
 
+
+		public CreatePowerOffTerminalRequest() { }
 
 		public CreatePowerOffTerminalRequest(MessageBase messageBase) : base(messageBase) { }
 	}
@@ -102,6 +116,8 @@ namespace TransferService.Core.Models {
 		[MessagePackMember(5)]
 		public byte[] Rand { get; set; }
 
+
+		public SetPEDDesKeysRequest() { }
 
 		public SetPEDDesKeysRequest(MessageBase messageBase) : base(messageBase) { }
 	}

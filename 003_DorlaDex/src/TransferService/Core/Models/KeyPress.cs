@@ -13,6 +13,10 @@ namespace TransferService.Core.Models
         [MessagePackMember(2)]
         public int Key { get; set; }
 
+        public KeyPress()
+        {
+        }
+
         /// <summary>
         /// Copies the plain header from an existing message.
         /// </summary>

@@ -6,6 +6,10 @@ namespace TransferService.Core.Models
     public class LoggingDataResponse : MessageBase
     {
 
+        public LoggingDataResponse()
+        {
+        }
+
         /// <summary>
         /// Carries only the copied header and no fields of its own.
         /// </summary>

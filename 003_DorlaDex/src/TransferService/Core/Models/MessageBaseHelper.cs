@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using MsgPack;
 using MsgPack.Serialization;
 using DorlaDex.Common.TransferService.Core;
@@ -17,10 +18,21 @@ namespace TransferService.Core.Models
         public static int TransactionSequenceNumber { get; set; }
 
         /// <summary>
+        /// MsgPack.Cli generates its serializers with Reflection.Emit APIs that .NET no longer
+        /// has, so the default context is switched once to its reflection-based serializers. The
+        /// setter is internal in this version of the library.
+        /// </summary>
+        static MessageBaseHelper()
+        {
+            var emitterFlavor = typeof(SerializationContext).GetProperty("EmitterFlavor", BindingFlags.Instance | BindingFlags.NonPublic);
+            emitterFlavor.SetValue(SerializationContext.Default, System.Enum.Parse(emitterFlavor.PropertyType, "ReflectionBased"));
+        }
+
+        /// <summary>
         /// Pre-increment means the first numbered message gets MSeq 1; without incrementing MSeq
         /// stays 0. The int counter wraps to negative after int.MaxValue.
         /// </summary>
-        public static MessageBase CreateMessageBase(int messageType, bool incrementMSeq)
+        public static MessageBase CreateMessageBase(int messageType, bool incrementMSeq = true)
         {
             var messageBase = new MessageBase
             {
@@ -38,7 +50,7 @@ namespace TransferService.Core.Models
         /// <summary>
         /// TSeq follows the same rule with its own counter, independent of MSeq.
         /// </summary>
-        public static TransactionMessageBase CreateTransactionMessageBase(int messageType, bool incrementMSeq, bool incrementTSeq)
+        public static TransactionMessageBase CreateTransactionMessageBase(int messageType, bool incrementMSeq, bool incrementTSeq = true)
         {
             var messageBase = new TransactionMessageBase(CreateMessageBase(messageType, incrementMSeq));
 
@@ -66,13 +78,24 @@ namespace TransferService.Core.Models
         /// <summary>
         /// Any failure, including a null or truncated reply, yields a new default instance rather
         /// than an exception, so a zero Status may mean an unreadable reply. T needs a public
-        /// parameterless constructor or the fallback itself throws.
+        /// parameterless constructor or the fallback itself throws. A message with more fields
+        /// than T has (a full message read as its MessageBase header) is read by its leading
+        /// fields.
         /// </summary>
         public static T UnpackMessage<T>(byte[] response)
         {
             T result = default(T);
             try
             {
+                var fieldCount = typeof(T).GetProperties().Select(p => p.GetCustomAttribute<MessagePackMemberAttribute>()).Where(a => a != null).Select(a => a.Id + 1).DefaultIfEmpty(0).Max();
+                var fields = UnpackRawMessage(response);
+                if (fields.Count > fieldCount)
+                {
+                    var leading = new MemoryStream();
+                    Packer.Create(leading).Pack(new MessagePackObject(fields.Take(fieldCount).ToList()));
+                    response = leading.ToArray();
+                }
+
                 using (var memoryStream0 = new MemoryStream(response))
                 {
                     var unpackHelper = MessagePackSerializer.Get<T>();

@@ -7,6 +7,10 @@ namespace TransferService.Core.Models
     /// </summary>
     public class RequestScreen : MessageBase
     {
+        public RequestScreen()
+        {
+        }
+
         public RequestScreen(MessageBase messageBase) : base(messageBase)
         {
         }

@@ -14,6 +14,10 @@ namespace TransferService.Core.Models
         [MessagePackMember(3)]
         public int IdleSeconds { get; set; }
 
+        public SetIdleOffTime()
+        {
+        }
+
         /// <summary>
         /// Only a header-copying constructor exists, so this type is built for sending, not
         /// decoded.

@@ -15,6 +15,10 @@ namespace TransferService.Core.Models
         public byte[] PublicKey { get; set; }
 
 
+        public SetPEDRsaKeysRequest()
+        {
+        }
+
         public SetPEDRsaKeysRequest(MessageBase messageBase) : base(messageBase)
         {
         }

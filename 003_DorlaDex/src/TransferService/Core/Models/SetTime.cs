@@ -3,8 +3,7 @@ using MsgPack.Serialization;
 namespace TransferService.Core.Models
 {
     /// <summary>
-    /// Has no parameterless constructor, so it can be packed for sending but the serializer cannot
-    /// build it on unpack.
+    /// Set Time request: the local time as ASCII yyyyMMddHHmmss bytes.
     /// </summary>
     public class SetTime : TransactionMessageBase
     {
@@ -13,6 +12,10 @@ namespace TransferService.Core.Models
         /// </summary>
         [MessagePackMember(3)]
         public byte[] DateTime { get; set; }
+
+        public SetTime()
+        {
+        }
 
         /// <summary>
         /// Header comes from an existing message; the time bytes are set afterwards.

@@ -8,7 +8,6 @@
 using TransferService.Core.Interfaces;
 using DorlaDex.Common.TransferService.Core.Enum;
 using DorlaDex.Common.TransferService.Core.Models;
-using DorlaDex.Utilities;
 
 namespace DorlaDex.Common.TransferService.Core.Interfaces
 {

@@ -1,3 +1,4 @@
+using TransferService.Core.Enum;
 using TransferService.Core.Models;
 using DorlaDex.Common.Utilities;
 

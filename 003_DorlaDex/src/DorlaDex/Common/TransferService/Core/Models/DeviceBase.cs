@@ -6,6 +6,7 @@ using DorlaDex.Common.TransferService.Core.Consts;
 using DorlaDex.Common.TransferService.Core.Enum;
 using DorlaDex.Common.TransferService.Core.Interfaces;
 using DorlaDex.Common.Utilities;
+using TransferService.Core.Interfaces;
 
 namespace DorlaDex.Common.TransferService.Core.Models
 {
@@ -92,8 +93,6 @@ namespace DorlaDex.Common.TransferService.Core.Models
 
         #region Public Events
 
-        public delegate void DeviceNotificationHandler(NotificationArgs e);
-
         public event DeviceNotificationHandler DeviceNotification;
 
         #endregion
@@ -104,6 +103,10 @@ namespace DorlaDex.Common.TransferService.Core.Models
         public byte[] FirmwareDownloadFileBuffer { get; set; }
         public List<Packet> SendDataBuffer { get; set; }
         public List<Packet> ReceiveDataBuffer { get; set; }
+        public bool WebServiceAvailable { get; set; }
+        public bool FIDO2TransactionStarted { get; set; }
+        public bool FIDO2AwaitingUserGesture { get; set; }
+        public bool LastResponseContainsData { get; set; }
 
         public virtual string DeviceId
         {
@@ -218,9 +221,17 @@ namespace DorlaDex.Common.TransferService.Core.Models
                 });
             }
         }
-        public virtual void Disconnect()
+        public virtual bool Disconnect()
         {
+            return true;
+        }
 
+        public virtual void StartTransaction()
+        {
+        }
+
+        public virtual void StopTransaction()
+        {
         }
         #endregion
     }

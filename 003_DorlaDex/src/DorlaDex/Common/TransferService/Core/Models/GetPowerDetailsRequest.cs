@@ -11,6 +11,8 @@ namespace DorlaDex.Common.TransferService.Core.Models
         [MessagePackMember(2)]
         public int EnablePOE { get; set; }
 
+        public GetPowerDetailsRequest() { }
+
         public GetPowerDetailsRequest(MessageBase messageBase) : base(messageBase) { }
     }
 }

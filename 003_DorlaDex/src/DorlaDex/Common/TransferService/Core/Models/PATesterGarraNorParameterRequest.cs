@@ -9,6 +9,10 @@ using global::TransferService.Core.Models;
 
 public class PATesterGarraNorParameterRequest : MessageBase
 {
+    public PATesterGarraNorParameterRequest()
+    {
+    }
+
     public PATesterGarraNorParameterRequest(MessageBase messageBase) : base(messageBase)
     {
     }

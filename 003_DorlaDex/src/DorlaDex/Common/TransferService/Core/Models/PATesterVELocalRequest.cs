@@ -13,6 +13,10 @@ using global::TransferService.Core.Models;
 /// </summary>
 public class PerformDisplayTestRequest : MessageBase
 {
+    public PerformDisplayTestRequest()
+    {
+    }
+
     public PerformDisplayTestRequest(MessageBase messageBase) : base(messageBase)
     {
     }
@@ -29,6 +33,10 @@ public class PerformDisplayTestRequest : MessageBase
 
 public class GetKeypadStatusRequest : MessageBase
 {
+    public GetKeypadStatusRequest()
+    {
+    }
+
     public GetKeypadStatusRequest(MessageBase messageBase) : base(messageBase)
     {
     }
@@ -43,6 +51,10 @@ public class GetKeypadStatusRequest : MessageBase
 /// </summary>
 public class PATesterGarraNorSRAMTestRequest : MessageBase
 {
+    public PATesterGarraNorSRAMTestRequest()
+    {
+    }
+
     public PATesterGarraNorSRAMTestRequest(MessageBase messageBase) : base(messageBase)
     {
     }
@@ -56,6 +68,10 @@ public class PATesterGarraNorSRAMTestRequest : MessageBase
 
 public class PATesterGarraNorQSPITestRequest : MessageBase
 {
+    public PATesterGarraNorQSPITestRequest()
+    {
+    }
+
     public PATesterGarraNorQSPITestRequest(MessageBase messageBase) : base(messageBase)
     {
     }
@@ -72,6 +88,10 @@ public class PATesterGarraNorQSPITestRequest : MessageBase
 /// </summary>
 public class PerformNFCTestRequest : MessageBase
 {
+    public PerformNFCTestRequest()
+    {
+    }
+
     public PerformNFCTestRequest(MessageBase messageBase) : base(messageBase)
     {
     }

@@ -4,7 +4,7 @@
 namespace DorlaDex.Common.TransferService.Core.Models;
 using DorlaDex.Common.TransferService.Core.Enum;
 
-public class PacketReceivedArgs
+public partial class PacketReceivedArgs
 {
     public ulong DeviceAddress { get; set; }
     public DeviceEndpointType? DeviceEndpointType { get; set; }

@@ -8,6 +8,10 @@ using global::TransferService.Core.Models;
 
 public class PerformPingRequest : MessageBase
 {
+    public PerformPingRequest()
+    {
+    }
+
     public PerformPingRequest(MessageBase messageBase) : base(messageBase)
     {
     }

@@ -72,6 +72,10 @@ namespace DorlaDex.Common.TransferService.Core.Models
         [MessagePackMember(2)]
         public int EnablePOE { get; set; }
 
+        public GetPowerDetailsLantarioModRequest()
+        {
+        }
+
         /// <summary>
         /// Constructor
         /// </summary>
@@ -214,6 +218,10 @@ namespace DorlaDex.Common.TransferService.Core.Models
         /// </summary>
         [MessagePackMember(4)]
         public string? Pwd { get; set; }
+
+        public ConfigureWifiLantarioModRequest()
+        {
+        }
 
         /// <summary>
         /// Constructor
