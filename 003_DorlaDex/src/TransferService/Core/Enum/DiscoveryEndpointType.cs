@@ -7,5 +7,6 @@ namespace TransferService.Core.Enum
     {
         Offline = 0,
         Online = 1,
+        Local = Offline,
     }
 }

@@ -27,6 +27,12 @@ namespace TransferService.Core.Enum
 
         NeedActivation = 5,     //05 Terminal has not been activated to acquirer. Follow acquirer's normal procedures to activate GarraNor and pass the device ref {8} to the acquirer as part of the activation process.
 
-        NeedRestart = 6         //06 GarraNor firmware image restart. A new GarraNor firmware image has been loaded. Disconnect and restart the connection process.
+        NeedRestart = 6,        //06 GarraNor firmware image restart. A new GarraNor firmware image has been loaded. Disconnect and restart the connection process.
+
+        Standby = 7,            //07 No transaction yet: the host polls the state again.
+
+        Idle = 8,               //08 No transaction running: the host polls the state again.
+
+        Ok = Acknowledge
     };
 }

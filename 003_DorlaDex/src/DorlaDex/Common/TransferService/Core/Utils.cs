@@ -55,6 +55,15 @@ namespace DorlaDex.Common.TransferService.Core
             return ba;
         }
 
+        /// <summary>
+        /// The card number shown for a card: its advertised name without control characters and
+        /// surrounding spaces; null gives "".
+        /// </summary>
+        public static string FormatCardNumber(string name)
+        {
+            return DorlaDex.Common.Utilities.StringHelper.GetCleanString(name);
+        }
+
         public static string UserCancelled = "User Cancelled";
         public static string UserTimeout = "User Timeout";
 

@@ -12,5 +12,9 @@ namespace DorlaDex.Common.TransferService.Core.Enum
         REST = 4,
         VC = 5,
         NFC = 6,
+        Both = 7,
+        BluetoothLE = BLE,
+        bluetooth = BLE,
+        serial = SER,
     }
 }

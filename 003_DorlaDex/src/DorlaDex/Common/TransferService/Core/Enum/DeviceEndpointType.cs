@@ -35,6 +35,14 @@ namespace DorlaDex.Common.TransferService.Core.Enum
         /// <summary>
         /// Poll takes 255, the largest value a single byte can hold.
         /// </summary>
-        Poll = 255 // Added for the key loader program
+        Poll = 255, // Added for the key loader program
+
+        KeyboardEndpoint = 5,
+        DiscoveryEndpoint = Info,
+        DemoEndpoint = Demo,
+        Peripheral = Serenity,
+        SerenityCompanion = Serenity,
+        BRIRETOEndpoint = Serenity,
+        Credentials = LantarioBRIRETO
     }
 }

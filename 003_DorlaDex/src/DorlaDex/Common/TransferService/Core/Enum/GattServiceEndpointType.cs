@@ -9,5 +9,6 @@ namespace DorlaDex.Common.TransferService.Core.Enum
     {
         Lantario = 0,
         Fido = 1,
+        LANTARIO_SERVICE = Lantario,
     }
 }

@@ -1,0 +1,411 @@
+/*
+ * The transport-independent half of an ITransferService. A transport (Bluetooth LE) supplies the
+ * device calls and the raw byte sends; this base frames a message into a Packet and sends it frame
+ * by frame, reassembles the frames a device sends back into a packet, checks its CRC and answers
+ * it with a PacketStatus, and resends the frames a device reports missing.
+ *
+ * A packet travels as a start frame (frame id 0) holding the 7-byte ControlFrameHeader (endpoint,
+ * payload length, CRC32 of the payload), then data frames 1..n, each a 2-byte frame header (frame
+ * id, packet id) and up to the device's frame size less those 2 bytes of payload.
+ */
+using DorlaDex.Common.TransferService.Core.Enum;
+using DorlaDex.Common.TransferService.Core.Interfaces;
+using DorlaDex.Common.TransferService.Core.Models;
+using DorlaDex.Common.Utilities;
+using TransferService.Core.Interfaces;
+using TransferService.Core.Models;
+
+namespace DorlaDex.Common.TransferService.Core
+{
+    public abstract class TransferServiceBase : ITransferService
+    {
+        /// <summary>
+        /// How often a device whose connection is maintained gets a keep-alive.
+        /// </summary>
+        private const int KeepAliveIntervalMs = 5000;
+
+        protected ILogger Logger;
+        protected IServiceConfig serviceConfig;
+
+        private static short lastPacketId;
+        private readonly object packetLock = new object();
+        private readonly Dictionary<ulong, Packet> receivingPackets = new Dictionary<ulong, Packet>();
+        private readonly Dictionary<ulong, Packet> sentPackets = new Dictionary<ulong, Packet>();
+        private readonly Timer keepAliveTimer;
+        private bool missingFrameTest;
+        protected bool messagingEnabled = true;
+
+        public event DeviceNotificationHandler DeviceNotification;
+        public event PacketNotificationHandler PacketNotification;
+        public event StatusNotificationHandler StatusNotification;
+        public event JsonNotificationHandler JsonNotification;
+        public event APDUNotificationHandler APDUNotification;
+        public event PacketErrorNotificationHandler PacketErrorNotification;
+        public event BRIRETORelayRejectedHandler BRIRETORelayRejected;
+
+        public abstract bool IsActive { get; set; }
+        public bool ForceCheckPackets { get; set; }
+        public bool WebServiceAvailable { get; set; }
+        public bool FIDO2TransactionStarted { get; set; }
+        public bool FIDO2AwaitingUserGesture { get; set; }
+
+        protected TransferServiceBase(ILogger logger, IServiceConfig serviceConfig)
+        {
+            this.Logger = logger;
+            this.serviceConfig = serviceConfig;
+            keepAliveTimer = new Timer(_ => KeepAlive(), null, KeepAliveIntervalMs, KeepAliveIntervalMs);
+        }
+
+        #region Transport members
+
+        public abstract IDevice GetDeviceFromAddress(ulong deviceAddress);
+        public abstract DeviceInfo GetDeviceInfoFromAddress(ulong deviceAddress);
+        public abstract Task<string> GetIdFromAddress(ulong address);
+        public abstract Task<bool> IsAdapterSupported();
+        public abstract Task<string> GetBluetoothAdapterAddress();
+        public abstract void ResetAdapterStatus();
+        public abstract Task<bool> GetAdapterStatus();
+        public abstract Task EnableAdapter();
+        public abstract Task DisableAdapter();
+        public abstract bool IsScanning();
+        public abstract Task<bool> StartScanning(bool clear = false);
+        public abstract Task StopScanning();
+        public abstract Task<bool> AcquireScan(string owner, bool clear = false);
+        public abstract Task ReleaseScan(string owner);
+        public abstract Task SuppressScan(string reason);
+        public abstract Task ResumeScan(string reason);
+        public abstract Task RestartScan(string reason);
+        public abstract Task<byte[]> ReadDeviceStatusRegister(ulong deviceAddress);
+        public abstract bool IsWatching();
+        public abstract Task StartWatcher(bool clear = false);
+        public abstract Task StopWatcher();
+        public abstract List<DeviceInfo> GetDeviceWatcherDevices();
+        public abstract Task<bool> ConnectToDevice(ConnectionSettings connectionSettings);
+        public abstract bool IsDeviceConnecting(ulong deviceAddress);
+        public abstract Task<bool> IsDeviceConnected(ulong deviceAddress);
+        public abstract Task<bool> IsDevicePresent(ulong deviceAddress);
+        public abstract Task<DeviceInfo> GetConnectedDeviceInfo(ulong bluetoothAddress);
+        public abstract Task<bool> UnpairDevice(ulong deviceAddress);
+        public abstract bool DisconnectDevice(ulong deviceAddress);
+        public abstract Task<List<DeviceInfo>> GetAvailableDevices(bool showPairedDevices);
+        public abstract Task ShowPairedDevices(bool showPairedDevices);
+        public abstract Task<List<DeviceInfo>> GetPairedDevices();
+        public abstract CommsType GetCommsType();
+        public abstract int GetTXMaxFrameSize();
+        public abstract int GetRXMaxFrameSize();
+        public abstract bool IsMaintainConnection(ulong deviceAddress);
+        public abstract Task SendCommand(ulong deviceAddress, GattServiceEndpointType gattServiceEndpointType, byte[] packet);
+        public abstract Task SendStatus(ulong deviceAddress, byte[] buffer);
+        public abstract Task<List<DeviceInfo>> GetDevicesForServiceUUID();
+
+        /// <summary>
+        /// Called every few seconds for each device whose connection is to be maintained.
+        /// </summary>
+        protected abstract void SendKeepAlivePayload(ulong deviceAddress);
+
+        #endregion
+
+        public bool IsConnected(ulong deviceAddress)
+        {
+            return GetDeviceFromAddress(deviceAddress)?.IsConnected() ?? false;
+        }
+
+        public void EnableMessaging(bool enable)
+        {
+            messagingEnabled = enable;
+        }
+
+        public CommsType GetAvailableDevicesCommsType()
+        {
+            return GetCommsType();
+        }
+
+        public List<ushort> GetCommandHistory(ulong deviceAddress)
+        {
+            return GetDeviceFromAddress(deviceAddress)?.GetCommandHistory() ?? new List<ushort>();
+        }
+
+        #region Packets
+
+        public Packet GetPacket(DeviceEndpointType endpointType, byte[] buffer, bool validCRC = true)
+        {
+            lock (packetLock)
+            {
+                // Packet ids travel in one byte and 0 is never used.
+                lastPacketId = (short)(lastPacketId % 255 + 1);
+                return GetPacket(endpointType, lastPacketId, buffer, validCRC);
+            }
+        }
+
+        /// <summary>
+        /// With validCRC false the header carries a wrong CRC, so the device refuses the packet.
+        /// </summary>
+        public Packet GetPacket(DeviceEndpointType endpointType, short packetId, byte[] buffer, bool validCRC = true)
+        {
+            var crc = Utils.CalcCRC(buffer);
+            var controlFrameHeader = new ControlFrameHeader
+            {
+                EndpointType = endpointType,
+                PacketLength = (short)buffer.Length,
+                PacketCRC32 = validCRC ? crc : ~crc
+            };
+
+            var packet = new Packet { PacketId = packetId, ControlFrameHeader = controlFrameHeader, ListFrames = new List<Frame>() };
+            packet.ListFrames.Add(new Frame { FrameId = 0, PacketId = packetId, FrameData = controlFrameHeader.Pack() });
+
+            var frameDataLength = GetTXMaxFrameSize() - Frame.FrameHeaderLength;
+            for (var offset = 0; offset < buffer.Length; offset += frameDataLength)
+            {
+                packet.ListFrames.Add(new Frame
+                {
+                    FrameId = (short)(packet.ListFrames.Count),
+                    PacketId = packetId,
+                    FrameData = buffer.Skip(offset).Take(frameDataLength).ToArray()
+                });
+            }
+
+            return packet;
+        }
+
+        public async Task SendCommand(ulong deviceAddress, byte[] packet)
+        {
+            await SendCommand(deviceAddress, GattServiceEndpointType.Lantario, packet);
+        }
+
+        /// <summary>
+        /// Sends the frames in order and keeps the packet until the device reports it complete, so
+        /// missing frames can be sent again.
+        /// </summary>
+        public async Task SendCommand(ulong deviceAddress, Packet packet)
+        {
+            bool skipFrame;
+            lock (packetLock)
+            {
+                sentPackets[deviceAddress] = packet;
+                skipFrame = missingFrameTest;
+                missingFrameTest = false;
+            }
+
+            foreach (var frame in packet.ListFrames.OrderBy(x => x.FrameId))
+            {
+                if (skipFrame && frame.FrameId == 1)
+                {
+                    Logger?.Debug($"Missing frame test: frame 1 of packet {packet.PacketId} not sent");
+                    continue;
+                }
+
+                await SendCommand(deviceAddress, GattServiceEndpointType.Lantario, frame.Pack());
+            }
+        }
+
+        /// <summary>
+        /// The next packet sent leaves out its first data frame, so the device reports it missing
+        /// and the resend path runs.
+        /// </summary>
+        public void RequestMissingFrameTest()
+        {
+            missingFrameTest = true;
+        }
+
+        protected void InvokePacketNotification(ulong deviceAddress)
+        {
+            PacketNotification?.Invoke(new PacketReceivedArgs { DeviceAddress = deviceAddress });
+        }
+
+        private void KeepAlive()
+        {
+            List<ulong> addresses;
+            lock (packetLock)
+            {
+                addresses = receivingPackets.Keys.Union(sentPackets.Keys).ToList();
+            }
+
+            foreach (var deviceAddress in addresses.Where(IsMaintainConnection))
+            {
+                SendKeepAlivePayload(deviceAddress);
+            }
+        }
+
+        /// <summary>
+        /// Every device notification is passed on; received data frames and statuses are handled
+        /// first.
+        /// </summary>
+        protected void OnDeviceNotification(NotificationArgs e)
+        {
+            try
+            {
+                if (e.NotificationType == NotificationType.DataReceived && e.Data?.Length >= Frame.FrameHeaderLength)
+                {
+                    OnFrameReceived(e.DeviceAddress, new Frame(e.Data));
+                }
+                else if (e.NotificationType == NotificationType.StatusReceived && e.Data?.Length >= 2)
+                {
+                    OnStatusReceived(new PacketStatus(e.DeviceAddress, e.Data));
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger?.Error(ex);
+            }
+
+            DeviceNotification?.Invoke(e);
+        }
+
+        private void OnFrameReceived(ulong deviceAddress, Frame frame)
+        {
+            Packet packet;
+            byte[] payload = null;
+            PacketStatus status;
+            lock (packetLock)
+            {
+                if (frame.FrameId == 0)
+                {
+                    receivingPackets[deviceAddress] = new Packet { PacketId = frame.PacketId, ControlFrameHeader = new ControlFrameHeader(frame.FrameData), ListFrames = new List<Frame> { frame } };
+                    return;
+                }
+
+                status = new PacketStatus { DeviceAddress = deviceAddress, PacketId = frame.PacketId };
+                if (!receivingPackets.TryGetValue(deviceAddress, out packet) || packet.PacketId != frame.PacketId)
+                {
+                    packet = null;
+                    status.Status = PacketStatusType.ErrorNoStartFrame;
+                }
+                else
+                {
+                    packet.ListFrames.RemoveAll(x => x.FrameId == frame.FrameId);
+                    packet.ListFrames.Add(frame);
+
+                    // Every data frame but the last is full, which gives the number of frames.
+                    var dataFrames = packet.ListFrames.Where(x => x.FrameId > 0).ToList();
+                    var frameDataLength = Math.Max(1, dataFrames.Max(x => x.FrameData.Length));
+                    var frameCount = (packet.ControlFrameHeader.PacketLength + frameDataLength - 1) / frameDataLength;
+                    if (frame.FrameId < frameCount && dataFrames.Count < frameCount)
+                    {
+                        return;
+                    }
+
+                    var missingFrameIds = Enumerable.Range(1, frameCount).Where(id => dataFrames.All(x => x.FrameId != id)).ToList();
+                    if (missingFrameIds.Any())
+                    {
+                        status.Status = PacketStatusType.Incomplete;
+                        status.BitmapData = new byte[8];
+                        missingFrameIds.ForEach(id => AsBitmap.SetBit(status.BitmapData, 0, id));
+                    }
+                    else
+                    {
+                        receivingPackets.Remove(deviceAddress);
+                        payload = dataFrames.OrderBy(x => x.FrameId).SelectMany(x => x.FrameData).Take(packet.ControlFrameHeader.PacketLength).ToArray();
+                        status.Status = Utils.CalcCRC(payload) == packet.ControlFrameHeader.PacketCRC32 ? PacketStatusType.Complete : PacketStatusType.ErrorChecksum;
+                    }
+                }
+            }
+
+            Logger?.Debug($"Packet {status.PacketId} from {deviceAddress:X12}: {status.Status}");
+            _ = SendStatus(deviceAddress, status.Pack());
+
+            if (status.Status == PacketStatusType.Incomplete)
+            {
+                return;
+            }
+
+            var args = new PacketReceivedArgs { DeviceAddress = deviceAddress, DeviceEndpointType = packet?.ControlFrameHeader.EndpointType, Payload = payload, Packet = packet };
+            if (status.Status == PacketStatusType.Complete)
+            {
+                PacketNotification?.Invoke(args);
+            }
+            else
+            {
+                PacketErrorNotification?.Invoke(args);
+            }
+        }
+
+        private void OnStatusReceived(PacketStatus status)
+        {
+            Packet packet;
+            lock (packetLock)
+            {
+                if (sentPackets.TryGetValue(status.DeviceAddress, out packet) && packet.PacketId != status.PacketId)
+                {
+                    packet = null;
+                }
+
+                if (packet != null && status.Status != PacketStatusType.Incomplete)
+                {
+                    sentPackets.Remove(status.DeviceAddress);
+                }
+            }
+
+            StatusNotification?.Invoke(new StatusReceivedArgs { DeviceAddress = status.DeviceAddress, PacketStatus = status, Packet = packet });
+
+            if (packet != null && status.Status == PacketStatusType.Incomplete)
+            {
+                _ = ResendFrames(status.DeviceAddress, packet, status.GetMissingFrameIds());
+            }
+        }
+
+        private async Task ResendFrames(ulong deviceAddress, Packet packet, List<int> frameIds)
+        {
+            foreach (var frame in packet.ListFrames.Where(x => frameIds.Contains(x.FrameId)))
+            {
+                Logger?.Debug($"Resending frame {frame.FrameId} of packet {packet.PacketId}");
+                await SendCommand(deviceAddress, GattServiceEndpointType.Lantario, frame.Pack());
+            }
+        }
+
+        #endregion
+
+        #region Firmware download
+
+        /// <summary>
+        /// Keeps the file on the device and sends the download start with its size on the
+        /// firmware download endpoint.
+        /// </summary>
+        public void SendCommandFirmwareDownload(ulong deviceAddress, byte[] fileBuffer)
+        {
+            var device = GetDeviceFromAddress(deviceAddress);
+            if (device == null)
+            {
+                Logger?.Debug("Not connected to any device");
+                return;
+            }
+
+            device.FirmwareDownloadFileBuffer = fileBuffer;
+            var packet = GetPacket(DeviceEndpointType.LantarioFirmwareDownload, FirmwareDownloadMessage.CreateFirmwareDownloadInit(fileBuffer.Length, new byte[0]));
+            SendCommand(deviceAddress, packet).Wait();
+        }
+
+        public Task SendCommandFirmwareDownload(ulong deviceAddress, string fileName)
+        {
+            SendCommandFirmwareDownload(deviceAddress, File.ReadAllBytes(fileName));
+            return Task.CompletedTask;
+        }
+
+        public double GetFirmwareDownloadFileSize(ulong deviceAddress)
+        {
+            return GetDeviceFromAddress(deviceAddress)?.FirmwareDownloadFileBuffer?.Length ?? 0;
+        }
+
+        #endregion
+
+        /// <summary>
+        /// No REST endpoint stands behind a device transport; these complete without sending.
+        /// </summary>
+        public virtual Task SendCommand<Y>(string command, RestApiType type)
+        {
+            return Task.CompletedTask;
+        }
+
+        public virtual Task SendCommand<X, Y>(X request, string command)
+        {
+            return Task.CompletedTask;
+        }
+
+        public void StartTransaction()
+        {
+        }
+
+        public void StopTransaction()
+        {
+        }
+    }
+}
