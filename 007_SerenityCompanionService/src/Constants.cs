@@ -1,6 +1,5 @@
 namespace SerenityCompanionService
 {
-	using SerenityCompanionService;
 
 	static class Constants
     {

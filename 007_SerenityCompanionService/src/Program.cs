@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.DependencyInjection;
 using System;
 using Unity;
 using Unity.Microsoft.DependencyInjection;
@@ -25,7 +26,9 @@ namespace SerenityCompanionService
             container.RegisterSingleton<ILogger, Logger>();
             container.RegisterSingleton<ITransferService, DorlaDex.Common.TransferService.BluetoothLE.TransferServiceImpl>();
             container.RegisterSingleton<ISerenityCompanionService, SerenityCompanionService>();
-            container.RegisterSingleton<IServiceConfig, ServiceConfig>();
+            // One ServiceConfig, whether asked for by its class (the service) or its interface.
+            container.RegisterSingleton<ServiceConfig>();
+            container.RegisterType<IServiceConfig, ServiceConfig>();
             // Registered before resolving anything, so components can take the configuration; the
             // file is optional and reloads on change, so an absent appsettings.json still starts
             // with empty settings.
@@ -33,7 +36,7 @@ namespace SerenityCompanionService
 
             // Logs go under the machine-wide ProgramData folder, which does not depend on the
             // service account's profile.
-            string logPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\DorlaDex Systems\\Serenity Companion\\Logs\\log.txt";
+            string logPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "DorlaDex Systems", "Serenity Companion", "Logs", "log.txt");
             var logger = container.Resolve<ILogger>();
             // The logger is configured before the host is built, so the base path and host startup
             // messages reach the log file.

@@ -5,9 +5,7 @@ using DorlaDex.Common.TransferService.Core.Enum;
 using DorlaDex.Common.TransferService.Core.Models;
 using TransferService.Core.Models;
 using TransferService.Core.Interfaces;
-using SerenityCompanionService.Providers;
 using Microsoft.Extensions.Configuration;
-using DorlaDex.Common.Extensions.ServiceProcess;
 using Unity;
 using Unity.Microsoft.DependencyInjection;
 using System.Runtime.InteropServices;
@@ -21,13 +19,8 @@ using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting.WindowsServices;
 using SerenityCompanionService.Services;
-using SerenityCompanion.Models.Extensions;
-using SerenityCompanion.Models;
 using SerenityCompanion.Models.Consts;
-using SerenityCompanionService.Extensions;
-using DorlaDex.Utilities;
 using DorlaDex.Common.Utilities;
-using TransferService.Core.Exceptions;
 using TransferService.Core.Enum;
 using TransferService.Core.Extensions;
 using GrpcDotNetNamedPipes;
@@ -37,7 +30,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Net;
 using System.Net.NetworkInformation;
-using SerenityCompanion.Models.Responses;
 
 
 using Models = SerenityCompanion.Models;
@@ -492,6 +484,8 @@ namespace SerenityCompanionService
                         if (initializedSuccessfully == true)
                         {
                             CancelReconnect = false;
+                            SelectedDeviceAddress = deviceAddress;
+                            SelectedDeviceName = item.Name;
                             serenityCompanionDevice.getDiscoveryRetryCount = 0;
                             // The timers are started before the discovery request is sent, so a
                             // reply that arrives quickly still finds its start time set.
@@ -560,6 +554,8 @@ namespace SerenityCompanionService
                     if (initializedSuccessfully == true)
                     {
                         CancelReconnect = false;
+                        SelectedDeviceAddress = deviceAddress;
+                        SelectedDeviceName = foundDeviceInfo?.Name;
 
                         // If no wrapper exists for this address, the connection still goes ahead
                         // but no discovery or activity timers are started.

@@ -1,7 +1,7 @@
 using Google.Protobuf.WellKnownTypes;
 using Grpc.Core;
 using SerenityCompanion.Models;
-using SerenityCompanion.Models.Transport;
+using static SerenityCompanion.Models.Transport;
 using System;
 using System.Threading.Tasks;
 using DorlaDex.Common.Utilities;

@@ -39,6 +39,11 @@ namespace TransferService.Core.Enum
         ChangePINResponse = 4103,
         ChangePINResponseAck = 4113,
 
+        ChangePinAck = ChangePINAck,
+        DeviceUpdateAck = DeviceActivationAck,
+        DeviceUpdateResponse = DeviceActivationResponse,
+        GetWindowsCredentialsWithSystemAlive = GetWindowsCredentialsResponse,
+
         GetOfflineWindowsCredentials = 4004,
         GetOfflineWindowsCredentialsAck = 4014,
 

@@ -6,7 +6,8 @@
  *
  * A packet travels as a start frame (frame id 0) holding the 7-byte ControlFrameHeader (endpoint,
  * payload length, CRC32 of the payload), then data frames 1..n, each a 2-byte frame header (frame
- * id, packet id) and up to the device's frame size less those 2 bytes of payload.
+ * id, packet id) and up to the device's frame size less those 2 bytes of payload. A Packet holds
+ * the header and the data frames; the start frame is made from the header when it is sent.
  */
 using DorlaDex.Common.TransferService.Core.Enum;
 using DorlaDex.Common.TransferService.Core.Interfaces;
@@ -151,14 +152,13 @@ namespace DorlaDex.Common.TransferService.Core
             };
 
             var packet = new Packet { PacketId = packetId, ControlFrameHeader = controlFrameHeader, ListFrames = new List<Frame>() };
-            packet.ListFrames.Add(new Frame { FrameId = 0, PacketId = packetId, FrameData = controlFrameHeader.Pack() });
 
             var frameDataLength = GetTXMaxFrameSize() - Frame.FrameHeaderLength;
             for (var offset = 0; offset < buffer.Length; offset += frameDataLength)
             {
                 packet.ListFrames.Add(new Frame
                 {
-                    FrameId = (short)(packet.ListFrames.Count),
+                    FrameId = (short)(packet.ListFrames.Count + 1),
                     PacketId = packetId,
                     FrameData = buffer.Skip(offset).Take(frameDataLength).ToArray()
                 });
@@ -186,7 +186,8 @@ namespace DorlaDex.Common.TransferService.Core
                 missingFrameTest = false;
             }
 
-            foreach (var frame in packet.ListFrames.OrderBy(x => x.FrameId))
+            var startFrame = new Frame { FrameId = 0, PacketId = packet.PacketId, FrameData = packet.ControlFrameHeader.Pack() };
+            foreach (var frame in packet.ListFrames.OrderBy(x => x.FrameId).Prepend(startFrame))
             {
                 if (skipFrame && frame.FrameId == 1)
                 {
@@ -260,7 +261,7 @@ namespace DorlaDex.Common.TransferService.Core
             {
                 if (frame.FrameId == 0)
                 {
-                    receivingPackets[deviceAddress] = new Packet { PacketId = frame.PacketId, ControlFrameHeader = new ControlFrameHeader(frame.FrameData), ListFrames = new List<Frame> { frame } };
+                    receivingPackets[deviceAddress] = new Packet { PacketId = frame.PacketId, ControlFrameHeader = new ControlFrameHeader(frame.FrameData), ListFrames = new List<Frame>() };
                     return;
                 }
 
@@ -276,15 +277,14 @@ namespace DorlaDex.Common.TransferService.Core
                     packet.ListFrames.Add(frame);
 
                     // Every data frame but the last is full, which gives the number of frames.
-                    var dataFrames = packet.ListFrames.Where(x => x.FrameId > 0).ToList();
-                    var frameDataLength = Math.Max(1, dataFrames.Max(x => x.FrameData.Length));
+                    var frameDataLength = Math.Max(1, packet.ListFrames.Max(x => x.FrameData.Length));
                     var frameCount = (packet.ControlFrameHeader.PacketLength + frameDataLength - 1) / frameDataLength;
-                    if (frame.FrameId < frameCount && dataFrames.Count < frameCount)
+                    if (frame.FrameId < frameCount && packet.ListFrames.Count < frameCount)
                     {
                         return;
                     }
 
-                    var missingFrameIds = Enumerable.Range(1, frameCount).Where(id => dataFrames.All(x => x.FrameId != id)).ToList();
+                    var missingFrameIds = Enumerable.Range(1, frameCount).Where(id => packet.ListFrames.All(x => x.FrameId != id)).ToList();
                     if (missingFrameIds.Any())
                     {
                         status.Status = PacketStatusType.Incomplete;
@@ -294,7 +294,7 @@ namespace DorlaDex.Common.TransferService.Core
                     else
                     {
                         receivingPackets.Remove(deviceAddress);
-                        payload = dataFrames.OrderBy(x => x.FrameId).SelectMany(x => x.FrameData).Take(packet.ControlFrameHeader.PacketLength).ToArray();
+                        payload = packet.ListFrames.OrderBy(x => x.FrameId).SelectMany(x => x.FrameData).Take(packet.ControlFrameHeader.PacketLength).ToArray();
                         status.Status = Utils.CalcCRC(payload) == packet.ControlFrameHeader.PacketCRC32 ? PacketStatusType.Complete : PacketStatusType.ErrorChecksum;
                     }
                 }
