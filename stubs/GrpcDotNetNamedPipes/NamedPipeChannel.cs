@@ -59,7 +59,7 @@ namespace GrpcDotNetNamedPipes
             }
 
             await NamedPipeFrames.WriteAsync(pipe, NamedPipeFrames.ToBytes(method.FullName));
-            await NamedPipeFrames.WriteAsync(pipe, method.RequestMarshaller.Serializer(request));
+            await NamedPipeFrames.WriteAsync(pipe, NamedPipeMarshalling.Serialize(method.RequestMarshaller, request));
             var code = await NamedPipeFrames.ReadAsync(pipe);
             var detail = NamedPipeFrames.ToText(await NamedPipeFrames.ReadAsync(pipe));
             var response = await NamedPipeFrames.ReadAsync(pipe);
@@ -74,7 +74,7 @@ namespace GrpcDotNetNamedPipes
                 throw new RpcException(status);
             }
 
-            return method.ResponseMarshaller.Deserializer(response);
+            return NamedPipeMarshalling.Deserialize(method.ResponseMarshaller, response);
         }
 
         public override AsyncServerStreamingCall<TResponse> AsyncServerStreamingCall<TRequest, TResponse>(Method<TRequest, TResponse> method, string host, CallOptions options, TRequest request)

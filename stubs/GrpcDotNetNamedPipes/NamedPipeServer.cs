@@ -102,7 +102,7 @@ namespace GrpcDotNetNamedPipes
             public override void AddMethod<TRequest, TResponse>(Method<TRequest, TResponse> method, UnaryServerMethod<TRequest, TResponse> handler)
             {
                 Handlers[method.FullName] = async (request, context) =>
-                    method.ResponseMarshaller.Serializer(await handler(method.RequestMarshaller.Deserializer(request), context));
+                    NamedPipeMarshalling.Serialize(method.ResponseMarshaller, await handler(NamedPipeMarshalling.Deserialize(method.RequestMarshaller, request), context));
             }
         }
 

@@ -21,7 +21,24 @@ namespace WindowsRuntime.StandIn
     {
         public static readonly Guid ServiceUuid = GattGUID.GarranorCommsService;
 
-        public static StandInCard Current { get; } = new StandInCard();
+        private static readonly StandInCard Shared = new StandInCard();
+        private static readonly AsyncLocal<StandInCard> Own = new AsyncLocal<StandInCard>();
+
+        /// <summary>
+        /// The card within reach: the one card of the machine, unless the calling flow has one of
+        /// its own.
+        /// </summary>
+        public static StandInCard Current => Own.Value ?? Shared;
+
+        /// <summary>
+        /// Gives the calling flow, and all the work it starts, a card of its own, with the same
+        /// settings, so that two hosts in one process do not share a card.
+        /// </summary>
+        public static StandInCard UseOwnCard()
+        {
+            Own.Value = new StandInCard();
+            return Own.Value;
+        }
 
         private readonly object cardLock = new object();
         private List<GattCharacteristic> characteristics = new List<GattCharacteristic>();
@@ -49,6 +66,11 @@ namespace WindowsRuntime.StandIn
         public bool IsAdvertising { get; set; } = true;
 
         public short SignalStrength { get; set; } = -55;
+
+        /// <summary>
+        /// False: the card takes packets but answers no request.
+        /// </summary>
+        public bool AnswersRequests { get; set; } = true;
 
         public bool IsConnected => connections > 0;
 
@@ -209,10 +231,13 @@ namespace WindowsRuntime.StandIn
                     return;
                 }
 
-                ReceivedPayloads.Add(payload);
+                lock (ReceivedPayloads)
+                {
+                    ReceivedPayloads.Add(payload);
+                }
             }
 
-            var answer = Answer(payload);
+            var answer = AnswersRequests ? Answer(payload) : null;
             if (answer != null)
             {
                 SendPacket(endpoint, answer);
