@@ -237,7 +237,7 @@ namespace DorlaDex.Common.TransferService.VirtualChannel
 
                     int bytesWritten = 0;
 
-                    if (!WtsApi32.WTSVirtualChannelWrite(mHandle, data, data.Length, out bytesWritten) || bytesWritten == data.Length)
+                    if (WtsApi32.WTSVirtualChannelWrite(mHandle, data, data.Length, out bytesWritten) && bytesWritten == data.Length)
                     {
                         Logger.Info($"Sent! {bytesWritten} bytes");
                     }

@@ -25,8 +25,8 @@ namespace TransferService.VirtualChannel.Models.Models
         /// Reads the JSON twice: once as the base type to learn its Type, then again as the
         /// concrete class that matches that Type. Any Type with no case below comes back as a plain
         /// VirtualChannelMessageBase. That covers Unknown, a missing Type field (which reads as 0,
-        /// so Unknown), and the DeviceConnectionEvent, DeviceInfo, ShowWindow, UnpairDevice and
-        /// UpdateProgressNotification kinds. Callers that cast the result must allow for this. A
+        /// so Unknown), and the DeviceConnectionEvent, DeviceInfo, ShowWindow, UnpairDeviceRequest
+        /// and UpdateProgressNotification kinds. Callers that cast the result must allow for this. A
         /// null string makes JsonConvert throw. JSON text of "null" yields a null messageBase, and
         /// reading its Type then throws.
         /// </summary>
@@ -59,6 +59,8 @@ namespace TransferService.VirtualChannel.Models.Models
                     vcMessage = JsonConvert.DeserializeObject<GetCommandHistoryRequest>(jsonString); break;
                 case MessageType.GetCommandHistoryReply:
                     vcMessage = JsonConvert.DeserializeObject<GetCommandHistoryReply>(jsonString); break;
+                case MessageType.UnpairDeviceReply:
+                    vcMessage = JsonConvert.DeserializeObject<UnpairDeviceReply>(jsonString); break;
                 case MessageType.ChangePinRequest:
                     vcMessage = JsonConvert.DeserializeObject<ChangePinRequest>(jsonString); break;
                 case MessageType.ChangePinReply:
