@@ -10,6 +10,8 @@
  */
 using System.Threading.Tasks;
 using SerenityCompanion.Models.Models;
+using TransferService.VirtualChannel.Models.Models;
+using GetDeviceFromAddressReply = SerenityCompanion.Models.Models.GetDeviceFromAddressReply;
 using DorlaDex.Common.Utilities;
 using DorlaDex.Common.TransferService.Core.Enum;
 using DorlaDex.Common.TransferService.Core.Models;

@@ -14,6 +14,8 @@
 using System.IO;
 using System.Timers;
 using SerenityCompanion.Models.Models;
+using TransferService.VirtualChannel.Models.Models;
+using GetDeviceFromAddressReply = SerenityCompanion.Models.Models.GetDeviceFromAddressReply;
 using TransferService.Core.Interfaces;
 using DorlaDex.Common.TransferService.Core;
 using DorlaDex.Common.TransferService.Core.Enum;

@@ -19,6 +19,7 @@ namespace TransferService.VirtualChannel.Models.Models
         /// Null until the sender fills it in.
         /// </summary>
         public List<DeviceInfo> AvailableDevices { get; set; }
+        public DorlaDex.Common.TransferService.Core.Enum.CommsType CommsType { get; set; }
 
     }
 }

@@ -15,6 +15,8 @@ namespace TransferService.VirtualChannel.Models.Models
         /// </summary>
         public long added { get; set; }
         public DorlaDex.Common.TransferService.Core.Models.Packet packet { get; set; }
+        public DorlaDex.Common.TransferService.Core.Enum.DeviceEndpointType? deviceEndpointType { get; set; }
+        public byte[] payload { get; set; }
         public DevicePacket()
         {
 

@@ -14,6 +14,8 @@ namespace TransferService.VirtualChannel.Models.Models
         }
 
         public ulong deviceAddress { get; set; }
+        public string readerName { get; set; }
+        public string ipAddress { get; set; }
         /// <summary>
         /// Upper bound on the wait, in seconds.
         /// </summary>

@@ -14,5 +14,7 @@ namespace TransferService.VirtualChannel.Models.Models
         /// Version text reported by the responding side.
         /// </summary>
         public string version { get; set; }
+        public string name { get; set; }
+        public DorlaDex.Common.TransferService.Core.Enum.CommsType commsType { get; set; }
     }
 }
