@@ -276,9 +276,9 @@ namespace WindowsRuntime.StandIn
 
         /// <summary>
         /// Frames a payload the way the host does, in frames of 20 bytes, and notifies them on the
-        /// data characteristic.
+        /// data characteristic: the card's answers, or a message of its own.
         /// </summary>
-        private void SendPacket(DeviceEndpointType endpoint, byte[] payload)
+        public void SendPacket(DeviceEndpointType endpoint, byte[] payload)
         {
             const int frameDataLength = 20 - Frame.FrameHeaderLength;
             lock (cardLock)
