@@ -7,7 +7,6 @@
  * on. PacketNotification unpacks replies and forwards an encrypted credential through
  * GetCredentialResponseEvent.
  */
-using Hardcodet.Wpf.TaskbarNotification;
 using Prism.Events;
 using Prism.Ioc;
 using SerenityCompanion.AgentService;
@@ -27,6 +26,14 @@ using TransferService.Core.Models;
 using DorlaDex.Common.TransferService.Core.Enum;
 using DorlaDex.Common.TransferService.Core.Models;
 using DorlaDex.Common.Utilities;
+using Consts = SerenityCompanion.Models.Consts;
+using AvailableDevicesRequest = TransferService.VirtualChannel.Models.Models.AvailableDevicesRequest;
+using AvailableDevicesReply = TransferService.VirtualChannel.Models.Models.AvailableDevicesReply;
+using ConnectRequest = TransferService.VirtualChannel.Models.Models.ConnectRequest;
+using ConnectReply = TransferService.VirtualChannel.Models.Models.ConnectReply;
+using DeviceInfoRequest = TransferService.VirtualChannel.Models.Models.DeviceInfoRequest;
+using DeviceInfoReply = TransferService.VirtualChannel.Models.Models.DeviceInfoReply;
+using PingResponse = TransferService.VirtualChannel.Models.Models.PingResponse;
 
 namespace SerenityCompanion.ViewModels
 {
