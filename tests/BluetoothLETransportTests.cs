@@ -31,10 +31,7 @@ public class BluetoothLETransportTests : IDisposable
 
     private static async Task WaitForDisconnect()
     {
-        for (var i = 0; i < 50 && StandInCard.Current.IsConnected; i++)
-        {
-            await Task.Delay(100);
-        }
+        await Wait.For(() => !StandInCard.Current.IsConnected, 5);
     }
 
     private async Task Connect()

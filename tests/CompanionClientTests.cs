@@ -1,4 +1,3 @@
-using System.Net;
 using DorlaDex.Common.TransferService.Core.Enum;
 using DorlaDex.Common.TransferService.Core.Models;
 using DorlaDex.Common.TransferService.SerenityCompanion;
@@ -22,10 +21,7 @@ public class CompanionClientTests : IDisposable
 
     public CompanionClientTests()
     {
-        var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        DataTransmission.SerenityCompanionBaseUri = $"http://localhost:{((IPEndPoint)listener.LocalEndpoint).Port}/";
-        listener.Stop();
+        DataTransmission.SerenityCompanionBaseUri = $"http://localhost:{Wait.FreePort()}/";
         DevicePipeProtocol.PipeName = "companion-test-" + Guid.NewGuid().ToString("N");
     }
 
@@ -61,16 +57,6 @@ public class CompanionClientTests : IDisposable
         {
             return agent.Served.Where(x => x.Transport == transport).Select(x => x.Action).ToList();
         }
-    }
-
-    private static async Task WaitFor(Func<bool> condition, int seconds)
-    {
-        for (var i = 0; i < seconds * 10 && !condition(); i++)
-        {
-            await Task.Delay(100);
-        }
-
-        Assert.True(condition(), "timed out");
     }
 
     [Fact]
@@ -109,7 +95,7 @@ public class CompanionClientTests : IDisposable
         var request = MessageBaseHelper.PackMessage(new GetWindowsCredentialsResponse { MessageType = (int)SerenityMessageType.GetWindowsCredentialsResponse, MSeq = 41, TSeq = 42, Status = 0 });
         card.SendPacket(DeviceEndpointType.BRIRETOEndpoint, request);
 
-        await WaitFor(() => card.ReceivedPayloads.Select(MessageBaseHelper.UnpackMessage<GetWindowsCredentialsResponseAck>).Any(x => x.MessageType == (int)SerenityMessageType.GetWindowsCredentialsResponseAck), 10);
+        await Wait.For(() => card.ReceivedPayloads.Select(MessageBaseHelper.UnpackMessage<GetWindowsCredentialsResponseAck>).Any(x => x.MessageType == (int)SerenityMessageType.GetWindowsCredentialsResponseAck), 10);
         var ack = card.ReceivedPayloads.Select(MessageBaseHelper.UnpackMessage<GetWindowsCredentialsResponseAck>).Single(x => x.MessageType == (int)SerenityMessageType.GetWindowsCredentialsResponseAck);
         Assert.Equal((41, 42, (int)GarraNorAckType.Ok), (ack.MSeq, ack.TSeq, ack.Status));
         await Task.Delay(1500);
@@ -131,7 +117,7 @@ public class CompanionClientTests : IDisposable
         await Task.Delay(1500);
 
         agent.SendFailedSeq = 5;
-        await WaitFor(() => { lock (notifications) return notifications.Any(x => x.NotificationType == NotificationType.SendFailed); }, 5);
+        await Wait.For(() => { lock (notifications) return notifications.Any(x => x.NotificationType == NotificationType.SendFailed); }, 5);
         await Task.Delay(1500);
 
         lock (notifications)

@@ -19,7 +19,7 @@ using ServiceConfig = SerenityCompanionService.ServiceConfig;
 /// </summary>
 public class ServiceTests : IDisposable
 {
-    private static readonly string PingEndpoint = $"http://127.0.0.1:{GetFreePort()}/ping/";
+    private static readonly string PingEndpoint = $"http://127.0.0.1:{Wait.FreePort()}/ping/";
     private readonly StandInCard card = StandInCard.UseOwnCard();
     private Service service;
     private HttpListener pingListener;
@@ -28,15 +28,6 @@ public class ServiceTests : IDisposable
     {
         service?.Cleanup();
         pingListener?.Close();
-    }
-
-    private static int GetFreePort()
-    {
-        var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 
     private Service StartService()
@@ -76,16 +67,6 @@ public class ServiceTests : IDisposable
         }
     }
 
-    private static async Task WaitFor(Func<bool> condition, int seconds)
-    {
-        for (var i = 0; i < seconds * 10 && !condition(); i++)
-        {
-            await Task.Delay(100);
-        }
-
-        Assert.True(condition(), "timed out");
-    }
-
     private int DiscoveryRequests(int online)
     {
         lock (card.ReceivedPayloads)
@@ -101,7 +82,7 @@ public class ServiceTests : IDisposable
     {
         StartService();
 
-        await WaitFor(() => Received().Count(x => x.MessageType == (int)SerenityMessageType.GetTransactionState) >= 2, 15);
+        await Wait.For(() => Received().Count(x => x.MessageType == (int)SerenityMessageType.GetTransactionState) >= 2, 15);
         Assert.True(card.IsConnected);
         Assert.Equal((int)SerenityMessageType.GetDiscoveryEndpointVersion, Received().First().MessageType);
         Assert.Equal(card.Address, service.SelectedDeviceAddress);
@@ -113,7 +94,7 @@ public class ServiceTests : IDisposable
         card.AnswersRequests = false;
         StartService();
 
-        await WaitFor(() => Received().Count >= 5 && !card.IsConnected, 20);
+        await Wait.For(() => Received().Count >= 5 && !card.IsConnected, 20);
         Assert.All(Received().Take(5), x => Assert.Equal((int)SerenityMessageType.GetDiscoveryEndpointVersion, x.MessageType));
         Assert.DoesNotContain(Received(), x => x.MessageType == (int)SerenityMessageType.GetTransactionState);
     }
@@ -122,26 +103,26 @@ public class ServiceTests : IDisposable
     public async Task TheCardIsToldTheDiscoveryModeWhenTheWebServiceBecomesAvailable()
     {
         StartService();
-        await WaitFor(() => DiscoveryRequests((int)DiscoveryEndpointType.Local) >= 1, 15);
+        await Wait.For(() => DiscoveryRequests((int)DiscoveryEndpointType.Local) >= 1, 15);
         Assert.Equal(0, DiscoveryRequests((int)DiscoveryEndpointType.Online));
 
         StartPingEndpoint();
 
-        await WaitFor(() => DiscoveryRequests((int)DiscoveryEndpointType.Online) >= 1, 20);
+        await Wait.For(() => DiscoveryRequests((int)DiscoveryEndpointType.Online) >= 1, 20);
     }
 
     [Fact]
     public async Task EachTransportCallIsAnsweredOverTheNamedPipe()
     {
         StartService();
-        await WaitFor(() => service.SelectedDeviceAddress == card.Address, 15);
+        await Wait.For(() => service.SelectedDeviceAddress == card.Address, 15);
         var client = new Transport.TransportClient(new NamedPipeChannel(".", NamedPipeProperties.ServicePipeName, new NamedPipeChannelOptions { ConnectionTimeout = 5000 }));
 
         Assert.NotNull(await client.PingAsync(new Empty()));
         Assert.NotNull(await client.ShowWindowAsync(new ShowWindowRequest { WindowType = ShowWindowType.About }));
         Assert.NotNull(await client.DeviceConnectionEventAsync(new DeviceConnectionEventRequest()));
         await client.StartScanningAsync(new ScanRequest { Clear = true });
-        await WaitFor(() => client.GetAvailableDevices(new AvailableDevicesRequest()).AvailableDevices.Any(x => x.Address == card.Address), 10);
+        await Wait.For(() => client.GetAvailableDevices(new AvailableDevicesRequest()).AvailableDevices.Any(x => x.Address == card.Address), 10);
         await client.StopScanningAsync(new Empty());
 
         var info = await client.GetDeviceInfoAsync(new DeviceInfoRequest());
@@ -151,6 +132,6 @@ public class ServiceTests : IDisposable
         Assert.False((await client.ConnectToDeviceAsync(new ConnectRequest { Address = card.Address })).Connected);
 
         await client.DisconnectDeviceAsync(new Empty());
-        await WaitFor(() => !card.IsConnected, 10);
+        await Wait.For(() => !card.IsConnected, 10);
     }
 }
