@@ -8,7 +8,6 @@ using DorlaDex.Common.TransferService.Core;
 using DorlaDex.Common.TransferService.Core.Consts;
 using DorlaDex.Common.TransferService.Core.Enum;
 using DorlaDex.Common.TransferService.Core.Models;
-using DorlaDex.Common.Utilities;
 using MsgPack;
 using TransferService.Core.Enum;
 using TransferService.Core.Models;
@@ -185,7 +184,6 @@ namespace WindowsRuntime.StandIn
         {
             byte[] payload;
             DeviceEndpointType endpoint;
-            var status = new PacketStatus { PacketId = frame.PacketId };
             lock (cardLock)
             {
                 if (frame.FrameId == 0)
@@ -196,36 +194,24 @@ namespace WindowsRuntime.StandIn
 
                 if (receiving == null || receiving.PacketId != frame.PacketId)
                 {
-                    status.Status = PacketStatusType.ErrorNoStartFrame;
-                    Send(GattGUID.StatusCharacteristicRX, status.Pack());
+                    Send(GattGUID.StatusCharacteristicRX, new PacketStatus { PacketId = frame.PacketId, Status = PacketStatusType.ErrorNoStartFrame }.Pack());
                     return;
                 }
 
-                receiving.ListFrames.RemoveAll(x => x.FrameId == frame.FrameId);
-                receiving.ListFrames.Add(frame);
-                var header = receiving.ControlFrameHeader;
-                var frameDataLength = receiving.ListFrames.Max(x => x.FrameData.Length);
-                var frameCount = (header.PacketLength + frameDataLength - 1) / frameDataLength;
-                if (frame.FrameId < frameCount && receiving.ListFrames.Count < frameCount)
+                var status = TransferServiceBase.AddFrame(receiving, frame, out payload);
+                if (status == null)
                 {
                     return;
                 }
 
-                var missing = Enumerable.Range(1, frameCount).Where(id => receiving.ListFrames.All(x => x.FrameId != id)).ToList();
-                if (missing.Any())
-                {
-                    status.Status = PacketStatusType.Incomplete;
-                    status.BitmapData = new byte[8];
-                    missing.ForEach(id => AsBitmap.SetBit(status.BitmapData, 0, id));
-                    Send(GattGUID.StatusCharacteristicRX, status.Pack());
-                    return;
-                }
-
-                payload = receiving.ListFrames.OrderBy(x => x.FrameId).SelectMany(x => x.FrameData).Take(header.PacketLength).ToArray();
-                endpoint = header.EndpointType;
-                receiving = null;
-                status.Status = Utils.CalcCRC(payload) == header.PacketCRC32 ? PacketStatusType.Complete : PacketStatusType.ErrorChecksum;
                 Send(GattGUID.StatusCharacteristicRX, status.Pack());
+                endpoint = receiving.ControlFrameHeader.EndpointType;
+                if (status.Status == PacketStatusType.Incomplete)
+                {
+                    return;
+                }
+
+                receiving = null;
                 if (status.Status != PacketStatusType.Complete)
                 {
                     return;
@@ -280,17 +266,11 @@ namespace WindowsRuntime.StandIn
         /// </summary>
         public void SendPacket(DeviceEndpointType endpoint, byte[] payload)
         {
-            const int frameDataLength = 20 - Frame.FrameHeaderLength;
             lock (cardLock)
             {
                 lastPacketId = (short)(lastPacketId % 255 + 1);
-                var header = new ControlFrameHeader { EndpointType = endpoint, PacketLength = (short)payload.Length, PacketCRC32 = Utils.CalcCRC(payload) };
-                lastSent = new Packet { PacketId = lastPacketId, ControlFrameHeader = header, ListFrames = new List<Frame> { new Frame { FrameId = 0, PacketId = lastPacketId, FrameData = header.Pack() } } };
-                for (var offset = 0; offset < payload.Length; offset += frameDataLength)
-                {
-                    lastSent.ListFrames.Add(new Frame { FrameId = (short)lastSent.ListFrames.Count, PacketId = lastPacketId, FrameData = payload.Skip(offset).Take(frameDataLength).ToArray() });
-                }
-
+                lastSent = TransferServiceBase.FramePacket(endpoint, lastPacketId, payload, 20 - Frame.FrameHeaderLength);
+                Send(GattGUID.DataCharacteristicRX, new Frame { FrameId = 0, PacketId = lastPacketId, FrameData = lastSent.ControlFrameHeader.Pack() }.Pack());
                 lastSent.ListFrames.ForEach(x => Send(GattGUID.DataCharacteristicRX, x.Pack()));
             }
         }

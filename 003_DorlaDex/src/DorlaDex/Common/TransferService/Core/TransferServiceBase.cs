@@ -143,6 +143,14 @@ namespace DorlaDex.Common.TransferService.Core
         /// </summary>
         public Packet GetPacket(DeviceEndpointType endpointType, short packetId, byte[] buffer, bool validCRC = true)
         {
+            return FramePacket(endpointType, packetId, buffer, GetTXMaxFrameSize() - Frame.FrameHeaderLength, validCRC);
+        }
+
+        /// <summary>
+        /// The header of a payload and its data frames of frameDataLength bytes, numbered from 1.
+        /// </summary>
+        public static Packet FramePacket(DeviceEndpointType endpointType, short packetId, byte[] buffer, int frameDataLength, bool validCRC = true)
+        {
             var crc = Utils.CalcCRC(buffer);
             var controlFrameHeader = new ControlFrameHeader
             {
@@ -152,8 +160,6 @@ namespace DorlaDex.Common.TransferService.Core
             };
 
             var packet = new Packet { PacketId = packetId, ControlFrameHeader = controlFrameHeader, ListFrames = new List<Frame>() };
-
-            var frameDataLength = GetTXMaxFrameSize() - Frame.FrameHeaderLength;
             for (var offset = 0; offset < buffer.Length; offset += frameDataLength)
             {
                 packet.ListFrames.Add(new Frame
@@ -165,6 +171,42 @@ namespace DorlaDex.Common.TransferService.Core
             }
 
             return packet;
+        }
+
+        /// <summary>
+        /// Adds a received data frame to its packet. Null while frames are still due; once the
+        /// last frame is in, the packet's status: Incomplete with the missing frames, or Complete
+        /// or ErrorChecksum with the payload.
+        /// </summary>
+        public static PacketStatus AddFrame(Packet packet, Frame frame, out byte[] payload)
+        {
+            payload = null;
+            packet.ListFrames.RemoveAll(x => x.FrameId == frame.FrameId);
+            packet.ListFrames.Add(frame);
+
+            // Every data frame but the last is full, which gives the number of frames.
+            var frameDataLength = Math.Max(1, packet.ListFrames.Max(x => x.FrameData.Length));
+            var frameCount = (packet.ControlFrameHeader.PacketLength + frameDataLength - 1) / frameDataLength;
+            if (frame.FrameId < frameCount && packet.ListFrames.Count < frameCount)
+            {
+                return null;
+            }
+
+            var status = new PacketStatus { PacketId = packet.PacketId };
+            var missingFrameIds = Enumerable.Range(1, frameCount).Where(id => packet.ListFrames.All(x => x.FrameId != id)).ToList();
+            if (missingFrameIds.Any())
+            {
+                status.Status = PacketStatusType.Incomplete;
+                status.BitmapData = new byte[8];
+                missingFrameIds.ForEach(id => AsBitmap.SetBit(status.BitmapData, 0, id));
+            }
+            else
+            {
+                payload = packet.ListFrames.OrderBy(x => x.FrameId).SelectMany(x => x.FrameData).Take(packet.ControlFrameHeader.PacketLength).ToArray();
+                status.Status = Utils.CalcCRC(payload) == packet.ControlFrameHeader.PacketCRC32 ? PacketStatusType.Complete : PacketStatusType.ErrorChecksum;
+            }
+
+            return status;
         }
 
         public async Task SendCommand(ulong deviceAddress, byte[] packet)
@@ -265,37 +307,22 @@ namespace DorlaDex.Common.TransferService.Core
                     return;
                 }
 
-                status = new PacketStatus { DeviceAddress = deviceAddress, PacketId = frame.PacketId };
                 if (!receivingPackets.TryGetValue(deviceAddress, out packet) || packet.PacketId != frame.PacketId)
                 {
                     packet = null;
-                    status.Status = PacketStatusType.ErrorNoStartFrame;
+                    status = new PacketStatus { PacketId = frame.PacketId, Status = PacketStatusType.ErrorNoStartFrame };
                 }
                 else
                 {
-                    packet.ListFrames.RemoveAll(x => x.FrameId == frame.FrameId);
-                    packet.ListFrames.Add(frame);
-
-                    // Every data frame but the last is full, which gives the number of frames.
-                    var frameDataLength = Math.Max(1, packet.ListFrames.Max(x => x.FrameData.Length));
-                    var frameCount = (packet.ControlFrameHeader.PacketLength + frameDataLength - 1) / frameDataLength;
-                    if (frame.FrameId < frameCount && packet.ListFrames.Count < frameCount)
+                    status = AddFrame(packet, frame, out payload);
+                    if (status == null)
                     {
                         return;
                     }
 
-                    var missingFrameIds = Enumerable.Range(1, frameCount).Where(id => packet.ListFrames.All(x => x.FrameId != id)).ToList();
-                    if (missingFrameIds.Any())
-                    {
-                        status.Status = PacketStatusType.Incomplete;
-                        status.BitmapData = new byte[8];
-                        missingFrameIds.ForEach(id => AsBitmap.SetBit(status.BitmapData, 0, id));
-                    }
-                    else
+                    if (status.Status != PacketStatusType.Incomplete)
                     {
                         receivingPackets.Remove(deviceAddress);
-                        payload = packet.ListFrames.OrderBy(x => x.FrameId).SelectMany(x => x.FrameData).Take(packet.ControlFrameHeader.PacketLength).ToArray();
-                        status.Status = Utils.CalcCRC(payload) == packet.ControlFrameHeader.PacketCRC32 ? PacketStatusType.Complete : PacketStatusType.ErrorChecksum;
                     }
                 }
             }
