@@ -34,7 +34,7 @@ namespace DorlaDex.Common.TransferService.Core
         private readonly Dictionary<ulong, Packet> sentPackets = new Dictionary<ulong, Packet>();
         private readonly Timer keepAliveTimer;
         private bool missingFrameTest;
-        protected bool messagingEnabled = true;
+        private bool messagingEnabled = true;
 
         public event DeviceNotificationHandler DeviceNotification;
         public event PacketNotificationHandler PacketNotification;
@@ -111,6 +111,10 @@ namespace DorlaDex.Common.TransferService.Core
             return GetDeviceFromAddress(deviceAddress)?.IsConnected() ?? false;
         }
 
+        /// <summary>
+        /// While messaging is off, received packets are still answered with their status but are
+        /// not passed on.
+        /// </summary>
         public void EnableMessaging(bool enable)
         {
             messagingEnabled = enable;
@@ -338,7 +342,10 @@ namespace DorlaDex.Common.TransferService.Core
             var args = new PacketReceivedArgs { DeviceAddress = deviceAddress, DeviceEndpointType = packet?.ControlFrameHeader.EndpointType, Payload = payload, Packet = packet };
             if (status.Status == PacketStatusType.Complete)
             {
-                PacketNotification?.Invoke(args);
+                if (messagingEnabled)
+                {
+                    PacketNotification?.Invoke(args);
+                }
             }
             else
             {
