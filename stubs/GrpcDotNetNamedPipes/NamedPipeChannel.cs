@@ -31,10 +31,6 @@ namespace GrpcDotNetNamedPipes
             this.options = options;
         }
 
-        public NamedPipeChannel(string serverName, string pipeName) : this(serverName, pipeName, new NamedPipeChannelOptions())
-        {
-        }
-
         public override TResponse BlockingUnaryCall<TRequest, TResponse>(Method<TRequest, TResponse> method, string host, CallOptions options, TRequest request)
         {
             return CallAsync(method, options, request).GetAwaiter().GetResult();
