@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using DorlaDex.Common.TransferService.BluetoothLE;
+using DorlaDex.Common.TransferService.Core;
 using DorlaDex.Common.TransferService.Core.Enum;
 using DorlaDex.Common.TransferService.Core.Models;
 using TransferService.Core.Enum;
@@ -128,5 +129,49 @@ public class BluetoothLETransportTests : IDisposable
         Assert.Equal((int)SerenityMessageType.GetTransactionStateAck, ack.MessageType);
         Assert.Equal(MessageBaseHelper.MessageSequenceNumber, ack.MSeq);
         Assert.Equal((int)GarraNorAckType.Idle, ack.Status);
+    }
+
+    [Fact]
+    public async Task ALostFirstFrameOfATwoFramePacketIsReportedMissing()
+    {
+        await Connect();
+        var request = SerenityMessage.CreateCMGetCredential(new byte[4], "mail");
+        var packet = transport.GetPacket(DeviceEndpointType.Peripheral, request);
+        Assert.Equal(2, packet.ListFrames.Count);
+
+        transport.RequestMissingFrameTest();
+        await transport.SendCommand(CardAddress, packet);
+
+        Assert.Equal(new List<int> { 1 }, NextStatus().GetMissingFrameIds());
+        Assert.Equal(PacketStatusType.Complete, NextStatus().Status);
+        Assert.Equal(request, StandInCard.Current.ReceivedPayloads.Last());
+
+        // Frame 70 does not fit the 64 frames of the status bitmap; the missing frames that fit are reported.
+        var large = TransferServiceBase.FramePacket(DeviceEndpointType.Peripheral, 1, new byte[1800], 18);
+        var receiving = new Packet { PacketId = 1, ControlFrameHeader = large.ControlFrameHeader, ListFrames = new List<Frame>() };
+        var status = large.ListFrames.Where(x => x.FrameId != 3 && x.FrameId != 70).Select(x => TransferServiceBase.AddFrame(receiving, x, 18, out _)).ToList().Last();
+        Assert.Equal(new List<int> { 3 }, status.GetMissingFrameIds());
+    }
+
+    [Fact]
+    public async Task PacketsSentTogetherToOneDeviceAllArrive()
+    {
+        await Connect();
+        var requests = Enumerable.Range(0, 20).Select(x => SerenityMessage.CreateCMGetCredential(Enumerable.Repeat((byte)x, 80).ToArray(), "mail")).ToList();
+
+        await Task.WhenAll(requests.Select(x => Task.Run(() => transport.SendCommand(CardAddress, transport.GetPacket(DeviceEndpointType.Peripheral, x)))));
+
+        await Wait.For(() => { lock (StandInCard.Current.ReceivedPayloads) return requests.All(x => StandInCard.Current.ReceivedPayloads.Any(x.SequenceEqual)); }, 10);
+    }
+
+    [Fact]
+    public async Task AFirmwareFileReachesTheCardChunkByChunk()
+    {
+        await Connect();
+        var file = Enumerable.Range(0, 1000).Select(x => (byte)x).ToArray();
+
+        transport.SendCommandFirmwareDownload(CardAddress, file);
+
+        await Wait.For(() => StandInCard.Current.Firmware?.SequenceEqual(file) == true, 10);
     }
 }

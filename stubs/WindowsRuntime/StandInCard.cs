@@ -3,6 +3,7 @@
 // host writes frame by frame, answers each with a PacketStatus on the status characteristic, and
 // answers the two requests the host's own handlers wait for: the discovery-endpoint request with
 // an ack listing its endpoints, and the transaction-state request with an ack carrying its state.
+// After a firmware download start it asks the host for the file chunk by chunk and keeps it.
 // Its address and name come from the settings STANDIN_CARD_ADDRESS (hex) and STANDIN_CARD_NAME.
 using DorlaDex.Common.TransferService.Core;
 using DorlaDex.Common.TransferService.Core.Consts;
@@ -18,6 +19,12 @@ namespace WindowsRuntime.StandIn
 {
     public class StandInCard
     {
+        /// <summary>
+        /// The frame size of the link both ways: the 23-byte ATT MTU less its 3-byte overhead.
+        /// </summary>
+        private const int FrameSize = 20;
+        private const int FirmwareChunkLength = 128;
+
         public static readonly Guid ServiceUuid = GattGUID.GarranorCommsService;
 
         private static readonly StandInCard Shared = new StandInCard();
@@ -46,6 +53,8 @@ namespace WindowsRuntime.StandIn
         private short lastPacketId;
         private Task notifications = Task.CompletedTask;
         private int connections;
+        private MemoryStream firmwareDownload;
+        private int firmwareFileSize;
 
         private StandInCard()
         {
@@ -87,6 +96,10 @@ namespace WindowsRuntime.StandIn
         /// Every complete, CRC-checked payload the card has received, oldest first.
         /// </summary>
         public List<byte[]> ReceivedPayloads { get; } = new List<byte[]>();
+        /// <summary>
+        /// The last firmware file downloaded whole; null until one is.
+        /// </summary>
+        public byte[] Firmware { get; private set; }
 
         internal byte[] StatusRegister => new byte[] { 0, 0 };
 
@@ -198,7 +211,7 @@ namespace WindowsRuntime.StandIn
                     return;
                 }
 
-                var status = TransferServiceBase.AddFrame(receiving, frame, out payload);
+                var status = TransferServiceBase.AddFrame(receiving, frame, FrameSize - Frame.FrameHeaderLength, out payload);
                 if (status == null)
                 {
                     return;
@@ -223,7 +236,7 @@ namespace WindowsRuntime.StandIn
                 }
             }
 
-            var answer = AnswersRequests ? Answer(payload) : null;
+            var answer = !AnswersRequests ? null : endpoint == DeviceEndpointType.LantarioFirmwareDownload ? AnswerFirmwareDownload(payload) : Answer(payload);
             if (answer != null)
             {
                 SendPacket(endpoint, answer);
@@ -253,6 +266,42 @@ namespace WindowsRuntime.StandIn
             }
         }
 
+        /// <summary>
+        /// The download start and each chunk received are answered with a request for the next
+        /// chunk, until the whole file is in.
+        /// </summary>
+        private byte[] AnswerFirmwareDownload(byte[] message)
+        {
+            switch (MessageBaseHelper.UnpackMessage<MessageBase>(message).MessageType)
+            {
+                case (int)FirmwareDownloadCommandType.InitDownload:
+                    firmwareFileSize = MessageBaseHelper.UnpackMessage<FirmwareDownloadInit>(message).FileSize;
+                    firmwareDownload = new MemoryStream();
+                    break;
+                case (int)FirmwareDownloadCommandType.SendChunk when firmwareDownload != null:
+                    var chunk = MessageBaseHelper.UnpackMessage<FirmwareDownload>(message);
+                    firmwareDownload.Position = chunk.ByteOffset;
+                    firmwareDownload.Write(chunk.FirmwareData);
+                    break;
+                default:
+                    return null;
+            }
+
+            if (firmwareDownload.Length >= firmwareFileSize)
+            {
+                Firmware = firmwareDownload.ToArray();
+                firmwareDownload = null;
+                return null;
+            }
+
+            return MessageBaseHelper.PackMessage(new FirmwareDownload(MessageBaseHelper.CreateMessageBase((ushort)FirmwareDownloadCommandType.RequestChunk, true))
+            {
+                ByteOffset = (int)firmwareDownload.Length,
+                ByteLength = (int)Math.Min(FirmwareChunkLength, firmwareFileSize - firmwareDownload.Length),
+                FirmwareData = new byte[0]
+            });
+        }
+
         private static byte[] Pack(IEnumerable<MessagePackObject> fields)
         {
             var stream = new MemoryStream();
@@ -261,7 +310,7 @@ namespace WindowsRuntime.StandIn
         }
 
         /// <summary>
-        /// Frames a payload the way the host does, in frames of 20 bytes, and notifies them on the
+        /// Frames a payload the way the host does, in frames of the link's size, and notifies them on the
         /// data characteristic: the card's answers, or a message of its own.
         /// </summary>
         public void SendPacket(DeviceEndpointType endpoint, byte[] payload)
@@ -269,7 +318,7 @@ namespace WindowsRuntime.StandIn
             lock (cardLock)
             {
                 lastPacketId = (short)(lastPacketId % 255 + 1);
-                lastSent = TransferServiceBase.FramePacket(endpoint, lastPacketId, payload, 20 - Frame.FrameHeaderLength);
+                lastSent = TransferServiceBase.FramePacket(endpoint, lastPacketId, payload, FrameSize - Frame.FrameHeaderLength);
                 Send(GattGUID.DataCharacteristicRX, new Frame { FrameId = 0, PacketId = lastPacketId, FrameData = lastSent.ControlFrameHeader.Pack() }.Pack());
                 lastSent.ListFrames.ForEach(x => Send(GattGUID.DataCharacteristicRX, x.Pack()));
             }

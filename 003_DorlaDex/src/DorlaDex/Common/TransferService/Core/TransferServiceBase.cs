@@ -31,7 +31,8 @@ namespace DorlaDex.Common.TransferService.Core
         private static short lastPacketId;
         private readonly object packetLock = new object();
         private readonly Dictionary<ulong, Packet> receivingPackets = new Dictionary<ulong, Packet>();
-        private readonly Dictionary<ulong, Packet> sentPackets = new Dictionary<ulong, Packet>();
+        private readonly Dictionary<(ulong Address, short PacketId), Packet> sentPackets = new Dictionary<(ulong Address, short PacketId), Packet>();
+        private readonly Dictionary<ulong, SemaphoreSlim> sendLocks = new Dictionary<ulong, SemaphoreSlim>();
         private readonly Timer keepAliveTimer;
         private bool missingFrameTest;
         private bool messagingEnabled = true;
@@ -179,17 +180,16 @@ namespace DorlaDex.Common.TransferService.Core
 
         /// <summary>
         /// Adds a received data frame to its packet. Null while frames are still due; once the
-        /// last frame is in, the packet's status: Incomplete with the missing frames, or Complete
-        /// or ErrorChecksum with the payload.
+        /// last frame is in, the packet's status: Incomplete with the missing frames that fit its
+        /// bitmap, or Complete or ErrorChecksum with the payload.
         /// </summary>
-        public static PacketStatus AddFrame(Packet packet, Frame frame, out byte[] payload)
+        public static PacketStatus AddFrame(Packet packet, Frame frame, int frameDataLength, out byte[] payload)
         {
             payload = null;
             packet.ListFrames.RemoveAll(x => x.FrameId == frame.FrameId);
             packet.ListFrames.Add(frame);
 
-            // Every data frame but the last is full, which gives the number of frames.
-            var frameDataLength = Math.Max(1, packet.ListFrames.Max(x => x.FrameData.Length));
+            // Every data frame but the last holds the receiver's frame size, which gives the number of frames.
             var frameCount = (packet.ControlFrameHeader.PacketLength + frameDataLength - 1) / frameDataLength;
             if (frame.FrameId < frameCount && packet.ListFrames.Count < frameCount)
             {
@@ -202,7 +202,7 @@ namespace DorlaDex.Common.TransferService.Core
             {
                 status.Status = PacketStatusType.Incomplete;
                 status.BitmapData = new byte[8];
-                missingFrameIds.ForEach(id => AsBitmap.SetBit(status.BitmapData, 0, id));
+                missingFrameIds.Where(id => id <= status.BitmapData.Length * 8).ToList().ForEach(id => AsBitmap.SetBit(status.BitmapData, 0, id));
             }
             else
             {
@@ -219,29 +219,52 @@ namespace DorlaDex.Common.TransferService.Core
         }
 
         /// <summary>
-        /// Sends the frames in order and keeps the packet until the device reports it complete, so
-        /// missing frames can be sent again.
+        /// Sends the frames in order, one packet's frames at a time per device, and keeps the
+        /// packet until the device reports its final status, so missing frames can be sent again.
         /// </summary>
         public async Task SendCommand(ulong deviceAddress, Packet packet)
         {
             bool skipFrame;
             lock (packetLock)
             {
-                sentPackets[deviceAddress] = packet;
+                sentPackets[(deviceAddress, packet.PacketId)] = packet;
                 skipFrame = missingFrameTest;
                 missingFrameTest = false;
             }
 
             var startFrame = new Frame { FrameId = 0, PacketId = packet.PacketId, FrameData = packet.ControlFrameHeader.Pack() };
-            foreach (var frame in packet.ListFrames.OrderBy(x => x.FrameId).Prepend(startFrame))
+            var frames = packet.ListFrames.OrderBy(x => x.FrameId).Prepend(startFrame).ToList();
+            if (skipFrame)
             {
-                if (skipFrame && frame.FrameId == 1)
-                {
-                    Logger?.Debug($"Missing frame test: frame 1 of packet {packet.PacketId} not sent");
-                    continue;
-                }
+                Logger?.Debug($"Missing frame test: frame 1 of packet {packet.PacketId} not sent");
+                frames.RemoveAll(x => x.FrameId == 1);
+            }
 
-                await SendCommand(deviceAddress, GattServiceEndpointType.Lantario, frame.Pack());
+            await SendFrames(deviceAddress, frames);
+        }
+
+        private async Task SendFrames(ulong deviceAddress, List<Frame> frames)
+        {
+            SemaphoreSlim sendLock;
+            lock (packetLock)
+            {
+                if (!sendLocks.TryGetValue(deviceAddress, out sendLock))
+                {
+                    sendLocks[deviceAddress] = sendLock = new SemaphoreSlim(1);
+                }
+            }
+
+            await sendLock.WaitAsync();
+            try
+            {
+                foreach (var frame in frames)
+                {
+                    await SendCommand(deviceAddress, GattServiceEndpointType.Lantario, frame.Pack());
+                }
+            }
+            finally
+            {
+                sendLock.Release();
             }
         }
 
@@ -264,7 +287,7 @@ namespace DorlaDex.Common.TransferService.Core
             List<ulong> addresses;
             lock (packetLock)
             {
-                addresses = receivingPackets.Keys.Union(sentPackets.Keys).ToList();
+                addresses = receivingPackets.Keys.Union(sentPackets.Keys.Select(x => x.Address)).ToList();
             }
 
             foreach (var deviceAddress in addresses.Where(IsMaintainConnection))
@@ -318,7 +341,7 @@ namespace DorlaDex.Common.TransferService.Core
                 }
                 else
                 {
-                    status = AddFrame(packet, frame, out payload);
+                    status = AddFrame(packet, frame, GetRXMaxFrameSize() - Frame.FrameHeaderLength, out payload);
                     if (status == null)
                     {
                         return;
@@ -342,6 +365,11 @@ namespace DorlaDex.Common.TransferService.Core
             var args = new PacketReceivedArgs { DeviceAddress = deviceAddress, DeviceEndpointType = packet?.ControlFrameHeader.EndpointType, Payload = payload, Packet = packet };
             if (status.Status == PacketStatusType.Complete)
             {
+                if (args.DeviceEndpointType == DeviceEndpointType.LantarioFirmwareDownload)
+                {
+                    OnFirmwareDownloadRequest(deviceAddress, payload);
+                }
+
                 if (messagingEnabled)
                 {
                     PacketNotification?.Invoke(args);
@@ -358,14 +386,9 @@ namespace DorlaDex.Common.TransferService.Core
             Packet packet;
             lock (packetLock)
             {
-                if (sentPackets.TryGetValue(status.DeviceAddress, out packet) && packet.PacketId != status.PacketId)
+                if (sentPackets.TryGetValue((status.DeviceAddress, status.PacketId), out packet) && status.Status != PacketStatusType.Incomplete)
                 {
-                    packet = null;
-                }
-
-                if (packet != null && status.Status != PacketStatusType.Incomplete)
-                {
-                    sentPackets.Remove(status.DeviceAddress);
+                    sentPackets.Remove((status.DeviceAddress, status.PacketId));
                 }
             }
 
@@ -379,11 +402,8 @@ namespace DorlaDex.Common.TransferService.Core
 
         private async Task ResendFrames(ulong deviceAddress, Packet packet, List<int> frameIds)
         {
-            foreach (var frame in packet.ListFrames.Where(x => frameIds.Contains(x.FrameId)))
-            {
-                Logger?.Debug($"Resending frame {frame.FrameId} of packet {packet.PacketId}");
-                await SendCommand(deviceAddress, GattServiceEndpointType.Lantario, frame.Pack());
-            }
+            Logger?.Debug($"Resending frames {string.Join(",", frameIds)} of packet {packet.PacketId}");
+            await SendFrames(deviceAddress, packet.ListFrames.Where(x => frameIds.Contains(x.FrameId)).ToList());
         }
 
         #endregion
@@ -392,7 +412,7 @@ namespace DorlaDex.Common.TransferService.Core
 
         /// <summary>
         /// Keeps the file on the device and sends the download start with its size on the
-        /// firmware download endpoint.
+        /// firmware download endpoint; each chunk the device then asks for is sent to it.
         /// </summary>
         public void SendCommandFirmwareDownload(ulong deviceAddress, byte[] fileBuffer)
         {
@@ -412,6 +432,19 @@ namespace DorlaDex.Common.TransferService.Core
         {
             SendCommandFirmwareDownload(deviceAddress, File.ReadAllBytes(fileName));
             return Task.CompletedTask;
+        }
+
+        private void OnFirmwareDownloadRequest(ulong deviceAddress, byte[] payload)
+        {
+            var request = MessageBaseHelper.UnpackMessage<FirmwareDownload>(payload);
+            var fileBuffer = GetDeviceFromAddress(deviceAddress)?.FirmwareDownloadFileBuffer;
+            if (request?.MessageType != (int)FirmwareDownloadCommandType.RequestChunk || fileBuffer == null)
+            {
+                return;
+            }
+
+            var chunk = fileBuffer.Skip(request.ByteOffset).Take(request.ByteLength).ToArray();
+            _ = SendCommand(deviceAddress, GetPacket(DeviceEndpointType.LantarioFirmwareDownload, FirmwareDownloadMessage.CreateFirmwareDownload(FirmwareDownloadCommandType.SendChunk, request.ByteOffset, chunk)));
         }
 
         public double GetFirmwareDownloadFileSize(ulong deviceAddress)
