@@ -136,4 +136,16 @@ public class CompanionClientTests : IDisposable
         Assert.False(await absent.ConnectToDevice(new ConnectionSettings { deviceAddress = card.Address }));
         Assert.Equal(0, absent.GetTXMaxFrameSize());
     }
+
+    [Fact]
+    public async Task GetDeviceFromAddressGivesTheCardAndNoneForAnUnknownAddress()
+    {
+        StartClient();
+        await ConnectCard();
+
+        var device = client.GetDeviceFromAddress(card.Address);
+
+        Assert.Equal((card.Address, card.Name, true), (device.DeviceAddress, device.DeviceName, device.IsConnected()));
+        Assert.Null(client.GetDeviceFromAddress(card.Address + 1));
+    }
 }

@@ -65,8 +65,12 @@ public sealed class CompanionAgent : IDisposable
             Success = true,
             devices = (await transport.GetPairedDevices()).Where(x => transport.IsConnected(x.Address)).Select(x => new ConnectedDevice { Address = x.Address, Name = x.Name, Connected = true }).ToList()
         });
-        Route<DeviceInfoRequest>("getdeviceinfo", async r => new DeviceInfoReply { Success = true, Address = r.deviceAddress, Name = transport.GetDeviceInfoFromAddress(r.deviceAddress).Name, Connected = transport.IsConnected(r.deviceAddress) });
-        Route<GetDeviceFromAddressRequest>("getdevicefromaddress", async r => new SerenityCompanion.Models.Models.GetDeviceFromAddressReply { Success = transport.GetDeviceFromAddress(r.deviceAddress) != null });
+        Route<DeviceInfoRequest>("getdeviceinfo", async r =>
+        {
+            var info = transport.GetDeviceInfoFromAddress(r.deviceAddress);
+            return new DeviceInfoReply { Success = true, Address = info.Address, Name = info.Name, Connected = info.IsConnected };
+        });
+        Route<GetDeviceFromAddressRequest>("getdevicefromaddress", async r => new SerenityCompanion.Models.Models.GetDeviceFromAddressReply { Success = true, device = transport.GetDeviceFromAddress(r.deviceAddress) as DeviceBase });
         Route<GetDeviceInfoFromAddressRequest>("getdeviceinfofromaddress", async r => new GetDeviceInfoFromAddressReply { Success = true, device = transport.GetDeviceInfoFromAddress(r.deviceAddress) });
         Route<GetCommandHistoryRequest>("getcommandhistory", async r => new GetCommandHistoryReply { Success = true, CommandHistory = transport.GetCommandHistory(r.deviceAddress) });
         Route<GetTXMaxFrameSizeRequest>("gettxmaxframesize", async _ => new GetTXMaxFrameSizeReply { Success = true, OverrideTXMTULength = transport.GetTXMaxFrameSize() });

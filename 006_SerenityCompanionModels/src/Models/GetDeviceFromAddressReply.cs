@@ -1,6 +1,6 @@
 #region
 
-using DorlaDex.Common.TransferService.Core.Interfaces;
+using DorlaDex.Common.TransferService.Core.Models;
 
 #endregion
 
@@ -13,8 +13,8 @@ public class GetDeviceFromAddressReply : BaseResponse
 {
     #region Class Variables
 
-    /// <summary>The IDevice</summary>
-    public IDevice device { get; set; }
+    /// <summary>The device</summary>
+    public DeviceBase device { get; set; }
 
     #endregion
 

@@ -6,14 +6,17 @@ using DorlaDex.Common.TransferService.Core.Consts;
 using DorlaDex.Common.TransferService.Core.Enum;
 using DorlaDex.Common.TransferService.Core.Interfaces;
 using DorlaDex.Common.Utilities;
+using Newtonsoft.Json;
 using TransferService.Core.Interfaces;
 
 namespace DorlaDex.Common.TransferService.Core.Models
 {
     /// <summary>
     /// Base device that tracks connection state, the last transaction id and command history, and
-    /// routes sends to the matching service.
+    /// routes sends to the matching service. As JSON it carries its id, name, address and online
+    /// state.
     /// </summary>
+    [JsonObject(MemberSerialization.OptIn)]
     public class DeviceBase : IDevice
     {
         protected ILogger Logger;
@@ -31,6 +34,7 @@ namespace DorlaDex.Common.TransferService.Core.Models
         public List<IDeviceService> Services { get; set; }
         public bool connected { get; set; }
         protected bool deviceReady { get; set; }
+        [JsonProperty]
         protected bool deviceOnline { get; set; }
         protected bool needReconfigure { get; set; }
         protected ushort lastTransactionId { get; set; }
@@ -108,17 +112,20 @@ namespace DorlaDex.Common.TransferService.Core.Models
         public bool FIDO2AwaitingUserGesture { get; set; }
         public bool LastResponseContainsData { get; set; }
 
+        [JsonProperty]
         public virtual string DeviceId
         {
-            get;
+            get; private set;
         }
+        [JsonProperty]
         public virtual string DeviceName
         {
-            get;
+            get; private set;
         }
+        [JsonProperty]
         public virtual ulong DeviceAddress
         {
-            get;
+            get; private set;
         }
 
         #endregion
