@@ -128,8 +128,10 @@ namespace SerenityCompanion.ViewModels
             if (decrypted != null)
             {
                 // Encoding.Default is UTF-8 on .NET Core and later, so the decrypted bytes are
-                // read as UTF-8 text.
-                Clipboard.SetText(System.Text.Encoding.Default.GetString(decrypted));
+                // read as UTF-8 text. The response arrives on the transport's thread, and the
+                // clipboard takes it on the UI thread.
+                var password = System.Text.Encoding.Default.GetString(decrypted);
+                Application.Current?.Dispatcher.BeginInvoke(() => Clipboard.SetText(password));
             }
         }
 

@@ -175,6 +175,7 @@ namespace SerenityCompanion.ViewModels
                                     canActivate = finalDevice.TransactionAckStatus == 5;
                                     canSendCommandGarraNor = finalDevice.TransactionAckStatus == 0;
                                     this.SelectedDeviceAddress = finalDevice.Address;
+                                    deviceName = this.SelectedDeviceName = finalDevice.Name;
                                 }
                             }
                         }
@@ -229,6 +230,7 @@ namespace SerenityCompanion.ViewModels
                                     canActivate = deviceInfoReply.TransactionAckStatus == 5;
                                     canSendCommandGarraNor = deviceInfoReply.TransactionAckStatus == 0;
                                     SelectedDeviceAddress = deviceAddress;
+                                    deviceName = SelectedDeviceName = readerName;
                                 }
 
                                 if (!deviceReady)

@@ -11,10 +11,12 @@ namespace SerenityCompanion
 {
     /// <summary>
     /// The tray companion: the logger, the event aggregator, the container and the companion
-    /// client transport (active, so it polls the agent), then the main view model and its menu.
+    /// client transport (active, so it polls the agent), then the main view model and its tray icon.
     /// </summary>
     public partial class App : Application
     {
+        private TrayIcon trayIcon;
+
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
@@ -28,7 +30,14 @@ namespace SerenityCompanion
             container.RegisterInstance<ITransferService>(new DorlaDex.Common.TransferService.SerenityCompanion.TransferServiceImpl(logger) { IsActive = true });
             container.RegisterInstance<IContainerProvider>(new UnityContainerProvider(container));
 
-            new MainWindow(container.Resolve<MainWindowViewModel>(), container).Show();
+            trayIcon = new TrayIcon(container.Resolve<MainWindowViewModel>(), container);
+            trayIcon.ForceCreate(false);
+        }
+
+        protected override void OnExit(ExitEventArgs e)
+        {
+            trayIcon?.Close();
+            base.OnExit(e);
         }
     }
 }

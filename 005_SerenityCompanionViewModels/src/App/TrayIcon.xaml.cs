@@ -1,5 +1,5 @@
-using System.ComponentModel;
 using System.Windows;
+using H.NotifyIcon;
 using Prism.Events;
 using SerenityCompanion.Events;
 using SerenityCompanion.Models;
@@ -9,16 +9,17 @@ using Unity;
 namespace SerenityCompanion
 {
     /// <summary>
-    /// The companion's menu: each item publishes the event the main view model acts on, and the
-    /// window shows the tooltip, service status and device information the view model publishes.
+    /// The companion's tray icon (a blank placeholder image) and its menu: opening the menu starts
+    /// the status check, each item publishes the event the main view model acts on, and the icon
+    /// shows the tooltip, service status and device information the view model publishes.
     /// </summary>
-    public partial class MainWindow : Window
+    public partial class TrayIcon : TaskbarIcon
     {
         private readonly MainWindowViewModel viewModel;
         private readonly IUnityContainer container;
         private readonly IEventAggregator eventAggregator;
 
-        public MainWindow(MainWindowViewModel viewModel, IUnityContainer container)
+        public TrayIcon(MainWindowViewModel viewModel, IUnityContainer container)
         {
             InitializeComponent();
             this.viewModel = viewModel;
@@ -26,16 +27,16 @@ namespace SerenityCompanion
             eventAggregator = container.Resolve<IEventAggregator>();
             DataContext = viewModel;
 
-            eventAggregator.GetEvent<UpdateToolTipEvent>().Subscribe(toolTip => Dispatcher.Invoke(() => ToolTip = Title = toolTip));
+            eventAggregator.GetEvent<UpdateToolTipEvent>().Subscribe(toolTip => Dispatcher.Invoke(() => ToolTipText = toolTip));
             eventAggregator.GetEvent<ServiceStatusChangeEvent>().Subscribe(status => Dispatcher.Invoke(() =>
             {
-                ServiceStatusText.Text = $"Service {status.ServiceName}: {status.ServiceStatusDescription}";
+                ServiceStatusItem.Header = $"Service {status.ServiceName}: {status.ServiceStatusDescription}";
                 StartServiceItem.IsEnabled = status.ServiceCanBeStarted;
                 StopServiceItem.IsEnabled = status.ServiceCanBeStopped;
             }));
             eventAggregator.GetEvent<DeviceInformationEvent>().Subscribe(device => Dispatcher.Invoke(() =>
             {
-                DeviceText.Text = $"Device: {device.DeviceName}";
+                DeviceItem.Header = $"Device: {device.DeviceName}";
                 ActivateItem.IsEnabled = device.CanActivateGarraNor;
                 ChangePINItem.IsEnabled = device.CanSendCommandGarraNor;
                 SyncTimeItem.IsEnabled = device.CanSendCommandGarraNor;
@@ -43,7 +44,12 @@ namespace SerenityCompanion
             eventAggregator.GetEvent<CredentialManagerActionEvent>().Subscribe(action => Dispatcher.Invoke(() => OpenAddCredential(action)));
         }
 
-        private void OnMenuOpened(object sender, RoutedEventArgs e) => eventAggregator.GetEvent<MenuStateChangeEvent>().Publish(true);
+        private void OnMenuOpened(object sender, RoutedEventArgs e)
+        {
+            eventAggregator.GetEvent<MenuStateChangeEvent>().Publish(true);
+            eventAggregator.GetEvent<CheckServiceStatusEvent>().Publish();
+        }
+
         private void OnMenuClosed(object sender, RoutedEventArgs e) => eventAggregator.GetEvent<MenuStateChangeEvent>().Publish(false);
         private void OnConnect(object sender, RoutedEventArgs e) => eventAggregator.GetEvent<ConnectEvent>().Publish();
         private void OnDisconnect(object sender, RoutedEventArgs e) => eventAggregator.GetEvent<DisconnectEvent>().Publish();
@@ -51,30 +57,31 @@ namespace SerenityCompanion
         private void OnChangePIN(object sender, RoutedEventArgs e) => eventAggregator.GetEvent<ChangePINEvent>().Publish();
         private void OnSyncTime(object sender, RoutedEventArgs e) => eventAggregator.GetEvent<SyncTimeEvent>().Publish();
         private void OnCheckForUpdates(object sender, RoutedEventArgs e) => eventAggregator.GetEvent<CheckForUpdatesEvent>().Publish();
-        private void OnCheckServiceStatus(object sender, RoutedEventArgs e) => eventAggregator.GetEvent<CheckServiceStatusEvent>().Publish();
         private void OnStartService(object sender, RoutedEventArgs e) => eventAggregator.GetEvent<ChangeServiceStateEvent>().Publish(true);
         private void OnStopService(object sender, RoutedEventArgs e) => eventAggregator.GetEvent<ChangeServiceStateEvent>().Publish(false);
         private void OnExit(object sender, RoutedEventArgs e) => eventAggregator.GetEvent<ExitApplicationEvent>().Publish();
 
         private void OnCredentialManager(object sender, RoutedEventArgs e)
         {
-            new CredentialManagerWindow { DataContext = container.Resolve<CredentialManagerViewModel>(), Owner = this }.Show();
+            new CredentialManagerWindow { DataContext = container.Resolve<CredentialManagerViewModel>() }.Show();
         }
 
         private void OpenAddCredential(CredentialManagerActionType action)
         {
             var addCredentialViewModel = new AddCredentialViewModel { EditMode = action == CredentialManagerActionType.Edit };
             addCredentialViewModel.Init();
-            var dialog = new AddCredentialWindow { DataContext = addCredentialViewModel, Owner = this };
+            var dialog = new AddCredentialWindow { DataContext = addCredentialViewModel };
             addCredentialViewModel.RequestClose += (_, dialogResult) => dialog.DialogResult = dialogResult;
             dialog.ShowDialog();
         }
 
-        protected override void OnClosing(CancelEventArgs e)
+        /// <summary>
+        /// At the app's exit: the view model cleans up and the icon leaves the tray.
+        /// </summary>
+        public void Close()
         {
             viewModel.OnClosing();
-            base.OnClosing(e);
-            Application.Current.Shutdown();
+            Dispose();
         }
     }
 }
