@@ -9,6 +9,7 @@
  * id, packet id) and up to the device's frame size less those 2 bytes of payload. A Packet holds
  * the header and the data frames; the start frame is made from the header when it is sent.
  */
+using System.Collections.Concurrent;
 using DorlaDex.Common.TransferService.Core.Enum;
 using DorlaDex.Common.TransferService.Core.Interfaces;
 using DorlaDex.Common.TransferService.Core.Models;
@@ -32,7 +33,7 @@ namespace DorlaDex.Common.TransferService.Core
         private readonly object packetLock = new object();
         private readonly Dictionary<ulong, Packet> receivingPackets = new Dictionary<ulong, Packet>();
         private readonly Dictionary<(ulong Address, short PacketId), Packet> sentPackets = new Dictionary<(ulong Address, short PacketId), Packet>();
-        private readonly Dictionary<ulong, SemaphoreSlim> sendLocks = new Dictionary<ulong, SemaphoreSlim>();
+        private readonly ConcurrentDictionary<ulong, SemaphoreSlim> sendLocks = new ConcurrentDictionary<ulong, SemaphoreSlim>();
         private readonly Timer keepAliveTimer;
         private bool missingFrameTest;
         private bool messagingEnabled = true;
@@ -245,15 +246,7 @@ namespace DorlaDex.Common.TransferService.Core
 
         private async Task SendFrames(ulong deviceAddress, List<Frame> frames)
         {
-            SemaphoreSlim sendLock;
-            lock (packetLock)
-            {
-                if (!sendLocks.TryGetValue(deviceAddress, out sendLock))
-                {
-                    sendLocks[deviceAddress] = sendLock = new SemaphoreSlim(1);
-                }
-            }
-
+            var sendLock = sendLocks.GetOrAdd(deviceAddress, _ => new SemaphoreSlim(1));
             await sendLock.WaitAsync();
             try
             {
