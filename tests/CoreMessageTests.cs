@@ -37,11 +37,10 @@ public class CoreMessageTests
     }
 
     [Fact]
-    public void UnreadableBytesGiveAnEmptyMessage()
+    public void UnreadableBytesGiveNoMessage()
     {
-        var message = MessageBaseHelper.UnpackMessage<GetTransactionStateAck>(new byte[] { 0xC1, 0x00 });
-
-        Assert.Equal(0, message.MessageType);
+        Assert.Null(MessageBaseHelper.UnpackMessage<GetTransactionStateAck>(new byte[] { 0xC1, 0x00 }));
+        Assert.Null(MessageBaseHelper.UnpackMessage<GetTransactionStateAck>(SerenityMessage.CreateGetTransactionState().Take(3).ToArray()));
         Assert.Empty(MessageBaseHelper.UnpackRawMessage(new byte[] { 0x05 }));
     }
 

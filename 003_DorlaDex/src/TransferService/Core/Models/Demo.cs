@@ -199,9 +199,7 @@ namespace TransferService.Core.Models
                 Status = status,
             };
 
-            // MSEQ is read from the base, which still holds 0, not the echoed value in
-            // request.MSeq.
-            Logger?.Info($"SEND Get Demo Pin ACK MSGID: {transactionMessageBase.MessageType} MSEQ: {transactionMessageBase.MSeq} TSEQ: {request.TSeq} Status: {request.Status}");
+            Logger?.Info($"SEND Get Demo Pin ACK MSGID: {transactionMessageBase.MessageType} MSEQ: {request.MSeq} TSEQ: {request.TSeq} Status: {request.Status}");
 
             return MessageBaseHelper.PackMessage(request);
         }
@@ -234,7 +232,7 @@ namespace TransferService.Core.Models
                 Status = status,
             };
 
-            Logger?.Info($"SEND Financial Transaction Demo ACK MSGID: {transactionMessageBase.MessageType} MSEQ: {transactionMessageBase.MSeq} TSEQ: {request.TSeq} Status: {request.Status}");
+            Logger?.Info($"SEND Financial Transaction Demo ACK MSGID: {transactionMessageBase.MessageType} MSEQ: {request.MSeq} TSEQ: {request.TSeq} Status: {request.Status}");
 
             return MessageBaseHelper.PackMessage(request);
         }

@@ -156,7 +156,7 @@ namespace TransferService.Core.Models {
 				TSeq = tseq,
 				Status = status
 			};
-			Logger?.Info($"SEND Get Demo Pin ACK MSGID: {messageBase.MessageType} MSEQ: {messageBase.MSeq} TSEQ: {getDemoPinAck.TSeq} Status: {getDemoPinAck.Status}");
+			Logger?.Info($"SEND Get Demo Pin ACK MSGID: {messageBase.MessageType} MSEQ: {getDemoPinAck.MSeq} TSEQ: {getDemoPinAck.TSeq} Status: {getDemoPinAck.Status}");
 			return MessageBaseHelper.PackMessage(getDemoPinAck);
 		}
 
@@ -184,7 +184,7 @@ namespace TransferService.Core.Models {
 				TSeq = tseq,
 				Status = status
 			};
-			Logger?.Info($"SEND Financial Transaction Demo ACK MSGID: {messageBase.MessageType} MSEQ: {messageBase.MSeq} TSEQ: {tapAndPinDemoResponseAck.TSeq} Status: {tapAndPinDemoResponseAck.Status}");
+			Logger?.Info($"SEND Financial Transaction Demo ACK MSGID: {messageBase.MessageType} MSEQ: {tapAndPinDemoResponseAck.MSeq} TSEQ: {tapAndPinDemoResponseAck.TSeq} Status: {tapAndPinDemoResponseAck.Status}");
 			return MessageBaseHelper.PackMessage(tapAndPinDemoResponseAck);
 		}
 		public static byte[] CreateCancelTransaction(int tseq) {

@@ -76,11 +76,10 @@ namespace TransferService.Core.Models
         }
 
         /// <summary>
-        /// Any failure, including a null or truncated reply, yields a new default instance rather
-        /// than an exception, so a zero Status may mean an unreadable reply. T needs a public
-        /// parameterless constructor or the fallback itself throws. A message with more fields
-        /// than T has (a full message read as its MessageBase header) is read by its leading
-        /// fields.
+        /// Any failure, including a null or truncated reply, yields null (default T) rather than
+        /// an exception, so callers check the result before reading it. A message with more
+        /// fields than T has (a full message read as its MessageBase header) is read by its
+        /// leading fields.
         /// </summary>
         public static T UnpackMessage<T>(byte[] response)
         {
@@ -106,7 +105,7 @@ namespace TransferService.Core.Models
             {
                 // The hex string is built and discarded.
                 Utils.ByteArrayToString(response);
-                result = (T)Activator.CreateInstance(typeof(T));
+                result = default(T);
             }
 
             return result;

@@ -109,10 +109,9 @@ namespace TransferService.Core.Models {
 				// The string this returns is discarded.
 				DorlaDex.Common.TransferService.Core.Utils.ByteArrayToString(response);
 
-				// Any failure, including a null or truncated buffer, yields a fresh instance with
-				// all members zero or null, which callers cannot tell from a decoded message of
-				// zeros; T needs a public parameterless constructor for this.
-				message = (T)Activator.CreateInstance(typeof(T));
+				// Any failure, including a null or truncated buffer, yields null (default T), so
+				// callers can tell an unreadable reply from a decoded message of zeros.
+				message = default;
 
 			}
 			return message;

@@ -11,6 +11,14 @@ namespace DorlaDex.Common.TransferService.Core.Models
         /// </summary>
         [MessagePackMember(3)]
         public int Status { get; set; }
+
+        /// <summary>
+        /// The wallet address the device answers with; a missing or nil address deserialises as
+        /// null.
+        /// </summary>
+        [MessagePackMember(4, Name = "WalletAddress", NilImplication = NilImplication.Null)]
+        public string WalletAddress { get; set; }
+
         public GetWalletAddressResponse() { }
         public GetWalletAddressResponse(TransactionMessageBase messageBase) : base(messageBase) { }
     }
