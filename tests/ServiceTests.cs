@@ -3,6 +3,7 @@ using DorlaDex.Common.TransferService.Core.Enum;
 using Google.Protobuf.WellKnownTypes;
 using GrpcDotNetNamedPipes;
 using Microsoft.Extensions.Configuration;
+using MsgPack;
 using SerenityCompanion.Models;
 using SerenityCompanion.Models.Consts;
 using TransferService.Core.Enum;
@@ -86,6 +87,26 @@ public class ServiceTests : IDisposable
         Assert.True(card.IsConnected);
         Assert.Equal((int)SerenityMessageType.GetDiscoveryEndpointVersion, Received().First().MessageType);
         Assert.Equal(card.Address, service.SelectedDeviceAddress);
+    }
+
+    [Fact]
+    public async Task AnUnreadableReplyIsDroppedAndTheNextGoodOneResumesPolling()
+    {
+        card.TransactionState = GarraNorAckType.Acknowledge;
+        StartService();
+        await Wait.For(() => Received().Any(x => x.MessageType == (int)SerenityMessageType.GetTransactionState), 15);
+        await Task.Delay(1000);
+        var polls = Received().Count(x => x.MessageType == (int)SerenityMessageType.GetTransactionState);
+
+        foreach (var type in new[] { SerenityMessageType.GetTransactionStateAck, SerenityMessageType.GetWindowsCredentialsAck })
+        {
+            var stream = new MemoryStream();
+            Packer.Create(stream).Pack(new MessagePackObject(new List<MessagePackObject> { (int)type, MessageBaseHelper.MessageSequenceNumber, 0, "no status" }));
+            card.SendPacket(DeviceEndpointType.Peripheral, stream.ToArray());
+        }
+        card.SendPacket(DeviceEndpointType.Peripheral, MessageBaseHelper.PackMessage(new GetTransactionStateAck { MessageType = (int)SerenityMessageType.GetTransactionStateAck, MSeq = MessageBaseHelper.MessageSequenceNumber, Status = (int)GarraNorAckType.Idle }));
+
+        await Wait.For(() => Received().Count(x => x.MessageType == (int)SerenityMessageType.GetTransactionState) > polls, 10);
     }
 
     [Fact]

@@ -236,7 +236,8 @@ namespace SerenityCompanionService
                             {
                                 // The request is tracked only while it is in flight. The finally
                                 // block removes it whether the call succeeds, fails or is aborted.
-                                listTestWebServiceRequest.Add(testWebServiceRequest);
+                                // Tests can run at once on pool threads, so the list is locked.
+                                lock (listTestWebServiceRequest) listTestWebServiceRequest.Add(testWebServiceRequest);
                                 using HttpWebResponse httpWebResponse = await testWebServiceRequest.GetResponseAsync() as HttpWebResponse;
                                 httpStatusCode = httpWebResponse.StatusCode;
                             }
@@ -253,7 +254,7 @@ namespace SerenityCompanionService
                             }
                             finally
                             {
-                                listTestWebServiceRequest.Remove(testWebServiceRequest);
+                                lock (listTestWebServiceRequest) listTestWebServiceRequest.Remove(testWebServiceRequest);
                             }
                         }
 
@@ -791,11 +792,11 @@ namespace SerenityCompanionService
                                         var duration = (DateTime.Now - serenityCompanionDevice.getTransactionStateTimerStarted).TotalMilliseconds;
 
                                         var response = MessageBaseHelper.UnpackMessage<GetTransactionStateAck>(bytes.ToArray());
-                                        Logger.Info($"Get Transaction State Status: {(GarraNorAckType)response.Status} in {duration}ms");
+                                        Logger.Info($"Get Transaction State Status: {(GarraNorAckType?)response?.Status} in {duration}ms");
                                         // Standby and Idle both lead to another poll after 1 s.
-                                        // Any other status ends polling until something else sends
-                                        // a new request.
-                                        switch (response.Status)
+                                        // Any other status, or an unreadable reply, ends polling
+                                        // until something else sends a new request.
+                                        switch (response?.Status)
                                         {
                                             case (int)GarraNorAckType.Standby:
                                             case (int)GarraNorAckType.Idle:
@@ -816,11 +817,11 @@ namespace SerenityCompanionService
                                 case (int)SerenityMessageType.GetWindowsCredentialsWithSystemAlive:
                                     {
                                         var response2 = MessageBaseHelper.UnpackMessage<GetWindowsCredentialsResponse>(bytes.ToArray());
-                                        if (response2.Status == (int)GarraNorStatus.Success)
+                                        if (response2?.Status == (int)GarraNorStatus.Success)
                                         {
                                             var encryptedPassword = ByteArray.ByteArrayToString(response2.EncryptedPassword);
                                         }
-                                        else if (response2.Status == (int)GarraNorStatus.Blocked)
+                                        else if (response2?.Status == (int)GarraNorStatus.Blocked)
                                         {
                                             await Task.Delay(TimeSpan.FromSeconds(1));
 
@@ -830,7 +831,7 @@ namespace SerenityCompanionService
                                             var packet2 = transferService.GetPacket(DeviceEndpointType.Peripheral, SerenityMessage.CreateGetTransactionState(), true);
                                             await transferService.SendCommand(deviceAddress, packet2, packet2.ListFrames);
                                         }
-                                        else if (response2.Status == (int)GarraNorStatus.Busy)
+                                        else if (response2?.Status == (int)GarraNorStatus.Busy)
                                         {
                                             await Task.Delay(TimeSpan.FromSeconds(1));
                                             serenityCompanionDevice.getTransactionStateTimer.Start();
