@@ -37,6 +37,7 @@ public class VirtualChannelTests : IDisposable
 
         var request = await peer.ReadRequestAsync();
         Assert.Equal(TransferService.VirtualChannel.Models.Enum.MessageType.UnpairDeviceRequest, request.Type);
+        Assert.Equal(0x2CA02F000001ul, Assert.IsType<UnpairDeviceRequest>(request).deviceAddress);
         await Answer(request, new UnpairDeviceReply());
 
         var reply = await unpair.WaitAsync(TimeSpan.FromSeconds(10));

@@ -5,6 +5,7 @@ namespace TransferService.VirtualChannel.Models.Models
     /// <summary>
     /// The adapter address is sent as a string, not as a ulong.
     /// </summary>
+    [Serializable]
     public class GetBluetoothAdapterAddressReply : VirtualChannelMessageBase
     {
         public GetBluetoothAdapterAddressReply()

@@ -24,10 +24,9 @@ namespace TransferService.VirtualChannel.Models.Models
         /// <summary>
         /// Reads the JSON twice: once as the base type to learn its Type, then again as the
         /// concrete class that matches that Type. Any Type with no case below comes back as a plain
-        /// VirtualChannelMessageBase. That covers Unknown, a missing Type field (which reads as 0,
-        /// so Unknown), and the DeviceConnectionEvent, DeviceInfo, ShowWindow, UnpairDeviceRequest
-        /// and UpdateProgressNotification kinds. Callers that cast the result must allow for this. A
-        /// null string makes JsonConvert throw. JSON text of "null" yields a null messageBase, and
+        /// VirtualChannelMessageBase. That covers Unknown and a missing Type field (which reads as
+        /// 0, so Unknown). Callers that cast the result must allow for this. A null string makes
+        /// JsonConvert throw. JSON text of "null" yields a null messageBase, and
         /// reading its Type then throws.
         /// </summary>
         public static VirtualChannelMessageBase GetMessageFromType(string jsonString)
@@ -59,8 +58,26 @@ namespace TransferService.VirtualChannel.Models.Models
                     vcMessage = JsonConvert.DeserializeObject<GetCommandHistoryRequest>(jsonString); break;
                 case MessageType.GetCommandHistoryReply:
                     vcMessage = JsonConvert.DeserializeObject<GetCommandHistoryReply>(jsonString); break;
+                case MessageType.UnpairDeviceRequest:
+                    vcMessage = JsonConvert.DeserializeObject<UnpairDeviceRequest>(jsonString); break;
                 case MessageType.UnpairDeviceReply:
                     vcMessage = JsonConvert.DeserializeObject<UnpairDeviceReply>(jsonString); break;
+                case MessageType.UpdateProgressNotificationRequest:
+                    vcMessage = JsonConvert.DeserializeObject<UpdateProgressNotificationRequest>(jsonString); break;
+                case MessageType.UpdateProgressNotificationReply:
+                    vcMessage = JsonConvert.DeserializeObject<UpdateProgressNotificationReply>(jsonString); break;
+                case MessageType.DeviceConnectionEventRequest:
+                    vcMessage = JsonConvert.DeserializeObject<DeviceConnectionEventRequest>(jsonString); break;
+                case MessageType.DeviceConnectionEventReply:
+                    vcMessage = JsonConvert.DeserializeObject<DeviceConnectionEventReply>(jsonString); break;
+                case MessageType.DeviceInfoRequest:
+                    vcMessage = JsonConvert.DeserializeObject<DeviceInfoRequest>(jsonString); break;
+                case MessageType.DeviceInfoReply:
+                    vcMessage = JsonConvert.DeserializeObject<DeviceInfoReply>(jsonString); break;
+                case MessageType.ShowWindowRequest:
+                    vcMessage = JsonConvert.DeserializeObject<ShowWindowRequest>(jsonString); break;
+                case MessageType.ShowWindowReply:
+                    vcMessage = JsonConvert.DeserializeObject<ShowWindowReply>(jsonString); break;
                 case MessageType.ChangePinRequest:
                     vcMessage = JsonConvert.DeserializeObject<ChangePinRequest>(jsonString); break;
                 case MessageType.ChangePinReply:
