@@ -90,6 +90,8 @@ public class CompanionClientTests : IDisposable
         StartClient();
         var packets = new List<PacketReceivedArgs>();
         client.PacketNotification += e => { lock (packets) packets.Add(e); };
+        var handlerFailed = 0;
+        client.DeviceNotification += e => { if (Interlocked.Exchange(ref handlerFailed, 1) == 0) throw new InvalidOperationException("a handler fails once"); };
         await ConnectCard();
 
         var request = MessageBaseHelper.PackMessage(new GetWindowsCredentialsResponse { MessageType = (int)SerenityMessageType.GetWindowsCredentialsResponse, MSeq = 41, TSeq = 42, Status = 0 });
@@ -135,6 +137,7 @@ public class CompanionClientTests : IDisposable
         Assert.False(absent.IsConnected(card.Address));
         Assert.False(await absent.ConnectToDevice(new ConnectionSettings { deviceAddress = card.Address }));
         Assert.Equal(0, absent.GetTXMaxFrameSize());
+        Assert.False(absent.IsScanning());
     }
 
     [Fact]

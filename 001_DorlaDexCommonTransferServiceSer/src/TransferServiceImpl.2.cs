@@ -656,7 +656,7 @@ namespace DorlaDex.Common.TransferService.SerenityCompanion
                                                 // payload, not from the decoded object.
                                                 endpointsList = getDiscoveryEndpointAck.GetListEndpoints(frameData.ToArray());
                                             }
-                                            Logger.Info($"RECV Get Discovery Endpoint ACK MSGID: {getDiscoveryEndpointAck.MessageType} with available endpoints {string.Join(", ", endpointsList)}");
+                                            Logger.Info($"RECV Get Discovery Endpoint ACK MSGID: {getDiscoveryEndpointAck?.MessageType} with available endpoints {string.Join(", ", endpointsList)}");
                                         }
                                         break;
                                     
@@ -669,7 +669,7 @@ namespace DorlaDex.Common.TransferService.SerenityCompanion
                                             {
                                                 endpointsList = getDiscoveryEndpointVersionAck.GetListEndpoints(frameData.ToArray());
                                             }
-                                            Logger.Info($"RECV Get Discovery Endpoint with Version ACK MSGID: {getDiscoveryEndpointVersionAck.MessageType} Version: {getDiscoveryEndpointVersionAck.Version} with available endpoints {string.Join(", ", endpointsList)}");
+                                            Logger.Info($"RECV Get Discovery Endpoint with Version ACK MSGID: {getDiscoveryEndpointVersionAck?.MessageType} Version: {getDiscoveryEndpointVersionAck?.Version} with available endpoints {string.Join(", ", endpointsList)}");
                                         }
                                         break;
                                 }

@@ -175,14 +175,14 @@ public class TransferServiceImpl : ITransferService, IDeviceRelease
         // catch start up errors
         try
         {
-            // A failure here is logged and the instance is still built with serenityCompanion
-            // null; the poll request itself goes through devicePipe and httpUtils, not through
-            // this client.
+            // A failure here is logged and rethrown, since every forwarding method needs this
+            // client.
             serenityCompanion = new SerenityCompanionImpl(logger);
         }
         catch (Exception e)
         {
             Logger.Info(e);
+            throw;
         }
 
         // Single-shot 500 ms interval; the handler restarts the timer, so the real period is 500
@@ -206,130 +206,133 @@ public class TransferServiceImpl : ITransferService, IDeviceRelease
         // Stopping first ensures a single-shot timer does not run again while this pass is still
         // awaiting the service or packet handling.
         checkForPacketsTimer?.Stop();
-        if (IsActive)
+        try
         {
-            // Without a selected device the poll request would carry address 0, so polling then
-            // happens only when ForceCheckPackets asks for it.
-            if (selectedDeviceAddress > 0 || ForceCheckPackets)
+            if (IsActive)
             {
-                var checkPacketsReply = await CheckPackets();
-                // A null reply, meaning neither pipe nor HTTP answered, skips the whole pass and
-                // leaves lastCheckForPackets and the sequence marks unchanged, so the next
-                // successful reply is compared against the last good one.
-                if (checkPacketsReply != null)
+                // Without a selected device the poll request would carry address 0, so polling then
+                // happens only when ForceCheckPackets asks for it.
+                if (selectedDeviceAddress > 0 || ForceCheckPackets)
                 {
-                    Logger.Debug($"checkPacketsReply NFCPresent {checkPacketsReply.NFCPresent} NFCPolling {checkPacketsReply.NFCPolling} NFCReaderStateType {(NFCReaderStateType)checkPacketsReply.NFCReaderStateType}");
-                    // On the first reply lastCheckForPackets is null, the right side of the
-                    // comparison is null, and the check counts as a change, so a first-reply
-                    // notification is raised here.
-                    if (checkPacketsReply.NFCPresent != lastCheckForPackets?.NFCPresent)
+                    var checkPacketsReply = await CheckPackets();
+                    // A null reply, meaning neither pipe nor HTTP answered, skips the whole pass and
+                    // leaves lastCheckForPackets and the sequence marks unchanged, so the next
+                    // successful reply is compared against the last good one.
+                    if (checkPacketsReply != null)
                     {
-                        DeviceNotification?.Invoke(new NotificationArgs{
-                            NotificationType = NotificationType.NFCPresent,
-                            DeviceAddress = selectedDeviceAddress,
-                            NFCReaderStateType = (NFCReaderStateType)checkPacketsReply.NFCReaderStateType});
-                    }
-                    // NFCPolling is a plain bool, so on the first reply this compares against null
-                    // and always counts as a change. One of the two polling notifications
-                    // therefore fires on the first reply, and after that only on a flip.
-                    if (checkPacketsReply.NFCPolling != lastCheckForPackets?.NFCPolling)
-                    {
-                        if (checkPacketsReply.NFCPolling)
+                        Logger.Debug($"checkPacketsReply NFCPresent {checkPacketsReply.NFCPresent} NFCPolling {checkPacketsReply.NFCPolling} NFCReaderStateType {(NFCReaderStateType)checkPacketsReply.NFCReaderStateType}");
+                        // On the first reply lastCheckForPackets is null, the right side of the
+                        // comparison is null, and the check counts as a change, so a first-reply
+                        // notification is raised here.
+                        if (checkPacketsReply.NFCPresent != lastCheckForPackets?.NFCPresent)
                         {
                             DeviceNotification?.Invoke(new NotificationArgs{
-                                NotificationType = NotificationType.NFCPolling,
-                                DeviceAddress = selectedDeviceAddress});
+                                NotificationType = NotificationType.NFCPresent,
+                                DeviceAddress = selectedDeviceAddress,
+                                NFCReaderStateType = (NFCReaderStateType)checkPacketsReply.NFCReaderStateType});
                         }
-                        else
+                        // NFCPolling is a plain bool, so on the first reply this compares against null
+                        // and always counts as a change. One of the two polling notifications
+                        // therefore fires on the first reply, and after that only on a flip.
+                        if (checkPacketsReply.NFCPolling != lastCheckForPackets?.NFCPolling)
                         {
-                            DeviceNotification?.Invoke(new NotificationArgs{
-                                NotificationType = NotificationType.NFCPollingStopped,
-                                DeviceAddress = selectedDeviceAddress});
-                        }
-                    }
-                    // Only the transition to not connected is reported, and only while a device is
-                    // selected. A reply that flips to connected raises nothing, and a disconnect
-                    // seen while polling only through ForceCheckPackets is ignored.
-                    if (checkPacketsReply.connected != lastCheckForPackets?.connected)
-                    {
-                        if (!checkPacketsReply.connected && selectedDeviceAddress > 0)
-                        {
-                            DeviceNotification?.Invoke(new NotificationArgs{
-                                NotificationType = NotificationType.Disconnected,
-                                DeviceAddress = selectedDeviceAddress});
-                        }
-                    }
-                    // Skipped on the first reply, whose value becomes the baseline below. Example:
-                    // baseline 3 and a later reply of 5 give one SendFailed notification and store
-                    // 5, and another reply of 5 raises nothing.
-                    if (lastCheckForPackets != null && checkPacketsReply.SendFailedSeq > lastSendFailedSeq)
-                    {
-                        lastSendFailedSeq = checkPacketsReply.SendFailedSeq;
-                        Logger.Error($"The companion service could not send a command for this device");
-                        DeviceNotification?.Invoke(new NotificationArgs{
-                            NotificationType = NotificationType.SendFailed,
-                            DeviceAddress = selectedDeviceAddress});
-                    }
-                    
-                    // This baseline step must run before lastCheckForPackets is assigned below,
-                    // because the null test is the only way the first reply is recognised; moving
-                    // that assignment up would mean no baseline is ever captured.
-                    if (lastCheckForPackets == null)
-                    {
-                        lastBRIRETORelayRejectedSeq = checkPacketsReply.BRIRETORelayRejectedSeq;
-                        lastSendFailedSeq = checkPacketsReply.SendFailedSeq;
-                        lastCardUnresponsiveSeq = checkPacketsReply.CardUnresponsiveSeq;
-                    }
-                    else if (checkPacketsReply.BRIRETORelayRejectedSeq > lastBRIRETORelayRejectedSeq)
-                    {
-                        // The mark is raised before the event is raised, so a handler that throws
-                        // has already consumed this increase and it is not raised again on the
-                        // next poll.
-                        lastBRIRETORelayRejectedSeq = checkPacketsReply.BRIRETORelayRejectedSeq;
-                        Logger.Error($"BRIRETO relay rejected by the companion service with {checkPacketsReply.BRIRETORelayRejectedStatusCode}");
-                        BRIRETORelayRejected?.Invoke(new BRIRETORelayRejectedArgs{
-                            DeviceAddress = selectedDeviceAddress,
-                            StatusCode = checkPacketsReply.BRIRETORelayRejectedStatusCode
-                        });
-                    }
-                    // The companion service is implicitly connected when a card is physically attached, we cannot order the card into doing something,
-                    // so the recommended action is to disconnect and reconnect
-                    if (lastCheckForPackets != null && checkPacketsReply.CardUnresponsiveSeq > lastCardUnresponsiveSeq)
-                    {
-                        // Same rule as the other counters: seeded from the first reply, then one
-                        // notification per poll in which the value grows, however large the
-                        // increase.
-                        lastCardUnresponsiveSeq = checkPacketsReply.CardUnresponsiveSeq;
-                        Logger.Error($"The companion service reports this card is connected but not processing anything sent to it");
-                        DeviceNotification?.Invoke(new NotificationArgs{
-                            NotificationType = NotificationType.CardUnresponsive,
-                            DeviceAddress = selectedDeviceAddress});
-                    }
-                    
-                    // The stored reply is the baseline for the next pass's comparisons, and it is
-                    // stored before the packets are processed.
-                    lastCheckForPackets = checkPacketsReply;
-                    
-                    // A null list and an empty list both mean there is nothing to dispatch this
-                    // pass.
-                    if (checkPacketsReply.packets != null)
-                    {
-                        if (checkPacketsReply.packets.Count > 0)
-                        {
-                            foreach (var msg in checkPacketsReply.packets)
+                            if (checkPacketsReply.NFCPolling)
                             {
-                                // Packets are handled strictly in order, each awaited, including
-                                // any acknowledgement it triggers. OnProcessPacket catches its own
-                                // exceptions, so one undecodable packet does not stop the rest of
-                                // the loop.
-                                await OnProcessPacket(msg.deviceAddress, msg.deviceEndpointType, msg.payload.ToList());
-
-                                // Raises the high-water mark to the newest added value seen, even
-                                // when packets arrive out of order; the updated value is sent on
-                                // the next poll.
-                                if (msg.added > checkForPacketsLastRequested)
+                                DeviceNotification?.Invoke(new NotificationArgs{
+                                    NotificationType = NotificationType.NFCPolling,
+                                    DeviceAddress = selectedDeviceAddress});
+                            }
+                            else
+                            {
+                                DeviceNotification?.Invoke(new NotificationArgs{
+                                    NotificationType = NotificationType.NFCPollingStopped,
+                                    DeviceAddress = selectedDeviceAddress});
+                            }
+                        }
+                        // Only the transition to not connected is reported, and only while a device is
+                        // selected. A reply that flips to connected raises nothing, and a disconnect
+                        // seen while polling only through ForceCheckPackets is ignored.
+                        if (checkPacketsReply.connected != lastCheckForPackets?.connected)
+                        {
+                            if (!checkPacketsReply.connected && selectedDeviceAddress > 0)
+                            {
+                                DeviceNotification?.Invoke(new NotificationArgs{
+                                    NotificationType = NotificationType.Disconnected,
+                                    DeviceAddress = selectedDeviceAddress});
+                            }
+                        }
+                        // Skipped on the first reply, whose value becomes the baseline below. Example:
+                        // baseline 3 and a later reply of 5 give one SendFailed notification and store
+                        // 5, and another reply of 5 raises nothing.
+                        if (lastCheckForPackets != null && checkPacketsReply.SendFailedSeq > lastSendFailedSeq)
+                        {
+                            lastSendFailedSeq = checkPacketsReply.SendFailedSeq;
+                            Logger.Error($"The companion service could not send a command for this device");
+                            DeviceNotification?.Invoke(new NotificationArgs{
+                                NotificationType = NotificationType.SendFailed,
+                                DeviceAddress = selectedDeviceAddress});
+                        }
+                    
+                        // This baseline step must run before lastCheckForPackets is assigned below,
+                        // because the null test is the only way the first reply is recognised; moving
+                        // that assignment up would mean no baseline is ever captured.
+                        if (lastCheckForPackets == null)
+                        {
+                            lastBRIRETORelayRejectedSeq = checkPacketsReply.BRIRETORelayRejectedSeq;
+                            lastSendFailedSeq = checkPacketsReply.SendFailedSeq;
+                            lastCardUnresponsiveSeq = checkPacketsReply.CardUnresponsiveSeq;
+                        }
+                        else if (checkPacketsReply.BRIRETORelayRejectedSeq > lastBRIRETORelayRejectedSeq)
+                        {
+                            // The mark is raised before the event is raised, so a handler that throws
+                            // has already consumed this increase and it is not raised again on the
+                            // next poll.
+                            lastBRIRETORelayRejectedSeq = checkPacketsReply.BRIRETORelayRejectedSeq;
+                            Logger.Error($"BRIRETO relay rejected by the companion service with {checkPacketsReply.BRIRETORelayRejectedStatusCode}");
+                            BRIRETORelayRejected?.Invoke(new BRIRETORelayRejectedArgs{
+                                DeviceAddress = selectedDeviceAddress,
+                                StatusCode = checkPacketsReply.BRIRETORelayRejectedStatusCode
+                            });
+                        }
+                        // The companion service is implicitly connected when a card is physically attached, we cannot order the card into doing something,
+                        // so the recommended action is to disconnect and reconnect
+                        if (lastCheckForPackets != null && checkPacketsReply.CardUnresponsiveSeq > lastCardUnresponsiveSeq)
+                        {
+                            // Same rule as the other counters: seeded from the first reply, then one
+                            // notification per poll in which the value grows, however large the
+                            // increase.
+                            lastCardUnresponsiveSeq = checkPacketsReply.CardUnresponsiveSeq;
+                            Logger.Error($"The companion service reports this card is connected but not processing anything sent to it");
+                            DeviceNotification?.Invoke(new NotificationArgs{
+                                NotificationType = NotificationType.CardUnresponsive,
+                                DeviceAddress = selectedDeviceAddress});
+                        }
+                    
+                        // The stored reply is the baseline for the next pass's comparisons, and it is
+                        // stored before the packets are processed.
+                        lastCheckForPackets = checkPacketsReply;
+                    
+                        // A null list and an empty list both mean there is nothing to dispatch this
+                        // pass.
+                        if (checkPacketsReply.packets != null)
+                        {
+                            if (checkPacketsReply.packets.Count > 0)
+                            {
+                                foreach (var msg in checkPacketsReply.packets)
                                 {
-                                    checkForPacketsLastRequested = msg.added;
+                                    // Packets are handled strictly in order, each awaited, including
+                                    // any acknowledgement it triggers. OnProcessPacket catches its own
+                                    // exceptions, so one undecodable packet does not stop the rest of
+                                    // the loop.
+                                    await OnProcessPacket(msg.deviceAddress, msg.deviceEndpointType, msg.payload.ToList());
+
+                                    // Raises the high-water mark to the newest added value seen, even
+                                    // when packets arrive out of order; the updated value is sent on
+                                    // the next poll.
+                                    if (msg.added > checkForPacketsLastRequested)
+                                    {
+                                        checkForPacketsLastRequested = msg.added;
+                                    }
                                 }
                             }
                         }
@@ -337,8 +340,13 @@ public class TransferServiceImpl : ITransferService, IDeviceRelease
                 }
             }
         }
-        // Rearming here, at the end of every pass including the inactive and no-reply cases, is
-        // what keeps polling alive.
+        catch (Exception ex)
+        {
+            // A failed poll or a throwing handler ends this pass only; the timer is rearmed below.
+            Logger.Error($"CheckForPackets {ex.Message}");
+        }
+        // Rearming here, at the end of every pass including the inactive, no-reply and failed
+        // cases, is what keeps polling alive.
         checkForPacketsTimer?.Start();
     }
     
@@ -787,7 +795,7 @@ public class TransferServiceImpl : ITransferService, IDeviceRelease
         var isScanningReply = Task.Run(async () => await serenityCompanion!.IsScanning()).Result;
         Logger.Info($"IsScanning {isScanningReply?.Success}");
         
-        return isScanningReply!.isScanning;
+        return isScanningReply?.isScanning ?? false;
     }
     
     /// <summary>
@@ -1124,10 +1132,7 @@ public class TransferServiceImpl : ITransferService, IDeviceRelease
                                     {
                                         availableEndpoints = getDiscoveryEndpointAck.GetListEndpoints(payload.ToArray());
                                     }
-                                    // If the unpack yielded null, this dereference throws and the
-                                    // catch below logs the exception message instead of this line;
-                                    // the packet is still passed on.
-                                    Logger.Info($"RECV Get Discovery Endpoint ACK MSGID: {getDiscoveryEndpointAck!.MessageType} with available endpoints {string.Join(", ", availableEndpoints)}");
+                                    Logger.Info($"RECV Get Discovery Endpoint ACK MSGID: {getDiscoveryEndpointAck?.MessageType} with available endpoints {string.Join(", ", availableEndpoints)}");
                                     break;
                                 case (int) GarraNorDiscoveryMsgId.GetDiscoveryEndpointVersionAck:
                                     var getDiscoveryEndpointVersionAck = MessageBaseHelper.UnpackMessage<GetDiscoveryEndpointVersionAck>(payload.ToArray());
@@ -1137,7 +1142,7 @@ public class TransferServiceImpl : ITransferService, IDeviceRelease
                                         availableEndpointsForVersion = getDiscoveryEndpointVersionAck.GetListEndpoints(payload.ToArray());
 
                                     }
-                                    Logger.Info($"RECV Get Discovery Endpoint with Version ACK MSGID: {getDiscoveryEndpointVersionAck!.MessageType} Version: {getDiscoveryEndpointVersionAck.Version} with available endpoints {string.Join(", ", availableEndpointsForVersion)}");
+                                    Logger.Info($"RECV Get Discovery Endpoint with Version ACK MSGID: {getDiscoveryEndpointVersionAck?.MessageType} Version: {getDiscoveryEndpointVersionAck?.Version} with available endpoints {string.Join(", ", availableEndpointsForVersion)}");
                                     break;
                             }
                         } catch (Exception e)
