@@ -90,15 +90,14 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
             this.Logger = Logger;
         }
 
-        public void InitBluetooth()
+        public async Task InitBluetooth()
         {
-            // Both inits are started without await, so the flag is set before they finish and a
-            // caller can run before the watchers exist. A second call does nothing even if the
-            // first init failed.
+            // Both inits are awaited, so the flag is set only once the watchers exist; a failed
+            // init faults the returned task and a later call tries again.
             if (BluetoothInitDone == false)
             {
-                InitAdvertisementWatcher();
-                InitDeviceWatcher();
+                await InitAdvertisementWatcher();
+                await InitDeviceWatcher();
 
                 BluetoothInitDone = true;
             }
@@ -257,10 +256,10 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
             await InitBluetoothRadio();
             if (bluetoothAdapter != null)
             {
-                bluetoothAddress = bluetoothAdapter.BluetoothAddress.ToString("x2");
+                bluetoothAddress = bluetoothAdapter.BluetoothAddress.ToString("x12");
                 // Groups the hex text into byte pairs. An address of 0x1A2B3C4D5E6F gives
-                // "1a:2b:3c:4d:5e:6f". Leading zero bytes are not padded, so a shorter value gives
-                // fewer pairs.
+                // "1a:2b:3c:4d:5e:6f". Leading zero bytes are padded, so there are always six
+                // pairs.
                 bluetoothAddress = string.Join(":", Enumerable.Range(0, bluetoothAddress.Length / 2).Select(i => bluetoothAddress.Substring(i * 2, 2)));
             }
             return bluetoothAddress;
@@ -586,7 +585,8 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
         public void StopWatcher()
         {
             Logger.Debug("StopWatcher");
-            if (IsWatcherStarted(DeviceWatcher))
+            // Stop is valid only on a watcher that is started or has completed enumeration.
+            if (DeviceWatcher?.Status == DeviceWatcherStatus.Started || DeviceWatcher?.Status == DeviceWatcherStatus.EnumerationCompleted)
             {
                 DeviceWatcher.Stop();
             }
@@ -594,9 +594,8 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
 
         bool IsWatcherStarted(DeviceWatcher watcher)
         {
-            // A null watcher counts as started, so StartWatcher skips Start when it is null and
-            // StopWatcher calls Stop on it. EnumerationCompleted and Stopping also count as
-            // started.
+            // A null watcher counts as started, so StartWatcher skips Start when it is null.
+            // EnumerationCompleted and Stopping also count as started.
             if ((watcher == null) || ((watcher.Status != DeviceWatcherStatus.Created) && (watcher.Status != DeviceWatcherStatus.Stopped)
                   && (watcher.Status != DeviceWatcherStatus.Aborted)))
             {
@@ -934,9 +933,9 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
                     }
                 }
 
-            // SignalStrength is a string, so this is an ordinal text sort, not a numeric one.
-            // "-45" sorts before "-60", and an empty value sorts first.
-            list = list.ToList().OrderBy(x => x.SignalStrength).ToList();
+            // SignalStrength is a string, so it is read as a number: strongest first, "-45"
+            // before "-100", and an empty value first.
+            list = list.ToList().OrderBy(x => int.TryParse(x.SignalStrength, out var rssi) ? -rssi : int.MinValue).ToList();
 
             return list;
         }

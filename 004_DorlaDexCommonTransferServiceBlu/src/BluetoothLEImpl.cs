@@ -1505,13 +1505,20 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
 							{
 								// Only a successful disconnect removes the session and records the
 								// teardown; after a failed one the session stays in the lists, and
-								// the new session is still built.
+								// no second session is built beside it.
 								RemoveDisconnectedDevice(existingDevice);
 								NoteSessionTornDown(bluetoothAddress);
 								if (wasSilentOverSurvivingLink)
 								{
 									NoteSuspectedStaleLink(bluetoothAddress);
 								}
+							}
+							else
+							{
+								Logger.Info($"Device {bluetoothAddress:X12} could not be disconnected - leaving it in place rather than building a second session");
+								DisposeBluetoothLEDevice(device);
+								device = null;
+								return false;
 							}
 						}
 

@@ -55,6 +55,7 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
             catch (Exception ex)
             {
                 this.Logger.Info(ex);
+                throw;
             }
         }
 

@@ -53,7 +53,7 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
         public TransferServiceImpl(ILogger logger, IServiceConfig serviceConfig) : base(logger, serviceConfig)
         {
             // Any exception from creating the backend or attaching the handler is logged at Info
-            // level and not rethrown, so construction of this service still completes.
+            // level and rethrown, so no service is built without its backend.
             try
             {
                 bluetoothLE = new BluetoothLEImpl(logger, serviceConfig);
@@ -64,6 +64,7 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
             catch (Exception ex)
             {
                 Logger.Info(ex);
+                throw;
             }
         }
 

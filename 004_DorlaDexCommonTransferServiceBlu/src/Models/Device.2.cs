@@ -60,16 +60,16 @@ namespace DorlaDex.Common.TransferService.BluetoothLE.Models
         {
             bool success = false;
             // The initializing flag guards against overlapping runs. A call made while another is
-            // running returns false without doing anything. Only a call with init set records the
-            // start time and raises the flag; retries pass false, so the 30-second window keeps
-            // counting from the first attempt.
+            // running returns false without doing anything. Every run raises the flag, so a failed
+            // retry can retry again; only a call with init set records the start time, and retries
+            // pass false, so the 30-second window keeps counting from the first attempt.
             if (!initializing)
             {
                 if (init)
                 {
                     connectionStartTime = DateTime.Now;
-                    initializing = true;
                 }
+                initializing = true;
 
                 Logger.Debug($"InitializeServiceAsync for device {deviceInformation?.Name} with id {deviceInformation?.Id}");
 
@@ -165,7 +165,7 @@ namespace DorlaDex.Common.TransferService.BluetoothLE.Models
                                         connectionRetryCount = 0;
                                         deviceReady = true;
                                         if (deviceInformation != null && deviceInformation.Properties.ContainsKey(DeviceInformationProperties.IsConnected))
-                                            connected = Convert.ToBoolean(deviceInformation.Properties.ContainsKey(DeviceInformationProperties.IsConnected));
+                                            connected = Convert.ToBoolean(deviceInformation.Properties[DeviceInformationProperties.IsConnected]);
                                         if (IsConnected())
                                             OnDeviceNotification(new Core.Models.NotificationArgs { NotificationType = Core.Enum.NotificationType.DeviceConnected, DeviceAddress = DeviceAddress });
                                         Services.Add(deviceService);
@@ -235,7 +235,7 @@ namespace DorlaDex.Common.TransferService.BluetoothLE.Models
                         NotificationType = Core.Enum.NotificationType.InitializationFailed,
                         DeviceAddress = DeviceAddress
                     });
-                    success = await RetryInitializeService(false);
+                    success = await RetryInitializeService(false, reconnect);
                 }
             }
 

@@ -666,13 +666,20 @@ namespace DorlaDex.Common.TransferService.BluetoothLE.Models
                     {
                         Logger.Debug("InitializeServiceAsyncCallingCleanUp");
                         // Uses the internal cleanup because this method already holds the gate.
+                        // The device object is held aside, so the cleanup does not dispose it
+                        // and this initialise can open the services again on it.
+                        var device = bluetoothLEDevice;
+                        bluetoothLEDevice = null;
                         await CleanupInternalAsync();
+                        bluetoothLEDevice = device;
                     }
 
                     if (bluetoothLEDevice != null)
                     {
                         deviceOnline = bluetoothLEDevice.ConnectionStatus == BluetoothConnectionStatus.Connected;
                         Logger.Debug($"BluetoothConnectionStatus {bluetoothLEDevice.ConnectionStatus}");
+                        // Removed first, so a retry does not attach the handler a second time.
+                        bluetoothLEDevice.ConnectionStatusChanged -= bluetoothLEDevice_ConnectionStatusChanged;
                         bluetoothLEDevice.ConnectionStatusChanged += bluetoothLEDevice_ConnectionStatusChanged;
 
                         Logger.Debug("GetGattServicesForUuidAsync");

@@ -507,10 +507,10 @@ namespace DorlaDex.Common.TransferService.BluetoothLE.Models
                 }
 
                 commandInProgress = false;
-                // Success is reported only if the last write returned Success. A timeout, a
-                // cancellation or a missing characteristic is reported as a plain TXData
-                // notification.
-                if (deviceGattCommandCharacteristicStatus == GattCommunicationStatus.Success)
+                // Success is reported only if the whole buffer was written and the last write
+                // returned Success. A timeout, a cancellation or a missing characteristic is
+                // reported as a plain TXData notification.
+                if (deviceGattCommandCharacteristicStatus == GattCommunicationStatus.Success && bytesSent >= buffer.Length)
                 {
                     OnDeviceNotification(new NotificationArgs
                     {
@@ -655,7 +655,7 @@ namespace DorlaDex.Common.TransferService.BluetoothLE.Models
                 }
 
                 commandInProgress = false;
-                if (deviceGattCommandCharacteristicStatus == GattCommunicationStatus.Success)
+                if (deviceGattCommandCharacteristicStatus == GattCommunicationStatus.Success && bytesSent >= buffer.Length)
                 {
                     OnDeviceNotification(new NotificationArgs
                     {

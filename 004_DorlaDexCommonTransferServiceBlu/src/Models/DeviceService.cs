@@ -882,11 +882,11 @@ namespace DorlaDex.Common.TransferService.BluetoothLE.Models
                     // outcome.
                     LogWriteTiming("data", framesSent, bytesSent, framesFailed, sendAborted, sendStartedUtc);
 
-                    // Decided by the last completed write alone. If frames 1 and 2 succeed and
-                    // frame 3 times out, DataSent is raised; if the first write times out or an
-                    // empty buffer was passed, the status is still Unreachable and
-                    // SendDataDeviceNotConnected is raised.
-                    if (deviceGattCommandCharacteristicStatus == GattCommunicationStatus.Success)
+                    // Decided by the last completed write and whether every frame went out. If
+                    // frames 1 and 2 succeed and frame 3 times out, or the send is cancelled or
+                    // cleaned up before the last frame, SendDataDeviceNotConnected is raised, as it
+                    // is when the first write times out or an empty buffer was passed.
+                    if (deviceGattCommandCharacteristicStatus == GattCommunicationStatus.Success && bytesSent >= buffer.Length)
                     {
                         OnDeviceNotification(new NotificationArgs()
                         {
@@ -1061,9 +1061,9 @@ namespace DorlaDex.Common.TransferService.BluetoothLE.Models
                     LogWriteTiming("status", framesSent, bytesSent, framesFailed, sendAborted, sendStartedUtc);
 
 
-                    // As for data, only the last completed write decides; earlier failed frames do
-                    // not stop StatusSent if the final one succeeded.
-                    if (deviceGattCommandCharacteristicStatus == GattCommunicationStatus.Success)
+                    // As for data, the last completed write decides once every frame went out;
+                    // earlier failed frames do not stop StatusSent if the final one succeeded.
+                    if (deviceGattCommandCharacteristicStatus == GattCommunicationStatus.Success && bytesSent >= buffer.Length)
                     {
                         OnDeviceNotification(new NotificationArgs()
                         {
