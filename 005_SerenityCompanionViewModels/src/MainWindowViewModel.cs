@@ -308,7 +308,14 @@ namespace SerenityCompanion.ViewModels
 
         private async void onChangeServiceState(bool start)
         {
-            await ChangeServiceStateAsync(start);
+            try
+            {
+                await ChangeServiceStateAsync(start);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("onChangeServiceState exception " + ex.Message);
+            }
         }
 
         private async Task ChangeServiceStateAsync(bool start)
@@ -482,14 +489,14 @@ namespace SerenityCompanion.ViewModels
                 switch (deviceEndpointType)
                 {
                     case DeviceEndpointType.SerenityCompanion:
-                        // A message is handled only when its MSeq is not above
-                        // MessageBaseHelper.MessageSequenceNumber. Example: with the counter at 7,
-                        // MSeq 7 or 3 is handled, while MSeq 9 is logged as a mismatch. A null
-                        // message is ignored.
+                        // A message is handled only when its MSeq matches
+                        // MessageBaseHelper.MessageSequenceNumber, the last request sent. Example:
+                        // with the counter at 7, MSeq 7 is handled, while MSeq 3 or 9 is logged as a
+                        // mismatch. A null message is ignored.
                         Logger.Info($"Message Type: {messageCommand?.MessageType}");
 
                         // Only handle the message if it's not a replay message
-                        if (messageCommand != null && messageCommand.MSeq <= MessageBaseHelper.MessageSequenceNumber)
+                        if (messageCommand != null && messageCommand.MSeq == MessageBaseHelper.MessageSequenceNumber)
                         {
                             switch (messageCommand.MessageType)
                             {
