@@ -1257,6 +1257,7 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
                         if (deviceInformationCollection.FirstOrDefault(x => (x.Name == deviceAddress.ToString("X")) || (x.Address == deviceAddress)) != null)
                         {
 
+                            bluetoothLEDevice?.Dispose();
                             bluetoothLEDevice = await GetBluetoothLEDeviceFromAddress(deviceAddress);
 
                             if (bluetoothLEDevice != null)
@@ -1308,20 +1309,26 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
                     {
                         listConnectedDevices.Add(device);
                     }
+                    else
+                    {
+                        bluetoothLEDevice.Dispose();
+                    }
 
                     // Only a successful device stays referenced, through the connected list; a
-                    // failed one is dropped here.
+                    // failed one is dropped here with its device object released.
                     listConnectingDevices.Remove(device);
                     device = null;
                 }
                 else
                 {
                     Logger.Info("Skipping as already connecting");
+                    bluetoothLEDevice.Dispose();
                 }
             }
             else
             {
                 Logger.Error("Failed to connect to device");
+                bluetoothLEDevice?.Dispose();
             }
 
             return isConnected;
@@ -1346,9 +1353,9 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
                 {
                     list.Add(deviceInfo);
 
-                    // Opened only to log the characteristics; the service object is not kept or
-                    // disposed here.
-                    var gatt = await GattDeviceService.FromIdAsync(deviceInformation.Id);
+                    // Opened only to log the characteristics; the service object is not kept and
+                    // is disposed at the end of the pass.
+                    using var gatt = await GattDeviceService.FromIdAsync(deviceInformation.Id);
                     if (gatt != null)
                     {
                         var characteristicsResult = await gatt.GetCharacteristicsAsync();

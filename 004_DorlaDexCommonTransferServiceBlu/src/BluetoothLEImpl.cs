@@ -1714,7 +1714,7 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
 					continue;
 				}
 				deviceInfoCollection.Add(deviceInfo);
-				var getDeviceInfo = await GattDeviceService.FromIdAsync(deviceInformation.Id);
+				using var getDeviceInfo = await GattDeviceService.FromIdAsync(deviceInformation.Id);
 				if (getDeviceInfo != null)
 				{
 					var characteristicsResult = await getDeviceInfo.GetCharacteristicsAsync();

@@ -405,6 +405,7 @@ namespace DorlaDex.Common.TransferService.BluetoothLE.Models
                 }
 
                 commandInProgress = true;
+                ctsSendCommandTask?.Dispose();
                 ctsSendCommandTask = new CancellationTokenSource();
                 // TaskSendData reports its failures as notifications instead of throwing, so this
                 // await normally returns and the queue entry below is still removed after a failed
@@ -453,7 +454,7 @@ namespace DorlaDex.Common.TransferService.BluetoothLE.Models
             int bytesSent = 0;
             try
             {
-                while (bytesSent < buffer.Length && deviceGattDataCharacteristicTX != null)
+                while (bytesSent < buffer.Length && deviceGattDataCharacteristicTX is { } dataCharacteristicTX)
                 {
                     // Split the buffer into chunks of the TX MTU length. For a length of 20 and a
                     // 50-byte buffer this gives writes of 20, 20 and 10 bytes, with a SendDelay
@@ -466,7 +467,7 @@ namespace DorlaDex.Common.TransferService.BluetoothLE.Models
                         gattWriteOption = GattWriteOption.WriteWithResponse;
                     }
                     IBuffer writeBuffer = CryptographicBuffer.CreateFromByteArray(internalBuffer);
-                    var deviceCommandTask = deviceGattDataCharacteristicTX.WriteValueAsync(writeBuffer, gattWriteOption).AsTask();
+                    var deviceCommandTask = dataCharacteristicTX.WriteValueAsync(writeBuffer, gattWriteOption).AsTask();
                     // A write that takes longer than 5 seconds ends the whole transfer. The status
                     // then keeps the value of the last completed chunk, or Unreachable if no chunk
                     // completed.
@@ -575,6 +576,7 @@ namespace DorlaDex.Common.TransferService.BluetoothLE.Models
                 }
 
                 commandInProgress = true;
+                ctsSendStatusTask?.Dispose();
                 ctsSendStatusTask = new CancellationTokenSource();
                 sendStatusTask = TaskSendStatus(readOnlyBuffer.ToArray());
                 await sendStatusTask;
@@ -616,12 +618,12 @@ namespace DorlaDex.Common.TransferService.BluetoothLE.Models
             int bytesSent = 0;
             try
             {
-                while (bytesSent < buffer.Length && deviceGattStatusCharacteristicTX != null)
+                while (bytesSent < buffer.Length && deviceGattStatusCharacteristicTX is { } statusCharacteristicTX)
                 {
                     byte[] internalBuffer = buffer.Skip(bytesSent).Take(DataTransmission.GetTXMTULength(serviceConfig.OverrideMTUSize)).ToArray();
                     IBuffer writeBuffer = CryptographicBuffer.CreateFromByteArray(internalBuffer);
                     // Status chunks are always written without response, whatever the service.
-                    var deviceStatusTask = deviceGattStatusCharacteristicTX.WriteValueAsync(writeBuffer, GattWriteOption.WriteWithoutResponse).AsTask();
+                    var deviceStatusTask = statusCharacteristicTX.WriteValueAsync(writeBuffer, GattWriteOption.WriteWithoutResponse).AsTask();
                     var timeoutTask = Task.Delay(5000);
                     if (await Task.WhenAny(deviceStatusTask, timeoutTask) == timeoutTask)
                     {

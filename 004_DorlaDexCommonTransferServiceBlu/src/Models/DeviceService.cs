@@ -809,7 +809,7 @@ namespace DorlaDex.Common.TransferService.BluetoothLE.Models
                     // The characteristic is looked up again on every pass, so cleanup during a
                     // send ends the loop. An empty buffer skips the loop, leaves the status
                     // Unreachable and so reports SendDataDeviceNotConnected.
-                    while (bytesSent < buffer.Length && deviceGattDataCharacteristicTX != null)
+                    while (bytesSent < buffer.Length && deviceGattDataCharacteristicTX is { } dataCharacteristicTX)
                     {
                         // Each frame is the next slice of at most the transmit MTU length. For
                         // example, 50 bytes with a frame length of 20 go out as frames of 20, 20
@@ -820,7 +820,7 @@ namespace DorlaDex.Common.TransferService.BluetoothLE.Models
                         // after the device acknowledges it; every other service uses
                         // write-without-response.
                         var writeOption = ServiceUuidMatch(GattGUID.FidoCommsService) ? GattWriteOption.WriteWithResponse : GattWriteOption.WriteWithoutResponse;
-                        var deviceCommandTask = deviceGattDataCharacteristicTX.WriteValueAsync(
+                        var deviceCommandTask = dataCharacteristicTX.WriteValueAsync(
                             CryptographicBuffer.CreateFromByteArray(internalBuffer), writeOption).AsTask();
 
                         // Each frame gets its own 5000 ms limit, so a send of n frames can take up
@@ -1000,7 +1000,7 @@ namespace DorlaDex.Common.TransferService.BluetoothLE.Models
                 {
                     // Looked up again each pass, so CleanupAsync ending the list stops the loop at
                     // its next check.
-                    while (bytesSent < buffer.Length && deviceGattStatusCharacteristicTX != null)
+                    while (bytesSent < buffer.Length && deviceGattStatusCharacteristicTX is { } statusCharacteristicTX)
                     {
                         // Framed with the same MTU length as data, so a 50-byte status with a
                         // 20-byte frame length also goes out as 20, 20 and 10 bytes.
@@ -1008,7 +1008,7 @@ namespace DorlaDex.Common.TransferService.BluetoothLE.Models
 
 
                         // Status frames are always written without response, whatever the service.
-                        var deviceStatusTask = deviceGattStatusCharacteristicTX.WriteValueAsync(
+                        var deviceStatusTask = statusCharacteristicTX.WriteValueAsync(
                             CryptographicBuffer.CreateFromByteArray(internalBuffer), GattWriteOption.WriteWithoutResponse).AsTask();
 
                         var timeoutTask = Task.Delay(SessionProbeTimeoutMs);
