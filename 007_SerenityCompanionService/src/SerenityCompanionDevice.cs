@@ -64,11 +64,15 @@ namespace SerenityCompanionService
             Logger.Info(string.Format("GetDiscoveryEndpointTimer_Elapsed: {0}ms", elapsedTime));
 
             // Counts discovery timeouts: calls one to four raise RetryDiscovery; the fifth raises
-            // DeviceDisconnect. The count is not reset here.
+            // DeviceDisconnect. The count is not reset here. Setting the interval of a one-shot
+            // timer that has fired starts it again, so the interval is set while it is enabled and
+            // the timer is stopped after.
             this.getDiscoveryRetryCount++;
             if (this.getDiscoveryRetryCount > 4)
             {
+                getDiscoveryEndpointTimer.Start();
                 getDiscoveryEndpointTimer.Interval = 7500;
+                getDiscoveryEndpointTimer.Stop();
                 DeviceDisconnect?.Invoke(this.SelectedDeviceAddress);
             }
             else
