@@ -4,7 +4,8 @@
  * trip, asks EnsureConnectedAsync to reuse or open the pipe, writes one request frame and reads
  * one reply frame. The pipe, the backoff deadline and the backoff length are shared state.
  * EnsureConnectedAsync sets the deadline when a connect fails and clears it on the first success
- * after that. DropConnection is the only place the pipe is disposed and cleared.
+ * after that. DropConnection is the only place the pipe is disposed and cleared; a pipe that
+ * failed to connect is disposed where it failed.
  */
 using System;
 using System.IO.Pipes;
@@ -69,7 +70,9 @@ namespace DorlaDex.Common.TransferService.SerenityCompanion
             await gate.WaitAsync().ConfigureAwait(false);
             try
             {
-                if (!await EnsureConnectedAsync().ConfigureAwait(false)) return default(TReply);
+                // Checked again under the gate, so a call queued while the client was disposed or
+                // refused does not open a new pipe.
+                if (!PipeAvailable || disposed || !await EnsureConnectedAsync().ConfigureAwait(false)) return default(TReply);
                 // The request is serialized twice: body holds it as a JSON string inside the outer
                 // envelope, not as a nested object.
                 string bodyJson = JsonConvert.SerializeObject(new DevicePipeRequest
@@ -118,9 +121,10 @@ namespace DorlaDex.Common.TransferService.SerenityCompanion
         {
             if (pipe != null && pipe.IsConnected) return true;
             DropConnection();
+            NamedPipeClientStream candidate = null;
             try
             {
-                var candidate = new NamedPipeClientStream(".", DevicePipeProtocol.PipeName, PipeDirection.InOut, PipeOptions.Asynchronous, System.Security.Principal.TokenImpersonationLevel.Identification);
+                candidate = new NamedPipeClientStream(".", DevicePipeProtocol.PipeName, PipeDirection.InOut, PipeOptions.Asynchronous, System.Security.Principal.TokenImpersonationLevel.Identification);
                 await candidate.ConnectAsync(ConnectTimeoutMs).ConfigureAwait(false);
                 pipe = candidate;
                 if (connectBackoffSeconds != 0)
@@ -133,6 +137,7 @@ namespace DorlaDex.Common.TransferService.SerenityCompanion
             }
             catch (Exception ex)
             {
+                candidate?.Dispose();
                 // Backoff starts at 5 s, doubles and is capped at 60 s, so successive failures
                 // wait 5, 10, 20, 40, 60, 60 seconds.
                 connectBackoffSeconds = Math.Min(connectBackoffSeconds == 0 ? ConnectBackoffFirstSeconds : connectBackoffSeconds * 2, ConnectBackoffMaxSeconds);
