@@ -28,10 +28,6 @@ namespace TransferService.VirtualChannel.Models.Enum
         CheckPacketsReply,
         ConnectRequest,
         ConnectReply,
-        /// <summary>
-        /// This kind and the others with no case in GetMessageFromType deserialize only as the base
-        /// message type.
-        /// </summary>
         DeviceConnectionEventRequest,
         DeviceConnectionEventReply,
         DeviceInfoRequest,

@@ -11,7 +11,6 @@ namespace TransferService.VirtualChannel.Models.Models
         public AvailableDevicesRequest()
             : base(Enum.MessageType.AvailableDevicesRequest)
         {
-            showPairedDevices = showPairedDevices;
         }
 
         public bool showPairedDevices { get; set; }

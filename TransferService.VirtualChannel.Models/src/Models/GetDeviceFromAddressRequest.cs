@@ -12,7 +12,6 @@ namespace TransferService.VirtualChannel.Models.Models
         public GetDeviceFromAddressRequest()
             : base(Enum.MessageType.GetDeviceFromAddressRequest)
         {
-            deviceAddress = deviceAddress;
         }
 
         public ulong deviceAddress { get; set; }
