@@ -37,7 +37,7 @@ namespace DorlaDex.Common.TransferService.VirtualChannel
         {
             try
             {
-                mHandle = WtsApi32.WTSVirtualChannelOpenEx(uint.MaxValue, "VgSerVC", 0x00000004);
+                mHandle = WtsApi32.WTSVirtualChannelOpenEx(uint.MaxValue, VirtualChannelMessageBaseHelper.ChannelName, 0x00000004);
                 if (mHandle == IntPtr.Zero)
                 {
                     Logger.Error($"OpenChannel Error null");
@@ -157,8 +157,8 @@ namespace DorlaDex.Common.TransferService.VirtualChannel
                                 using (BinaryReader reader = new BinaryReader(vrms, Encoding.UTF8))
                                 {
                                     var bytes = reader.ReadBytes((int)vrms.Length);
-                                    var typeStr = Encoding.UTF8.GetString(bytes);
-                                    msg = VirtualChannelMessageBaseHelper.GetMessageFromType(typeStr);
+                                    var jsonString = Encoding.UTF8.GetString(bytes);
+                                    msg = VirtualChannelMessageBaseHelper.GetMessageFromType(jsonString);
                                 }
 
                                 Logger.Debug($"InterpretLoop msg {msg.Type} contextId {msg.ContextId}");
