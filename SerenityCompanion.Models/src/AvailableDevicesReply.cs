@@ -14,14 +14,14 @@ namespace SerenityCompanion.Models
         private static readonly pb::MessageParser<AvailableDevicesReply> _parser = new pb::MessageParser<AvailableDevicesReply>(() => new AvailableDevicesReply());
         private pb::UnknownFieldSet _unknownFields;
 
-        // /// <summary>Parser for <see cref="AvailableDevicesReply"/>.</summary>
+        /// <summary>Parser for <see cref="AvailableDevicesReply"/>.</summary>
         [DebuggerNonUserCode]
         public static pb::MessageParser<AvailableDevicesReply> Parser
         {
             get { return _parser; }
         }
 
-        // /// <summary>Descriptor for this message type.</summary>
+        /// <summary>Descriptor for this message type.</summary>
         [DebuggerNonUserCode]
         public static pbr::MessageDescriptor Descriptor
         {
@@ -37,7 +37,7 @@ namespace SerenityCompanion.Models
             get { return Descriptor; }
         }
 
-        // /// <summary>Field number for the "available_devices" field.</summary>
+        /// <summary>Field number for the "available_devices" field.</summary>
         public const int AvailableDevicesFieldNumber = 1;
 
         /// <summary>

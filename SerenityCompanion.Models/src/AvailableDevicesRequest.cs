@@ -13,14 +13,14 @@ namespace SerenityCompanion.Models
         private static readonly pb::MessageParser<AvailableDevicesRequest> _parser = new pb::MessageParser<AvailableDevicesRequest>(() => new AvailableDevicesRequest());
         private pb::UnknownFieldSet _unknownFields;
 
-        // /// <summary>Parser for <see cref="AvailableDevicesRequest"/>.</summary>
+        /// <summary>Parser for <see cref="AvailableDevicesRequest"/>.</summary>
         [DebuggerNonUserCode]
         public static pb::MessageParser<AvailableDevicesRequest> Parser
         {
             get { return _parser; }
         }
 
-        // /// <summary>Descriptor for this message type.</summary>
+        /// <summary>Descriptor for this message type.</summary>
         [DebuggerNonUserCode]
         public static pbr::MessageDescriptor Descriptor
         {

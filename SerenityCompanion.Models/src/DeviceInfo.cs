@@ -14,14 +14,14 @@ namespace SerenityCompanion.Models
         private static readonly pb::MessageParser<DeviceInfo> _parser = new pb::MessageParser<DeviceInfo>(() => new DeviceInfo());
         private pb::UnknownFieldSet _unknownFields;
 
-        // /// <summary>Parser for <see cref="DeviceInfo"/>.</summary>
+        /// <summary>Parser for <see cref="DeviceInfo"/>.</summary>
         [DebuggerNonUserCode]
         public static pb::MessageParser<DeviceInfo> Parser
         {
             get { return _parser; }
         }
 
-        // /// <summary>Descriptor for this message type.</summary>
+        /// <summary>Descriptor for this message type.</summary>
         [DebuggerNonUserCode]
         public static pbr::MessageDescriptor Descriptor
         {
@@ -37,11 +37,11 @@ namespace SerenityCompanion.Models
             get { return Descriptor; }
         }
 
-        // /// <summary>Field number for the "address" field.</summary>
+        /// <summary>Field number for the "address" field.</summary>
         public const int AddressFieldNumber = 1;
         private ulong address_;
 
-        // /// <summary>Field number for the "name" field.</summary>
+        /// <summary>Field number for the "name" field.</summary>
         public const int NameFieldNumber = 2;
         /// <summary>
         /// Strings start empty, never null, and the setters reject null, so the Length checks below
@@ -49,23 +49,23 @@ namespace SerenityCompanion.Models
         /// </summary>
         private string name_ = "";
 
-        // /// <summary>Field number for the "signal_strength" field.</summary>
+        /// <summary>Field number for the "signal_strength" field.</summary>
         public const int SignalStrengthFieldNumber = 3;
         private string signalStrength_ = "";
 
-        // /// <summary>Field number for the "is_paired" field.</summary>
+        /// <summary>Field number for the "is_paired" field.</summary>
         public const int IsPairedFieldNumber = 4;
         private bool isPaired_;
 
-        // /// <summary>Field number for the "is_advertising" field.</summary>
+        /// <summary>Field number for the "is_advertising" field.</summary>
         public const int IsAdvertisingFieldNumber = 5;
         private bool isAdvertising_;
 
-        // /// <summary>Field number for the "seconds_last_updated" field.</summary>
+        /// <summary>Field number for the "seconds_last_updated" field.</summary>
         public const int SecondsLastUpdatedFieldNumber = 6;
         private double secondsLastUpdated_;
 
-        // /// <summary>Field number for the "count" field.</summary>
+        /// <summary>Field number for the "count" field.</summary>
         public const int CountFieldNumber = 7;
         /// <summary>
         /// Count is an int32. Values 1 to 127 take one byte, but a negative value is written as a

@@ -13,14 +13,14 @@ namespace SerenityCompanion.Models
         private static readonly pb::MessageParser<ScanRequest> _parser = new pb::MessageParser<ScanRequest>(() => new ScanRequest());
         private pb::UnknownFieldSet _unknownFields;
 
-        // /// <summary>Parser for <see cref="ScanRequest"/>.</summary>
+        /// <summary>Parser for <see cref="ScanRequest"/>.</summary>
         [DebuggerNonUserCode]
         public static pb::MessageParser<ScanRequest> Parser
         {
             get { return _parser; }
         }
 
-        // /// <summary>Descriptor for this message type.</summary>
+        /// <summary>Descriptor for this message type.</summary>
         [DebuggerNonUserCode]
         public static pbr::MessageDescriptor Descriptor
         {
@@ -36,7 +36,7 @@ namespace SerenityCompanion.Models
             get { return Descriptor; }
         }
 
-        // /// <summary>Field number for the "clear" field.</summary>
+        /// <summary>Field number for the "clear" field.</summary>
         public const int ClearFieldNumber = 1;
         private bool clear_;
 

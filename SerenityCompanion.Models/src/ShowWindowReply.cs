@@ -12,14 +12,14 @@ namespace SerenityCompanion.Models
         private static readonly pb::MessageParser<ShowWindowReply> _parser = new pb::MessageParser<ShowWindowReply>(() => new ShowWindowReply());
         private pb::UnknownFieldSet _unknownFields;
 
-        // /// <summary>Parser for <see cref="ShowWindowReply"/>.</summary>
+        /// <summary>Parser for <see cref="ShowWindowReply"/>.</summary>
         [DebuggerNonUserCode]
         public static pb::MessageParser<ShowWindowReply> Parser
         {
             get { return _parser; }
         }
 
-        // /// <summary>Descriptor for this message type.</summary>
+        /// <summary>Descriptor for this message type.</summary>
         [DebuggerNonUserCode]
         public static pbr::MessageDescriptor Descriptor
         {

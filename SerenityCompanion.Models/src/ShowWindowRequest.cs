@@ -13,14 +13,14 @@ namespace SerenityCompanion.Models
         private static readonly pb::MessageParser<ShowWindowRequest> _parser = new pb::MessageParser<ShowWindowRequest>(() => new ShowWindowRequest());
         private pb::UnknownFieldSet _unknownFields;
 
-        // /// <summary>Parser for <see cref="ShowWindowRequest"/>.</summary>
+        /// <summary>Parser for <see cref="ShowWindowRequest"/>.</summary>
         [DebuggerNonUserCode]
         public static pb::MessageParser<ShowWindowRequest> Parser
         {
             get { return _parser; }
         }
 
-        // /// <summary>Descriptor for this message type.</summary>
+        /// <summary>Descriptor for this message type.</summary>
         [DebuggerNonUserCode]
         public static pbr::MessageDescriptor Descriptor
         {
@@ -36,7 +36,7 @@ namespace SerenityCompanion.Models
             get { return Descriptor; }
         }
 
-        // /// <summary>Field number for the "window_type" field.</summary>
+        /// <summary>Field number for the "window_type" field.</summary>
         public const int WindowTypeFieldNumber = 1;
         /// <summary>
         /// Starts at the enum's zero value, the same value a missing field decodes to.
