@@ -1,5 +1,5 @@
 // Example: plays the named-pipe host's part against the running service
-// (dotnet run --project 007_SerenityCompanionService): calls each Transport method and prints the
+// (dotnet run --project SerenityCompanionService): calls each Transport method and prints the
 // replies.
 using Google.Protobuf.WellKnownTypes;
 using GrpcDotNetNamedPipes;
