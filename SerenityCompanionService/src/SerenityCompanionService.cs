@@ -280,7 +280,7 @@ namespace SerenityCompanionService
                 var packet = transferService.GetPacket(DeviceEndpointType.Info, SerenityMessage.CreateGetDiscoveryEndpoint(webServiceOk ? (int)DiscoveryEndpointType.Online : (int)DiscoveryEndpointType.Local), true);
                 foreach (SerenityCompanionDevice device in SerenityCompanionDevices)
                 {
-                    await transferService.SendCommand(device.SelectedDeviceAddress, packet, packet.ListFrames); ;
+                    await transferService.SendCommand(device.SelectedDeviceAddress, packet, packet.ListFrames);
                 }
             }
             this.WebServiceAvailable = webServiceOk;
@@ -533,13 +533,11 @@ namespace SerenityCompanionService
                 var connected = await transferService.IsDeviceConnected(deviceAddress);
                 if (connected)
                 {
-                    var result = await transferService.GetConnectedDeviceInfo(deviceAddress);
-                    foundDeviceInfo = result;
+                    foundDeviceInfo = await transferService.GetConnectedDeviceInfo(deviceAddress);
                 }
                 else
                 {
-                    var result = await ScanForDevice(deviceAddress);
-                    foundDeviceInfo = result;
+                    foundDeviceInfo = await ScanForDevice(deviceAddress);
 
                     if (foundDeviceInfo != null)
                     {
@@ -664,12 +662,12 @@ namespace SerenityCompanionService
             try
             {
                 Logger.Debug($"Reading registry key {registryKey}");
-                using (RegistryKey vgKey = registryKey.OpenSubKey(@"SOFTWARE\DorlaDex Systems\Serenity Login", true))
+                using (RegistryKey vgKey = registryKey.OpenSubKey(Constants.Settings.RegistrySubKey, true))
                 {
                     if (vgKey != null)
                     {
-                        address = Convert.ToUInt64(vgKey.GetValue("LastSelectedGarraNorAddress", 0));
-                        name = Convert.ToString(vgKey.GetValue("LastSelectedGarraNorName", ""));
+                        address = Convert.ToUInt64(vgKey.GetValue(Constants.Settings.LastSelectedGarraNorAddress, 0));
+                        name = Convert.ToString(vgKey.GetValue(Constants.Settings.LastSelectedGarraNorName, ""));
                     }
                     result = true;
                 }
@@ -740,8 +738,8 @@ namespace SerenityCompanionService
                                                 serenityCompanionDevice.getTransactionStateTimer.Start();
                                                 serenityCompanionDevice.getTransactionStateTimerStarted = DateTime.Now;
 
-                                                var packet2 = transferService.GetPacket(DeviceEndpointType.Peripheral, SerenityMessage.CreateGetTransactionState(), true);
-                                                await transferService.SendCommand(deviceAddress, packet2, packet2.ListFrames);
+                                                var transactionStatePacket = transferService.GetPacket(DeviceEndpointType.Peripheral, SerenityMessage.CreateGetTransactionState(), true);
+                                                await transferService.SendCommand(deviceAddress, transactionStatePacket, transactionStatePacket.ListFrames);
                                             }
                                         }
                                     }
@@ -761,8 +759,8 @@ namespace SerenityCompanionService
                                                 serenityCompanionDevice.getTransactionStateTimer.Start();
                                                 serenityCompanionDevice.getTransactionStateTimerStarted = DateTime.Now;
 
-                                                var packet2 = transferService.GetPacket(DeviceEndpointType.Peripheral, SerenityMessage.CreateGetTransactionState(), true);
-                                                await transferService.SendCommand(deviceAddress, packet2, packet2.ListFrames);
+                                                var transactionStatePacket = transferService.GetPacket(DeviceEndpointType.Peripheral, SerenityMessage.CreateGetTransactionState(), true);
+                                                await transferService.SendCommand(deviceAddress, transactionStatePacket, transactionStatePacket.ListFrames);
                                             }
                                         }
                                     }
@@ -806,8 +804,8 @@ namespace SerenityCompanionService
                                                     serenityCompanionDevice.getTransactionStateTimer.Start();
                                                     serenityCompanionDevice.getTransactionStateTimerStarted = DateTime.Now;
 
-                                                    var packet2 = transferService.GetPacket(DeviceEndpointType.Peripheral, SerenityMessage.CreateGetTransactionState(), true);
-                                                    await transferService.SendCommand(deviceAddress, packet2, packet2.ListFrames);
+                                                    var transactionStatePacket = transferService.GetPacket(DeviceEndpointType.Peripheral, SerenityMessage.CreateGetTransactionState(), true);
+                                                    await transferService.SendCommand(deviceAddress, transactionStatePacket, transactionStatePacket.ListFrames);
                                                 }
                                                 break;
                                         }
@@ -816,45 +814,45 @@ namespace SerenityCompanionService
                                 case (int)SerenityMessageType.GetWindowsCredentialsAck:
                                 case (int)SerenityMessageType.GetWindowsCredentialsWithSystemAlive:
                                     {
-                                        var response2 = MessageBaseHelper.UnpackMessage<GetWindowsCredentialsResponse>(bytes.ToArray());
-                                        if (response2?.Status == (int)GarraNorStatus.Success)
+                                        var response = MessageBaseHelper.UnpackMessage<GetWindowsCredentialsResponse>(bytes.ToArray());
+                                        if (response?.Status == (int)GarraNorStatus.Success)
                                         {
-                                            var encryptedPassword = ByteArray.ByteArrayToString(response2.EncryptedPassword);
+                                            var encryptedPassword = ByteArray.ByteArrayToString(response.EncryptedPassword);
                                         }
-                                        else if (response2?.Status == (int)GarraNorStatus.Blocked)
+                                        else if (response?.Status == (int)GarraNorStatus.Blocked)
                                         {
                                             await Task.Delay(TimeSpan.FromSeconds(1));
 
                                             serenityCompanionDevice.getTransactionStateTimer.Start();
                                             serenityCompanionDevice.getTransactionStateTimerStarted = DateTime.Now;
 
-                                            var packet2 = transferService.GetPacket(DeviceEndpointType.Peripheral, SerenityMessage.CreateGetTransactionState(), true);
-                                            await transferService.SendCommand(deviceAddress, packet2, packet2.ListFrames);
+                                            var transactionStatePacket = transferService.GetPacket(DeviceEndpointType.Peripheral, SerenityMessage.CreateGetTransactionState(), true);
+                                            await transferService.SendCommand(deviceAddress, transactionStatePacket, transactionStatePacket.ListFrames);
                                         }
-                                        else if (response2?.Status == (int)GarraNorStatus.Busy)
+                                        else if (response?.Status == (int)GarraNorStatus.Busy)
                                         {
                                             await Task.Delay(TimeSpan.FromSeconds(1));
                                             serenityCompanionDevice.getTransactionStateTimer.Start();
                                             serenityCompanionDevice.getTransactionStateTimerStarted = DateTime.Now;
 
-                                            var packet2 = transferService.GetPacket(DeviceEndpointType.Peripheral, SerenityMessage.CreateGetTransactionState(), true);
-                                            await transferService.SendCommand(deviceAddress, packet2, packet2.ListFrames);
+                                            var transactionStatePacket = transferService.GetPacket(DeviceEndpointType.Peripheral, SerenityMessage.CreateGetTransactionState(), true);
+                                            await transferService.SendCommand(deviceAddress, transactionStatePacket, transactionStatePacket.ListFrames);
                                         }
                                     }
                                     break;
                                 case (int)SerenityMessageType.DeviceUpdateAck:
                                     {
-                                        var response2 = MessageBaseHelper.UnpackMessage<DeviceActivationAck>(bytes.ToArray());
+                                        var response = MessageBaseHelper.UnpackMessage<DeviceActivationAck>(bytes.ToArray());
                                     }
                                     break;
                                 case (int)SerenityMessageType.DeviceUpdateResponse:
                                     {
-                                        var response2 = MessageBaseHelper.UnpackMessage<DeviceActivationResponse>(bytes.ToArray());
+                                        var response = MessageBaseHelper.UnpackMessage<DeviceActivationResponse>(bytes.ToArray());
                                     }
                                     break;
                                 case (int)SerenityMessageType.ChangePinAck:
                                     {
-                                        var response2 = MessageBaseHelper.UnpackMessage<ChangePINResponse>(bytes.ToArray());
+                                        var response = MessageBaseHelper.UnpackMessage<ChangePINResponse>(bytes.ToArray());
                                     }
                                     break;
                             }
@@ -895,8 +893,7 @@ namespace SerenityCompanionService
         {
             // Forces the logoff, so applications do not get the chance to block it. A false return
             // means the call failed.
-            uint EWX_FORCE = 0x00000004;
-            return ExitWindowsEx(EWX_FORCE, 0);
+            return ExitWindowsEx((uint)Enum.ExitWindowsFlags.EWX_FORCE, 0);
         }
 
         /// <summary>
