@@ -34,6 +34,7 @@ using ConnectReply = TransferService.VirtualChannel.Models.Models.ConnectReply;
 using DeviceInfoRequest = TransferService.VirtualChannel.Models.Models.DeviceInfoRequest;
 using DeviceInfoReply = TransferService.VirtualChannel.Models.Models.DeviceInfoReply;
 using PingResponse = TransferService.VirtualChannel.Models.Models.PingResponse;
+using GarraNorAckType = TransferService.Core.Enum.GarraNorAckType;
 
 namespace SerenityCompanion.ViewModels
 {
@@ -147,13 +148,13 @@ namespace SerenityCompanion.ViewModels
                 var pingResponse = await this.httpUtils.HttpGet<PingResponse>(Consts.Endpoints.SerenityCompanionBaseUri + command);
 
                 // Set the applications tooltip to Not Connected
-                string serenityAppToolTip = "Torsarex Companion" + " - Not Connected";
+                string serenityAppToolTip = "Torsarex Companion - Not Connected";
 
                 if (pingResponse != null && pingResponse.Success)
                 {
                     try
                     {
-                        serenityAppToolTip = $"{"Torsarex Companion"} - {pingResponse.name} {pingResponse.version}";
+                        serenityAppToolTip = $"Torsarex Companion - {pingResponse.name} {pingResponse.version}";
 
                         ulong deviceAddress = 0;
                         string readerName = "";
@@ -170,10 +171,10 @@ namespace SerenityCompanion.ViewModels
                                 // is true and canActivate is false. A lone device with status 5
                                 // gives the reverse.
                                 var finalDevice = getConnectedDevicesReply.devices.Where(x => x.Connected).OrderBy(x => x.TransactionAckStatus).FirstOrDefault();
-                                if (finalDevice != null && finalDevice.Address > 0 && (finalDevice.TransactionAckStatus == 0 || finalDevice.TransactionAckStatus == 5))
+                                if (finalDevice != null && finalDevice.Address > 0 && (finalDevice.TransactionAckStatus == (int)GarraNorAckType.Acknowledge || finalDevice.TransactionAckStatus == (int)GarraNorAckType.NeedActivation))
                                 {
-                                    canActivate = finalDevice.TransactionAckStatus == 5;
-                                    canSendCommandGarraNor = finalDevice.TransactionAckStatus == 0;
+                                    canActivate = finalDevice.TransactionAckStatus == (int)GarraNorAckType.NeedActivation;
+                                    canSendCommandGarraNor = finalDevice.TransactionAckStatus == (int)GarraNorAckType.Acknowledge;
                                     this.SelectedDeviceAddress = finalDevice.Address;
                                     deviceName = this.SelectedDeviceName = finalDevice.Name;
                                 }
@@ -224,11 +225,11 @@ namespace SerenityCompanion.ViewModels
                                 var deviceInfoReply = await this.httpUtils.HttpPost<DeviceInfoRequest, DeviceInfoReply>(deviceInfoRequest, Consts.Endpoints.SerenityCompanionBaseUri + command);
                                 // Ready means a nonzero address and a status of 0 or 5, the same
                                 // rule as the serial path.
-                                deviceReady = deviceInfoReply != null && deviceInfoReply.Address > 0 && (deviceInfoReply.TransactionAckStatus == 0 || deviceInfoReply.TransactionAckStatus == 5);
+                                deviceReady = deviceInfoReply != null && deviceInfoReply.Address > 0 && (deviceInfoReply.TransactionAckStatus == (int)GarraNorAckType.Acknowledge || deviceInfoReply.TransactionAckStatus == (int)GarraNorAckType.NeedActivation);
                                 if (deviceReady)
                                 {
-                                    canActivate = deviceInfoReply.TransactionAckStatus == 5;
-                                    canSendCommandGarraNor = deviceInfoReply.TransactionAckStatus == 0;
+                                    canActivate = deviceInfoReply.TransactionAckStatus == (int)GarraNorAckType.NeedActivation;
+                                    canSendCommandGarraNor = deviceInfoReply.TransactionAckStatus == (int)GarraNorAckType.Acknowledge;
                                     SelectedDeviceAddress = deviceAddress;
                                     deviceName = SelectedDeviceName = readerName;
                                 }
