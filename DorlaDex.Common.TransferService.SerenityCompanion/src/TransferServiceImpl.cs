@@ -168,7 +168,7 @@ public class TransferServiceImpl : ITransferService, IDeviceRelease
         httpUtils = new HttpUtils(Logger);
         // The timeout applies to the HTTP fallback of every poll, so a service that is down delays
         // each poll cycle by up to this long before the timer restarts.
-        httpUtils.SetTimeout((double) DataTransmission.HttpClientTimeoutSeconds);
+        httpUtils.SetTimeout(DataTransmission.HttpClientTimeoutSeconds);
 
         devicePipe = new DevicePipeClient(Logger);
         
@@ -438,13 +438,13 @@ public class TransferServiceImpl : ITransferService, IDeviceRelease
     /// </summary>
     public List<ushort> GetCommandHistory(ulong deviceAddress)
     {
-        var checkPacketsReply = Task.Run(async () => await serenityCompanion!.GetCommandHistory(deviceAddress)).Result;
-        Logger.Info($"GetCommandHistory {checkPacketsReply?.Success}");
+        var commandHistoryReply = Task.Run(async () => await serenityCompanion!.GetCommandHistory(deviceAddress)).Result;
+        Logger.Info($"GetCommandHistory {commandHistoryReply?.Success}");
 
         var commandHistory = new List<ushort>();
-        if (checkPacketsReply != null)
+        if (commandHistoryReply != null)
         {
-            commandHistory = checkPacketsReply.CommandHistory;
+            commandHistory = commandHistoryReply.CommandHistory;
         }
 
         return commandHistory;
@@ -1190,12 +1190,12 @@ public class TransferServiceImpl : ITransferService, IDeviceRelease
                                     var tapAndPinDemoResponse = MessageBaseHelper.UnpackMessage<TapAndPinDemoResponse>(payload.ToArray());
                                     Logger.Info($"RECV Financial Transaction Demo MSGID: {tapAndPinDemoResponse.MessageType} MSEQ: {tapAndPinDemoResponse.MSeq} TSEQ: {tapAndPinDemoResponse.TSeq} Status: {tapAndPinDemoResponse.Status}");
                                     // acknowledge.
-                                    var retCodeTappAndPinResponse = GarraNorAckType.Ok;
+                                    var retCodeTapAndPinResponse = GarraNorAckType.Ok;
                                     // Built the same way as the PIN acknowledgement: MSeq and TSeq
                                     // echoed, status Ok, framed by the service for the demo
                                     // endpoint.
-                                    var tappedAndPinAckDemo = GetPacket(DeviceEndpointType.DemoEndpoint, DemoMessage.CreateTapAndPinResponseAck(tapAndPinDemoResponse.MSeq, tapAndPinDemoResponse.TSeq, (int)retCodeTappAndPinResponse), true);
-                                    await SendCommand(deviceAddress, tappedAndPinAckDemo);
+                                    var tapAndPinAckDemo = GetPacket(DeviceEndpointType.DemoEndpoint, DemoMessage.CreateTapAndPinResponseAck(tapAndPinDemoResponse.MSeq, tapAndPinDemoResponse.TSeq, (int)retCodeTapAndPinResponse), true);
+                                    await SendCommand(deviceAddress, tapAndPinAckDemo);
                                     break;
                                 case (int)GarraNorDemoMsgId.CancelDemoTransactionStateAck:
                                     // The cancel acknowledgement is only logged; no reply is sent
@@ -1276,10 +1276,10 @@ public class TransferServiceImpl : ITransferService, IDeviceRelease
                                     // The offline request is likewise read with the online
                                     // response type; only the ack builder below differs from the
                                     // online case.
-                                    var getOfflineWindowsCredentialsRequest = MessageBaseHelper.UnpackMessage<GetWindowsCredentialsResponse>(payload.ToArray());
-                                    Logger.Info($"RECV Get Offline Windows Credentials MSGID: {getOfflineWindowsCredentialsRequest.MessageType} MSEQ: {getOfflineWindowsCredentialsRequest.MSeq} TSEQ: {getOfflineWindowsCredentialsRequest.TSeq} Status: {getOfflineWindowsCredentialsRequest.Status}");
+                                    var getOfflineWindowsCredentialsResponse = MessageBaseHelper.UnpackMessage<GetWindowsCredentialsResponse>(payload.ToArray());
+                                    Logger.Info($"RECV Get Offline Windows Credentials MSGID: {getOfflineWindowsCredentialsResponse.MessageType} MSEQ: {getOfflineWindowsCredentialsResponse.MSeq} TSEQ: {getOfflineWindowsCredentialsResponse.TSeq} Status: {getOfflineWindowsCredentialsResponse.Status}");
                                     var retCodeGetOfflineWindowsCredentialsResponse = GarraNorAckType.Ok;
-                                    var getOfflineWindowsCredentialsAckReply = GetPacket(DeviceEndpointType.BRIRETOEndpoint, SerenityMessage.CreateGetOfflineWindowsCredentialsResponseAck(getOfflineWindowsCredentialsRequest.MSeq, getOfflineWindowsCredentialsRequest.TSeq, (int)retCodeGetOfflineWindowsCredentialsResponse), true);
+                                    var getOfflineWindowsCredentialsAckReply = GetPacket(DeviceEndpointType.BRIRETOEndpoint, SerenityMessage.CreateGetOfflineWindowsCredentialsResponseAck(getOfflineWindowsCredentialsResponse.MSeq, getOfflineWindowsCredentialsResponse.TSeq, (int)retCodeGetOfflineWindowsCredentialsResponse), true);
                                     await SendCommand(deviceAddress, getOfflineWindowsCredentialsAckReply);
                                     break;
                                 // Credential(s): OAuth2
@@ -1386,8 +1386,8 @@ public class TransferServiceImpl : ITransferService, IDeviceRelease
                                     var cmGetCredentialResponse = MessageBaseHelper.UnpackMessage<CMGetCredentialResponse>(payload.ToArray());
                                     Logger.Info($"RECV CM Get Credential MSGID: {cmGetCredentialResponse.MessageType} MSEQ: {cmGetCredentialResponse.MSeq} TSEQ: {cmGetCredentialResponse.TSeq} Status: {cmGetCredentialResponse.Status}");
                                     var retCodeCMGetCredentialResponse = GarraNorAckType.Ok;
-                                    var cmGetCredentialresAck= GetPacket(DeviceEndpointType.BRIRETOEndpoint, SerenityMessage.CreateCMGetCredentialResponseAck(cmGetCredentialResponse.MSeq, cmGetCredentialResponse.TSeq, (int)retCodeCMGetCredentialResponse), true);
-                                    await SendCommand(deviceAddress, cmGetCredentialresAck);
+                                    var cmGetCredentialResAck= GetPacket(DeviceEndpointType.BRIRETOEndpoint, SerenityMessage.CreateCMGetCredentialResponseAck(cmGetCredentialResponse.MSeq, cmGetCredentialResponse.TSeq, (int)retCodeCMGetCredentialResponse), true);
+                                    await SendCommand(deviceAddress, cmGetCredentialResAck);
                                     break;
                                 case (int)GarraNorBRIRETOMsgId.CMNewCredentialAck:
                                     var cmNewCredentialAck = MessageBaseHelper.UnpackMessage<CMNewCredentialAck>(payload.ToArray());
@@ -1397,8 +1397,8 @@ public class TransferServiceImpl : ITransferService, IDeviceRelease
                                     var cmNewCredentialResponse = MessageBaseHelper.UnpackMessage<CMNewCredentialResponse>(payload.ToArray());
                                     Logger.Info($"RECV CM New Credential MSGID: {cmNewCredentialResponse.MessageType} MSEQ: {cmNewCredentialResponse.MSeq} TSEQ: {cmNewCredentialResponse.TSeq} Status: {cmNewCredentialResponse.Status}");
                                     var retCodeCMNewCredentialResponse = GarraNorAckType.Ok;
-                                    var cmNewCredentialresAck= GetPacket(DeviceEndpointType.BRIRETOEndpoint, SerenityMessage.CreateCMNewCredentialResponseAck(cmNewCredentialResponse.MSeq, cmNewCredentialResponse.TSeq, (int)retCodeCMNewCredentialResponse), true);
-                                    await SendCommand(deviceAddress, cmNewCredentialresAck);
+                                    var cmNewCredentialResAck= GetPacket(DeviceEndpointType.BRIRETOEndpoint, SerenityMessage.CreateCMNewCredentialResponseAck(cmNewCredentialResponse.MSeq, cmNewCredentialResponse.TSeq, (int)retCodeCMNewCredentialResponse), true);
+                                    await SendCommand(deviceAddress, cmNewCredentialResAck);
                                     break;
                                 case (int)GarraNorBRIRETOMsgId.CMSetCredentialAck:
                                     var cmSetCredentialAck= MessageBaseHelper.UnpackMessage<CMSetCredentialAck>(payload.ToArray());
@@ -1410,8 +1410,8 @@ public class TransferServiceImpl : ITransferService, IDeviceRelease
                                     var cmSetCredentialResponse = MessageBaseHelper.UnpackMessage<CMSetCredentialResponse>(payload.ToArray());
                                     Logger.Info($"RECV CM Set Credential MSGID: {cmSetCredentialResponse.MessageType} MSEQ: {cmSetCredentialResponse.MSeq} TSEQ: {cmSetCredentialResponse.TSeq} Status: {cmSetCredentialResponse.Status}");
                                     var retCodeCMSetCredentialResponse = GarraNorAckType.Ok;
-                                    var cmSetCredentialresAck= GetPacket(DeviceEndpointType.BRIRETOEndpoint, SerenityMessage.CreateCMSetCredentialResponseAck(cmSetCredentialResponse.MSeq, cmSetCredentialResponse.TSeq, (int)retCodeCMSetCredentialResponse), true);
-                                    await SendCommand(deviceAddress, cmSetCredentialresAck);
+                                    var cmSetCredentialResAck= GetPacket(DeviceEndpointType.BRIRETOEndpoint, SerenityMessage.CreateCMSetCredentialResponseAck(cmSetCredentialResponse.MSeq, cmSetCredentialResponse.TSeq, (int)retCodeCMSetCredentialResponse), true);
+                                    await SendCommand(deviceAddress, cmSetCredentialResAck);
                                     break;
                                 case (int)GarraNorBRIRETOMsgId.CMDelCredentialAck:
                                     var cmDelCredentialAck = MessageBaseHelper.UnpackMessage<CMDelCredentialAck>(payload.ToArray());
@@ -1454,13 +1454,13 @@ public class TransferServiceImpl : ITransferService, IDeviceRelease
                                     // The 64-bit millisecond timestamp is rebuilt from two 32-bit
                                     // halves. Example: TimestampHigh 1 and TimestampLow 5 give
                                     // 4294967296 + 5 = 4294967301 ms.
-                                    var powerReplysDate = ((ulong) requestPowerDetailsAck.TimestampHigh << 32) | requestPowerDetailsAck.TimestampLow;
+                                    var powerRepliesDate = ((ulong) requestPowerDetailsAck.TimestampHigh << 32) | requestPowerDetailsAck.TimestampLow;
                                     // FromUnixTimeMilliseconds throws for values outside its
                                     // supported range, including any value with the top bit set,
                                     // which becomes negative after the cast to long; the catch
                                     // below then logs it and this message line is skipped.
-                                    var powerReplyDateTime = DateTimeOffset.FromUnixTimeMilliseconds((long) powerReplysDate).UtcDateTime;
-                                    Logger.Info($"RECV Power Details ACK MSGID: {requestPowerDetailsAck.MessageType} MSEQ: {requestPowerDetailsAck.MSeq} timestamp_ms: {powerReplysDate} mv: {requestPowerDetailsAck.MV} ma: {requestPowerDetailsAck.MA} soc: {requestPowerDetailsAck.Soc} user_soc: {requestPowerDetailsAck.UserSoc} temperature: {requestPowerDetailsAck.Temperature} charge: {requestPowerDetailsAck.Charge} is_charging: {requestPowerDetailsAck.IsCharging} is_battery_low: {requestPowerDetailsAck.IsBatteryLow} is_power_on: {requestPowerDetailsAck.IsPowerOn}");
+                                    var powerReplyDateTime = DateTimeOffset.FromUnixTimeMilliseconds((long) powerRepliesDate).UtcDateTime;
+                                    Logger.Info($"RECV Power Details ACK MSGID: {requestPowerDetailsAck.MessageType} MSEQ: {requestPowerDetailsAck.MSeq} timestamp_ms: {powerRepliesDate} mv: {requestPowerDetailsAck.MV} ma: {requestPowerDetailsAck.MA} soc: {requestPowerDetailsAck.Soc} user_soc: {requestPowerDetailsAck.UserSoc} temperature: {requestPowerDetailsAck.Temperature} charge: {requestPowerDetailsAck.Charge} is_charging: {requestPowerDetailsAck.IsCharging} is_battery_low: {requestPowerDetailsAck.IsBatteryLow} is_power_on: {requestPowerDetailsAck.IsPowerOn}");
                                     break;
                                 case (int)GarraNorKeyboardMsgId.RequestDeviceDetailsAck:
                                     var requestDeviceDetailsAck = MessageBaseHelper.UnpackMessage<RequestDeviceDetailsAck>(payload.ToArray());
