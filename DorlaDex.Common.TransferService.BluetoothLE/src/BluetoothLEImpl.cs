@@ -448,8 +448,7 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
 				// next time rather than remembered.
 				if (radioAccessStatus != RadioAccessStatus.Allowed)
 				{
-					var access = await Radio.RequestAccessAsync();
-					radioAccessStatus = access;
+					radioAccessStatus = await Radio.RequestAccessAsync();
 				}
 
 				if (radioAccessStatus == RadioAccessStatus.Allowed)
@@ -940,16 +939,16 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
 						// Matched by Address, so a card already present keeps its entry and only
 						// gains the watcher Id if it lacked one, since updates and removals find
 						// entries by Id.
-						var deviceDeviceWatcherDevices = listDiscoveredDevices.FirstOrDefault(x => x.Address == deviceInfo.Address);
-						if (deviceDeviceWatcherDevices == null)
+						var discoveredDevice = listDiscoveredDevices.FirstOrDefault(x => x.Address == deviceInfo.Address);
+						if (discoveredDevice == null)
 						{
 							listDiscoveredDevices.Add(deviceInfo);
 						}
 						else
 						{
-							if (string.IsNullOrEmpty(deviceDeviceWatcherDevices.Id))
+							if (string.IsNullOrEmpty(discoveredDevice.Id))
 							{
-								deviceDeviceWatcherDevices.Id = deviceInformation.Id;
+								discoveredDevice.Id = deviceInformation.Id;
 							}
 						}
 					}
@@ -976,13 +975,13 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
 				}
 				if (deviceWatcherDevice != null)
 				{
-					// Despite its name, this is true when the update carries either key at all;
-					// absent keys read as false, so without this gate an update about other
-					// properties would mark the card disconnected.
-					bool isConnected = deviceInfoUpdate.Properties.ContainsKey(DeviceInformationProperties.IsConnected) || deviceInfoUpdate.Properties.ContainsKey(DeviceInformationProperties.IsConnectable);
+					// True when the update carries either key at all; absent keys read as false, so
+					// without this gate an update about other properties would mark the card
+					// disconnected.
+					bool carriesConnectionState = deviceInfoUpdate.Properties.ContainsKey(DeviceInformationProperties.IsConnected) || deviceInfoUpdate.Properties.ContainsKey(DeviceInformationProperties.IsConnectable);
 					bool connected = GetIsConnected(deviceInfoUpdate.Properties);
 					bool isConnectable = GetIsConnectable(deviceInfoUpdate.Properties);
-					if (isConnected)
+					if (carriesConnectionState)
 					{
 						// A connected card is shown as connectable too, matching GetDeviceInfo.
 						deviceWatcherDevice.IsConnectable = isConnectable || connected;
@@ -1218,12 +1217,12 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
 						advertisementDevice = listAdvertisementDevice.FirstOrDefault(x => x.Address == bluetoothAddress);
 					}
 
-					DateTime got = DateTime.Now;
+					DateTime now = DateTime.Now;
 					// Stays 0 when the card has not been heard advertising.
 					double secondsLastUpdated = 0;
 					if (advertisementDevice != null)
 					{
-						secondsLastUpdated = (got - advertisementDevice.Timestamp).TotalSeconds;
+						secondsLastUpdated = (now - advertisementDevice.Timestamp).TotalSeconds;
 					}
 					var cardNumber = Utils.FormatCardNumber(deviceInformation.Name);
 					// IsPaired requires the pairing to report paired and unable to pair again;
@@ -1379,10 +1378,10 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
 			DeviceInformation deviceInformation = null;
 
 			// Non-positive waits fall back to 30 seconds.
-			int secondsSinceLastAdvertisement = 30;
+			int defaultMaxWaitTimeSeconds = 30;
 			if (maxWaitTimeSeconds <= 0)
 			{
-				maxWaitTimeSeconds = secondsSinceLastAdvertisement;
+				maxWaitTimeSeconds = defaultMaxWaitTimeSeconds;
 			}
 			int tryCount = 0;
 			int waitDelayMs = 500; // To allow device to connect
@@ -1423,7 +1422,6 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
 					{
 						// Dispose the object we used to find it - this one also refreshes signal strength
 						DisposeBluetoothLEDevice(device);
-						device = null;
 						device = await GetBluetoothLEDeviceFromAddress(bluetoothAddress);
 						if (device != null)
 						{
@@ -1714,10 +1712,10 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
 					continue;
 				}
 				deviceInfoCollection.Add(deviceInfo);
-				using var getDeviceInfo = await GattDeviceService.FromIdAsync(deviceInformation.Id);
-				if (getDeviceInfo != null)
+				using var gattDeviceService = await GattDeviceService.FromIdAsync(deviceInformation.Id);
+				if (gattDeviceService != null)
 				{
-					var characteristicsResult = await getDeviceInfo.GetCharacteristicsAsync();
+					var characteristicsResult = await gattDeviceService.GetCharacteristicsAsync();
 					foreach (var item in characteristicsResult.Characteristics)
 					{
 						Logger.Debug($"Characteristic {Convert.ToString(item.Uuid)} properties: {item.CharacteristicProperties}");
@@ -1952,10 +1950,7 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
 					Logger.Info($"advertisementWatcher.Status {advertisementWatcher.Status}");
 					await Task.Delay(waitDelayMs);
 				}
-				waitUntilSeconds = 2;
 				tryCount = 0;
-				waitDelayMs = 500; // To allow watcher to settle
-				maxSettleTries = waitUntilSeconds / (waitDelayMs / 1000.0);
 				// Up to four Start attempts, half a second apart; each throw is logged and
 				// retried, and if the last one fails scanStarted stays false.
 				while (!scanStarted && tryCount++ < maxSettleTries)
@@ -2055,8 +2050,8 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
 				foreach (var device in listAdvertisementDevice)
 				{
 					// A timestamp is never moved past the moment the scan restarted
-					var age = device.Timestamp.Add(scanOffElapsed);
-					device.Timestamp = age > scanRestartedAt ? scanRestartedAt : age;
+					var shiftedTimestamp = device.Timestamp.Add(scanOffElapsed);
+					device.Timestamp = shiftedTimestamp > scanRestartedAt ? scanRestartedAt : shiftedTimestamp;
 				}
 			}
 			Logger.Debug($"Scan was off for {scanOffElapsed.TotalSeconds:F0}s, discovered devices not aged over it");
@@ -2286,7 +2281,6 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
 				{
 					// Entries not heard for more than 30 seconds are removed on every tick: one
 					// last heard at 10:00:00 survives until 10:00:30 and is gone after that.
-					var ageDevices = listAdvertisementDevice.Where(x => x.Timestamp.AddSeconds(secondsSinceLastAdvertisement) < now).ToList();
 					listAdvertisementDevice.RemoveAll(x => x.Timestamp.AddSeconds(secondsSinceLastAdvertisement) < now);
 				}
 				if ((now - scanMetricsWindowStart).TotalSeconds >= ScanMetricsWindowSeconds)
@@ -2452,7 +2446,6 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
 					isConnected = device.ConnectionStatus == BluetoothConnectionStatus.Connected;
 
 					device.Dispose();
-					device = null;
 				}
 			}
 			catch (Exception ex)
@@ -2476,7 +2469,6 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
 					// it.
 					deviceInfo = GetDeviceInfo(device);
 					device.Dispose();
-					device = null;
 				}
 			}
 			catch (Exception ex)
@@ -2741,8 +2733,6 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
 					}
 				}
 				selectedDevice.Dispose();
-				selectedDevice = null;
-				deviceInformation = null;
 			}
 
 			return availableForPairing;
@@ -2808,7 +2798,6 @@ namespace DorlaDex.Common.TransferService.BluetoothLE
 					id = device.DeviceId;
 
 					device.Dispose();
-					device = null;
 				}
 			}
 			catch (Exception ex)

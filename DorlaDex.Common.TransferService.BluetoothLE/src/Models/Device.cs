@@ -242,7 +242,7 @@ namespace DorlaDex.Common.TransferService.BluetoothLE.Models
             {
                 var cached = deviceInformation?.Pairing == null ? "none" : deviceInformation.Pairing.IsPaired.ToString();
                 var fromDevice = bluetoothLEDevice?.DeviceInformation;
-                var fresh = fromDevice?.Pairing == null ? "none" : fromDevice.Pairing.IsPaired.ToString();
+                var onDeviceObject = fromDevice?.Pairing == null ? "none" : fromDevice.Pairing.IsPaired.ToString();
                 var deviceId = bluetoothLEDevice?.DeviceId ?? string.Empty;
                 var reread = "not read";
                 // With no device id there is nothing to re-read, so the third value stays "not
@@ -259,7 +259,7 @@ namespace DorlaDex.Common.TransferService.BluetoothLE.Models
                         reread = "threw (" + ex.Message + ")";
                     }
                 }
-                Logger.Info($"Device pairing status for {DeviceAddress:X12} - as handed to the connect {cached}, on the device object {fresh}, re-read now {reread}");
+                Logger.Info($"Device pairing status for {DeviceAddress:X12} - as handed to the connect {cached}, on the device object {onDeviceObject}, re-read now {reread}");
                 if (fromDevice?.Pairing != null && fromDevice.Pairing.IsPaired)
                 {
                     Logger.Debug($"Pairing Level {fromDevice.Pairing.ProtectionLevel}");
@@ -752,8 +752,8 @@ namespace DorlaDex.Common.TransferService.BluetoothLE.Models
                                     // Both lengths come from this session's MaxPduSize less the
                                     // overhead. With several services, the last one in the loop
                                     // sets the values that remain.
-                                    DataTransmission.TXMTULength = (service.Session.MaxPduSize) - DataTransmission.MTUOverhead;
-                                    DataTransmission.RXMTULength = (service.Session.MaxPduSize) - DataTransmission.MTUOverhead;
+                                    DataTransmission.TXMTULength = service.Session.MaxPduSize - DataTransmission.MTUOverhead;
+                                    DataTransmission.RXMTULength = service.Session.MaxPduSize - DataTransmission.MTUOverhead;
                                     Logger.Debug($"MTU Length is TX {DataTransmission.GetTXMTULength(serviceConfig.OverrideMTUSize)} bytes RX {DataTransmission.GetRXMTULength(0)} bytes");
 
                                     var deviceService = new DeviceService(Logger, serviceConfig)

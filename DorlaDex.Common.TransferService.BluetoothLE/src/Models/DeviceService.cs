@@ -211,19 +211,19 @@ namespace DorlaDex.Common.TransferService.BluetoothLE.Models
                 // characteristics is appended to and not cleared here, so it must be empty on
                 // entry for the count check at the end to mean that all expected characteristics
                 // were found.
-                foreach (var Characteristic in characteristicsResult.Characteristics)
+                foreach (var characteristic in characteristicsResult.Characteristics)
                 {
-                    Logger.Debug($"Characteristic {Convert.ToString(Characteristic.Uuid)} properties: {Characteristic.CharacteristicProperties}");
+                    Logger.Debug($"Characteristic {Convert.ToString(characteristic.Uuid)} properties: {characteristic.CharacteristicProperties}");
 
-                    if (listExpectedCharacteristics.Contains(Characteristic.Uuid))
+                    if (listExpectedCharacteristics.Contains(characteristic.Uuid))
                     {
                         // ConfigureCharacteristic subscribes CharacteristicValueChanged on success
                         // whichever value it writes, so characteristics set to None are subscribed
                         // as well.
-                        var notify = listNotifyCharacteristics.Contains(Characteristic.Uuid);
-                        if (await ConfigureCharacteristic(Characteristic, notify))
+                        var notify = listNotifyCharacteristics.Contains(characteristic.Uuid);
+                        if (await ConfigureCharacteristic(characteristic, notify))
                         {
-                            characteristics.Add(Characteristic);
+                            characteristics.Add(characteristic);
                         }
                     }
                 }
@@ -506,18 +506,18 @@ namespace DorlaDex.Common.TransferService.BluetoothLE.Models
                 // Walks the characteristics kept by the first configuration rather than asking the
                 // service again, so one that failed then is not retried here and the count check
                 // below fails.
-                foreach (var Characteristic in characteristics)
+                foreach (var characteristic in characteristics)
                 {
 
-                    Logger.Debug($"Characteristic {Convert.ToString(Characteristic.Uuid)} properties: {Characteristic.CharacteristicProperties}");
+                    Logger.Debug($"Characteristic {Convert.ToString(characteristic.Uuid)} properties: {characteristic.CharacteristicProperties}");
 
 
-                    if (listExpectedCharacteristics.Contains(Characteristic.Uuid))
+                    if (listExpectedCharacteristics.Contains(characteristic.Uuid))
                     {
 
-                        var notify = listNotifyCharacteristics.Contains(Characteristic.Uuid);
-                        var isMatched = await ConfigureCharacteristic(Characteristic, notify);
-                        if (!isMatched)
+                        var notify = listNotifyCharacteristics.Contains(characteristic.Uuid);
+                        var characteristicConfigured = await ConfigureCharacteristic(characteristic, notify);
+                        if (!characteristicConfigured)
                         {
                             allCharacteristicsConfigured = false;
                         }
