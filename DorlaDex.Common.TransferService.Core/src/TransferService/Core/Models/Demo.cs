@@ -1,5 +1,6 @@
 using MsgPack.Serialization;
 using DorlaDex.Common.Utilities;
+using TransferService.Core.Enum;
 
 namespace TransferService.Core.Models
 {
@@ -158,7 +159,7 @@ namespace TransferService.Core.Models
         {
             // Both counters are incremented, so this state query opens a new TSeq rather than
             // asking about the current one.
-            var transactionMessageBase = MessageBaseHelper.CreateTransactionMessageBase(3000, true, true);
+            var transactionMessageBase = MessageBaseHelper.CreateTransactionMessageBase((int)DemoMessageType.GetTransactionState, true, true);
             var request = new GetTransactionState(transactionMessageBase);
 
             Logger?.Info($"SEND Get Demo Transaction State MSGID: {transactionMessageBase.MessageType} MSEQ: {transactionMessageBase.MSeq} TSEQ: {transactionMessageBase.TSeq}");
@@ -170,7 +171,7 @@ namespace TransferService.Core.Models
         {
             Logger?.Info("CreateGetDemoPin");
 
-            var transactionMessageBase = MessageBaseHelper.CreateTransactionMessageBase(3001, true, true);
+            var transactionMessageBase = MessageBaseHelper.CreateTransactionMessageBase((int)DemoMessageType.GetPin, true, true);
 
             var request = new GetDemoPin(transactionMessageBase)
             {
@@ -190,7 +191,7 @@ namespace TransferService.Core.Models
         {
             // Creates a base without new sequence numbers; MSeq and TSeq from the base are
             // overwritten by the initializer below.
-            var transactionMessageBase = MessageBaseHelper.CreateTransactionMessageBase(3111, false, false);
+            var transactionMessageBase = MessageBaseHelper.CreateTransactionMessageBase((int)DemoMessageType.GetPinResponseAck, false, false);
 
             var request = new GetDemoPinResponseAck(transactionMessageBase)
             {
@@ -208,7 +209,7 @@ namespace TransferService.Core.Models
         {
             Logger?.Info("CreateTapAndPin");
 
-            var transactionMessageBase = MessageBaseHelper.CreateTransactionMessageBase(3002, true, true);
+            var transactionMessageBase = MessageBaseHelper.CreateTransactionMessageBase((int)DemoMessageType.TapAndPin, true, true);
 
             var request = new TapAndPinDemo(transactionMessageBase)
             {
@@ -223,7 +224,7 @@ namespace TransferService.Core.Models
 
         public static byte[] CreateTapAndPinResponseAck(int mseq, int tseq, int status)
         {
-            var transactionMessageBase = MessageBaseHelper.CreateTransactionMessageBase(3112, false, false);
+            var transactionMessageBase = MessageBaseHelper.CreateTransactionMessageBase((int)DemoMessageType.TapAndPinResponseAck, false, false);
 
             var request = new TapAndPinDemoResponseAck(transactionMessageBase)
             {
@@ -243,7 +244,7 @@ namespace TransferService.Core.Models
         /// </summary>
         public static byte[] CreateCancelTransaction(int tseq)
         {
-            var transactionMessageBase = MessageBaseHelper.CreateTransactionMessageBase(3900, true, false);
+            var transactionMessageBase = MessageBaseHelper.CreateTransactionMessageBase((int)DemoMessageType.CancelTransaction, true, false);
 
             var request = new CancelTransaction(transactionMessageBase)
             {

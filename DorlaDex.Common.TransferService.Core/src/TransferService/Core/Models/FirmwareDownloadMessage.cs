@@ -62,7 +62,7 @@ namespace TransferService.Core.Models {
 		public static byte[] CreateFirmwareDownloadInit(int fileSize, byte[] firmwareData) {
 
 			// FileSize is sent as given and is never checked against the length of firmwareData.
-			return MessageBaseHelper.PackMessage(new FirmwareDownloadInit(MessageBaseHelper.CreateMessageBase(1000, true)) {
+			return MessageBaseHelper.PackMessage(new FirmwareDownloadInit(MessageBaseHelper.CreateMessageBase((ushort)FirmwareDownloadCommandType.InitDownload, true)) {
 				FileSize = fileSize,
 				FirmwareData = firmwareData
 			});
@@ -86,7 +86,7 @@ namespace TransferService.Core.Models {
 		}
 
 		public static byte[] CreateGetVersions() {
-			return MessageBaseHelper.PackMessage(new GetVersion(MessageBaseHelper.CreateMessageBase(1002, true)));
+			return MessageBaseHelper.PackMessage(new GetVersion(MessageBaseHelper.CreateMessageBase((ushort)FirmwareDownloadCommandType.GetVersion, true)));
 		}
 
 		/// <summary>

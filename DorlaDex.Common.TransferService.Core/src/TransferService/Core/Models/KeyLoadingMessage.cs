@@ -9,6 +9,7 @@
 using System.Security.Cryptography;
 
 using MsgPack.Serialization;
+using TransferService.Core.Enum;
 
 namespace TransferService.Core.Models {
 	/// <summary>
@@ -147,14 +148,14 @@ namespace TransferService.Core.Models {
 
 
 			return MessageBaseHelper.PackMessage(
-				MessageBaseHelper.CreateMessageBase(1001, true)
+				MessageBaseHelper.CreateMessageBase((int)KeyLoadingMessageType.GetSerial, true)
 				);
 		}
 
 		public static byte[] CreateSetPEDECDSAKeys(byte[] keyPrivate, byte[] keyPublic) {
 
 			return MessageBaseHelper.PackMessage(new SetPEDECDSAKeysRequest(
-				MessageBaseHelper.CreateMessageBase(1013, true)
+				MessageBaseHelper.CreateMessageBase((int)KeyLoadingMessageType.SetPEDECDSAKeys, true)
 				) {
 				PrivateKey = keyPrivate,
 				PublicKey = keyPublic,
@@ -165,7 +166,7 @@ namespace TransferService.Core.Models {
 
 
 			return MessageBaseHelper.PackMessage(
-				MessageBaseHelper.CreateMessageBase(1021, true)
+				MessageBaseHelper.CreateMessageBase((int)KeyLoadingMessageType.GetTerminalPublicKey, true)
 				);
 		}
 
@@ -173,7 +174,7 @@ namespace TransferService.Core.Models {
 		public static byte[] CreateSetPEDECDSAKeySignature(byte[] signature) {
 
 			return MessageBaseHelper.PackMessage(new SetPEDKeySignatureRequest(
-				MessageBaseHelper.CreateMessageBase(1014, true)
+				MessageBaseHelper.CreateMessageBase((int)KeyLoadingMessageType.SetPEDRCDSAKeySignature, true)
 				) {
 				Signature = signature
 			});
@@ -186,7 +187,7 @@ namespace TransferService.Core.Models {
 		public static byte[] CreateSetGatewayPulicECDSAKey(byte[] keyPublic) {
 
 			return MessageBaseHelper.PackMessage(new SetGatewayPulicKeyRequest(
-				MessageBaseHelper.CreateMessageBase(1015, true)
+				MessageBaseHelper.CreateMessageBase((int)KeyLoadingMessageType.SetGatewayPublicECDSAKey, true)
 				) {
 				PublicKey = keyPublic,
 			});
@@ -195,7 +196,7 @@ namespace TransferService.Core.Models {
 		public static byte[] CreateSetGatewayPulicECDSASigningKey(byte[] keyPublic) {
 
 			return MessageBaseHelper.PackMessage(new SetGatewayPulicKeyRequest(
-				MessageBaseHelper.CreateMessageBase(1016, true)
+				MessageBaseHelper.CreateMessageBase((int)KeyLoadingMessageType.SetGatewayPublicECDSASigningKey, true)
 				) {
 				PublicKey = keyPublic,
 			});
@@ -205,7 +206,7 @@ namespace TransferService.Core.Models {
 		public static byte[] CreateSetManufacturePublicECDSAKey(byte[] keyPublic) {
 
 			return MessageBaseHelper.PackMessage(new SetManufacturePublicKeyRequest(
-				MessageBaseHelper.CreateMessageBase(1017, true)
+				MessageBaseHelper.CreateMessageBase((int)KeyLoadingMessageType.SetManufacturePublicECDSAKey, true)
 				) {
 				PublicKey = keyPublic,
 			});
@@ -217,7 +218,7 @@ namespace TransferService.Core.Models {
 		public static byte[] CreateSetCertificate(string fileName, byte[] certificateFile) {
 
 			return MessageBaseHelper.PackMessage(new SetCertificateRequest(
-				MessageBaseHelper.CreateMessageBase(1018, true)
+				MessageBaseHelper.CreateMessageBase((int)KeyLoadingMessageType.StoreCertificate, true)
 				) {
 				FileName = fileName,
 				Certificate = certificateFile,
@@ -227,7 +228,7 @@ namespace TransferService.Core.Models {
 		public static byte[] CreateSetTerminalDateTime(byte[] dateTimeBuffer) {
 
 			return MessageBaseHelper.PackMessage(new SetTerminalDateTimeRequest(
-				MessageBaseHelper.CreateMessageBase(1012, true)
+				MessageBaseHelper.CreateMessageBase((int)KeyLoadingMessageType.SetTerminalDateTime, true)
 				) {
 				DateTime = dateTimeBuffer,
 			});
@@ -239,7 +240,7 @@ namespace TransferService.Core.Models {
 		public static byte[] CreatePowerOffTerminal(int restart) {
 
 			return MessageBaseHelper.PackMessage(new CreatePowerOffTerminalRequest(
-				MessageBaseHelper.CreateMessageBase(1006, true)
+				MessageBaseHelper.CreateMessageBase((int)KeyLoadingMessageType.PowerOff, true)
 				) {
 				Restart = restart,
 			});
@@ -252,21 +253,21 @@ namespace TransferService.Core.Models {
 		public static byte[] CreateGetSupportedMessagesList() {
 
 			return MessageBaseHelper.PackMessage(
-				MessageBaseHelper.CreateMessageBase(1007, true));
+				MessageBaseHelper.CreateMessageBase((int)KeyLoadingMessageType.GetSupportedMessagesList, true));
 
 		}
 
 		public static byte[] CreateLockDevice() {
 
 			return MessageBaseHelper.PackMessage(
-				MessageBaseHelper.CreateMessageBase(1008, true));
+				MessageBaseHelper.CreateMessageBase((int)KeyLoadingMessageType.LockDevice, true));
 
 		}
 
 		public static byte[] CreateGetFirmwareVersion() {
 
 			return MessageBaseHelper.PackMessage(
-				MessageBaseHelper.CreateMessageBase(1009, true));
+				MessageBaseHelper.CreateMessageBase((int)KeyLoadingMessageType.GetFirmwareVersion, true));
 
 		}
 
@@ -277,7 +278,7 @@ namespace TransferService.Core.Models {
 		public static byte[] CreateSetPEDDesKeys(byte[] kekPart1, byte[] kekPart2, byte[] rngKey, byte[] rand) {
 
 			return MessageBaseHelper.PackMessage(new SetPEDDesKeysRequest(
-				MessageBaseHelper.CreateMessageBase(1011, true)
+				MessageBaseHelper.CreateMessageBase((int)KeyLoadingMessageType.SetTerminalDESKeys, true)
 				) {
 				KekPart1 = kekPart1,
 				KekPart2 = kekPart2,
@@ -290,7 +291,7 @@ namespace TransferService.Core.Models {
 
 
 			return MessageBaseHelper.PackMessage(
-				MessageBaseHelper.CreateMessageBase(1020, true)
+				MessageBaseHelper.CreateMessageBase((int)KeyLoadingMessageType.GenTerminalKeys, true)
 				);
 		}
 	}

@@ -10,6 +10,7 @@
  */
 using System;
 using DorlaDex.Common.Utilities;
+using TransferService.Core.Enum;
 
 namespace TransferService.Core.Models
 {
@@ -35,7 +36,7 @@ namespace TransferService.Core.Models
         {
             var getDiscoveryEndpoint = new GetDiscoveryEndpoint()
             {
-                MessageType = 1000,
+                MessageType = (int)SerenityMessageType.GetDiscoveryEndpoint,
                 Online = online
             };
 
@@ -51,7 +52,7 @@ namespace TransferService.Core.Models
         {
             var getDiscoveryEndpoint = new GetDiscoveryEndpointVersion()
             {
-                MessageType = 1001,
+                MessageType = (int)SerenityMessageType.GetDiscoveryEndpointVersion,
                 Online = online,
                 Version = 2
             };
@@ -68,7 +69,7 @@ namespace TransferService.Core.Models
         /// </summary>
         public static byte[] CreateGetTransactionState()
         {
-            var message = MessageBaseHelper.CreateTransactionMessageBase(4000, true, true);
+            var message = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.GetTransactionState, true, true);
 
             var transaction = new GetTransactionState(message);
 
@@ -82,7 +83,7 @@ namespace TransferService.Core.Models
         /// </summary>
         public static byte[] CreateBRIRETODeviceActivation(bool incrementTSEC = true)
         {
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(4001, true, incrementTSEC);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.DeviceActivation, true, incrementTSEC);
             
             var deviceActivation =  new DeviceActivation(messageBase); 
 
@@ -99,7 +100,7 @@ namespace TransferService.Core.Models
         /// </summary>
         public static byte[] CreateBRIRETODeviceActivationResponseAck(int mseq, int tseq, int status)
         {
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(4111, false, false);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.DeviceActivationResponseAck, false, false);
 
             var deviceActivation = new DeviceActivationResponseAck(messageBase)
             {
@@ -130,7 +131,7 @@ namespace TransferService.Core.Models
             // Uses the two-argument form of CreateTransactionMessageBase, leaving the third flag
             // to the helper. All the credential, settings, purchase and NFC requests below do the
             // same.
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(4002, true);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.GetWindowsCredentials, true);
 
             var getWindowsCredentials = new GetWindowsCredentials(messageBase)
             {
@@ -152,7 +153,7 @@ namespace TransferService.Core.Models
         /// </summary>
         public static byte[] CreateGetWindowsCredentialsResponseAck(int mseq, int tseq, int status)
         {
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(4112, false, false);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.GetWindowsCredentialsResponseAck, false, false);
 
             var getWindowsCredentials = new GetWindowsCredentialsResponseAck(messageBase)
             {
@@ -176,7 +177,7 @@ namespace TransferService.Core.Models
             var resourceURI = $"{domainName}\\{userName}\\{computerName}\\{resourceName}".ToLower();
             Logger?.Info("resourceURI " + resourceURI);
 
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(4004, true);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.GetOfflineWindowsCredentials, true);
 
             var getWindowsCredentials = new GetOfflineWindowsCredentials(messageBase)
             {
@@ -195,7 +196,7 @@ namespace TransferService.Core.Models
         /// </summary>
         public static byte[] CreateGetOfflineWindowsCredentialsResponseAck(int mseq, int tseq, int status)
         {
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(4114, false, false);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.GetOfflineWindowsCredentialsResponseAck, false, false);
 
             var getWindowsCredentials = new GetWindowsCredentialsResponseAck(messageBase)
             {
@@ -217,7 +218,7 @@ namespace TransferService.Core.Models
             var resourceURI = (resourceName ?? "").ToLower();
             Logger?.Info("resourceURI " + resourceURI);
 
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(4005, true);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.GetOAuth2Credentials, true);
 
             var getOAuth2Credentials = new GetOAuth2Credentials(messageBase)
             {
@@ -237,7 +238,7 @@ namespace TransferService.Core.Models
         /// </summary>
         public static byte[] CreateGetOAuth2CredentialsResponseAck(int mseq, int tseq, int status)
         {
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(4115, false, false);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.GetOAuth2CredentialsResponseAck, false, false);
 
             var getOAuth2Credentials = new GetOAuth2CredentialsResponseAck(messageBase)
             {
@@ -256,7 +257,7 @@ namespace TransferService.Core.Models
         /// </summary>
         public static byte[] CreateChangePIN()
         {
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(4003, true);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.ChangePIN, true);
 
             var changePIN = new ChangePIN(messageBase)
             {
@@ -272,7 +273,7 @@ namespace TransferService.Core.Models
         /// </summary>
         public static byte[] CreateChangePINResponseAck(int mseq, int tseq, int status)
         {
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(4113, false, false);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.ChangePINResponseAck, false, false);
 
             var changePIN = new ChangePINResponseAck(messageBase)
             {
@@ -295,7 +296,7 @@ namespace TransferService.Core.Models
             // in 150709. No zone offset is included, so the token receives host local time.
             var bytes = ByteArray.FromAsciiString(utcNow.ToLocalTime().ToString("yyyyMMddHHmmss"));
 
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(4006, true);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.SetTime, true);
 
             var setTime = new SetTime(messageBase)
             {
@@ -314,7 +315,7 @@ namespace TransferService.Core.Models
         /// </summary>
         public static byte[] CreateIdleOffTime(int idleSeconds)
         {
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(4009, true);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.SetIdleOffTime, true);
 
             var setTime = new SetIdleOffTime(messageBase)
             {
@@ -332,7 +333,7 @@ namespace TransferService.Core.Models
         /// </summary>
         public static byte[] CreateGetPublicKey()
         {
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(4007, true);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.GetPublicKey, true);
 
             var getPublicKey = new GetPublicKey(messageBase)
             {
@@ -351,7 +352,7 @@ namespace TransferService.Core.Models
         public static byte[] CreateSendKey(int key)
         {
           
-            var messageBase = MessageBaseHelper.CreateMessageBase(15001);
+            var messageBase = MessageBaseHelper.CreateMessageBase((int)SerenityMessageType.KeyPress);
 
             var keyPress = new KeyPress(messageBase);
             keyPress.Key = key;
@@ -366,7 +367,7 @@ namespace TransferService.Core.Models
         /// </summary>
         public static byte[] CreateRequestScreen()
         {
-            var messageBase = MessageBaseHelper.CreateMessageBase(15002);
+            var messageBase = MessageBaseHelper.CreateMessageBase((int)SerenityMessageType.RequestScreen);
 
             var requestScreen = new RequestScreen(messageBase);           
 
@@ -380,7 +381,7 @@ namespace TransferService.Core.Models
         /// </summary>
         public static byte[] CreateRequestPowerDetails()
         {
-            var messageBase = MessageBaseHelper.CreateMessageBase(15003);
+            var messageBase = MessageBaseHelper.CreateMessageBase((int)SerenityMessageType.RequestPowerDetails);
 
             var requestPowerDetails = new RequestPowerDetails(messageBase);
 
@@ -394,7 +395,7 @@ namespace TransferService.Core.Models
         /// </summary>
         public static byte[] CreateRequestDeviceDetails()
         {
-            var messageBase = MessageBaseHelper.CreateMessageBase(15004);
+            var messageBase = MessageBaseHelper.CreateMessageBase((int)SerenityMessageType.RequestDeviceDetails);
 
             var requestDeviceDetails = new RequestDeviceDetails(messageBase);
 
@@ -409,7 +410,7 @@ namespace TransferService.Core.Models
         /// </summary>
         public static byte[] CreateEnableLogging()
         {
-            var messageBase = MessageBaseHelper.CreateMessageBase(8000);
+            var messageBase = MessageBaseHelper.CreateMessageBase((int)SerenityMessageType.EnableLogging);
 
             var enableLogging = new EnableLogging(messageBase);
 
@@ -420,7 +421,7 @@ namespace TransferService.Core.Models
 
         public static byte[] CreateDisableLogging()
         {
-            var messageBase = MessageBaseHelper.CreateMessageBase(8001);
+            var messageBase = MessageBaseHelper.CreateMessageBase((int)SerenityMessageType.DisableLogging);
 
             var disableLogging = new DisableLogging(messageBase);
 
@@ -436,7 +437,7 @@ namespace TransferService.Core.Models
         /// </summary>
         public static byte[] CreateLoggingDataResponse(int mseq)
         {
-            var messageBase = MessageBaseHelper.CreateMessageBase(8101, false);
+            var messageBase = MessageBaseHelper.CreateMessageBase((int)SerenityMessageType.LoggingDataResponse, false);
 
             var loggingDataResponse = new LoggingDataResponse(messageBase)
             {
@@ -457,7 +458,7 @@ namespace TransferService.Core.Models
         public static byte[] CreateCardPurchaseTransaction()
         {
 
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(4010, true);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.CardPurchaseTransaction, true);
 
             var cpt = new CardPurchaseTransaction(messageBase);
 
@@ -470,7 +471,7 @@ namespace TransferService.Core.Models
         /// </summary>
         public static byte[] CreateCardPurchaseTransactionResponseAck(int mseq, int tseq, int status)
         {
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(4120, false, false);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.CardPurchaseTransactionResponseAck, false, false);
 
             var cpt = new CardPurchaseTransactionResponseAck(messageBase)
             {
@@ -489,7 +490,7 @@ namespace TransferService.Core.Models
         /// </summary>
         public static byte[] CreateCancelTransaction(int tseq)
         {
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(4900, true, false);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.CancelTransaction, true, false);
 
             var cpt = new CancelTransaction(messageBase)
             {
@@ -513,7 +514,7 @@ namespace TransferService.Core.Models
             var resourceURI = ("cm_list_" + type).ToLower(); 
             Logger?.Info("resourceURI " + resourceURI);
 
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(5000, true);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.CMListCredentials, true);
 
             var getCMListCredentials = new CMListCredentials(messageBase)
             {                
@@ -531,7 +532,7 @@ namespace TransferService.Core.Models
         /// </summary>
         public static byte[] CreateCMListCredentialsResponseAck(int mseq, int tseq, int status)
         {
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(5110, false, false);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.CMListCredentialsResponseAck, false, false);
 
             var getCMListCredentials = new CMListCredentialsResponseAck(messageBase)
             {
@@ -556,7 +557,7 @@ namespace TransferService.Core.Models
             var resourceURI = ("cm_get_" + resourceId).ToLower();
             Logger?.Info("resourceURI " + resourceURI);
 
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(5001, true);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.CMGetCredential, true);
 
             var getCMGetCredential = new CMGetCredential(messageBase)
             {
@@ -571,7 +572,7 @@ namespace TransferService.Core.Models
 
         public static byte[] CreateCMGetCredentialResponseAck(int mseq, int tseq, int status)
         {
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(5111, false, false);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.CMGetCredentialResponseAck, false, false);
 
             var CMGetCredential = new CMGetCredentialResponseAck(messageBase)
             {
@@ -596,7 +597,7 @@ namespace TransferService.Core.Models
             var resourceURI = $"{domainName}\\{userName}\\cm_new_{type}".ToLower();
             Logger?.Info("resourceURI " + resourceURI);
 
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(5002, true);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.CMNewCredential, true);
 
             var getCMNewCredential = new CMNewCredential(messageBase)
             {                
@@ -611,7 +612,7 @@ namespace TransferService.Core.Models
 
         public static byte[] CreateCMNewCredentialResponseAck(int mseq, int tseq, int status)
         {
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(5112, false, false);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.CMNewCredentialResponseAck, false, false);
 
             var CMNewCredential = new CMNewCredentialResponseAck(messageBase)
             {
@@ -636,7 +637,7 @@ namespace TransferService.Core.Models
             var resourceURI = ("cm_set_" + resourceId).ToLower();
             Logger?.Info("resourceURI " + resourceURI);
 
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(5003, true);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.CMSetCredential, true);
 
             var getCMSetCredential = new CMSetCredential(messageBase)
             {                
@@ -651,7 +652,7 @@ namespace TransferService.Core.Models
 
         public static byte[] CreateCMSetCredentialResponseAck(int mseq, int tseq, int status)
         {
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(5113, false, false);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.CMSetCredentialResponseAck, false, false);
 
             var CMSetCredential = new CMSetCredentialResponseAck(messageBase)
             {
@@ -674,7 +675,7 @@ namespace TransferService.Core.Models
             var resourceURI = ("cm_del_" + resourceId).ToLower();
             Logger?.Info("resourceURI " + resourceURI);
 
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(5004, true);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.CMDelCredential, true);
 
             var getCMDelCredential = new CMDelCredential(messageBase)
             {
@@ -688,7 +689,7 @@ namespace TransferService.Core.Models
 
         public static byte[] CreateCMDelCredentialResponseAck(int mseq, int tseq, int status)
         {
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(5114, false, false);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.CMDelCredentialResponseAck, false, false);
 
             var CMDelCredential = new CMDelCredentialResponseAck(messageBase)
             {
@@ -713,7 +714,7 @@ namespace TransferService.Core.Models
             var resourceURI = $"{domainName}\\{userName}\\{computerName}\\{resourceName}".ToLower();
             Logger?.Info("resourceURI " + resourceURI);
 
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(4008, true);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.SetWindowsCredentials, true);
 
             var getWindowsCredentials = new SetWindowsCredentials(messageBase)
             {
@@ -732,7 +733,7 @@ namespace TransferService.Core.Models
         /// </summary>
         public static byte[] CreateSetWindowsCredentialsResponseAck(int mseq, int tseq, int status)
         {
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(4118, false, false);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.SetWindowsCredentialsResponseAck, false, false);
 
             var setWindowsCredentialsResponseAck = new SetWindowsCredentialsResponseAck(messageBase)
             {
@@ -752,7 +753,7 @@ namespace TransferService.Core.Models
         /// </summary>
         public static byte[] CreateReadNfcEeprom(int address, int size)
         {
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(4012, true);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.ReadNfcEeprom, true);
             var readEeprom = new ReadEeprom(messageBase)
             {
                 Address = address,
@@ -767,7 +768,7 @@ namespace TransferService.Core.Models
         /// </summary>
         public static byte[] CreateWriteNfcEeprom(int address, byte[] data)
         {
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(4013, true);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.WriteNfcEeprom, true);
             var writeEeprom = new WriteEeprom(messageBase)
             {
                 Address = address,
@@ -781,7 +782,7 @@ namespace TransferService.Core.Models
         /// </summary>
         public static byte[] CreateReadNfcRegister(int address, int registerType)
         {
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(4014, true);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.ReadNfcRegister, true);
             var readRegister = new ReadRegister(messageBase)
             {
                 Address = address,
@@ -796,7 +797,7 @@ namespace TransferService.Core.Models
         /// </summary>
         public static byte[] CreateWriteNfcRegister(int address, uint data, int registerType)
         {
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(4015, true);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.WriteNfcRegister, true);
             var writeRegister = new WriteRegister(messageBase)
             {
                 Address = address,
@@ -811,7 +812,7 @@ namespace TransferService.Core.Models
         /// </summary>
         public static byte[] CreateStartNFCTest(int testId)
         {
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(4016, true);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.StartNFCTest, true);
             var message = new StartNFCTest(messageBase)
             {
                 TestId = testId
@@ -824,7 +825,7 @@ namespace TransferService.Core.Models
         /// </summary>
         public static byte[] CreateStopNFCTest()
         {
-            var messageBase = MessageBaseHelper.CreateTransactionMessageBase(4017, true);
+            var messageBase = MessageBaseHelper.CreateTransactionMessageBase((int)SerenityMessageType.StopNFCTest, true);
             var message = new StopNFCTest(messageBase);
             return MessageBaseHelper.PackMessage(message);
         }

@@ -1,11 +1,12 @@
 /*
  * Builds packed factory-test request messages. Each method creates a MessageBase with
- * CreateMessageBase, passing a fixed number from 1 to 14, one per method, and always true. It then
+ * CreateMessageBase, passing its own PATesterGarraNorMessageType (1 to 14) and always true. It then
  * fills the matching request type and returns the bytes from MessageBaseHelper.PackMessage.
  */
 namespace DorlaDex.Common.TransferService.Core.Models;
 
 using global::TransferService.Core.Models;
+using DorlaDex.Common.TransferService.Core.Enum;
 
 public static class PATesterGarraNorMessage
 {
@@ -15,7 +16,7 @@ public static class PATesterGarraNorMessage
     /// </summary>
     public static byte[] CreateGetDeviceDetails(int parameter)
     {
-        var request = new PATesterGarraNorParameterRequest(MessageBaseHelper.CreateMessageBase(1,true)) {
+        var request = new PATesterGarraNorParameterRequest(MessageBaseHelper.CreateMessageBase((int)PATesterGarraNorMessageType.GetDeviceDetails, true)) {
             Parameter = parameter
         };
 
@@ -28,7 +29,7 @@ public static class PATesterGarraNorMessage
     /// </summary>
     public static byte[] CreateGetPowerDetails(int parameter)
     {
-        var request = new PATesterGarraNorParameterRequest(MessageBaseHelper.CreateMessageBase(2, true))
+        var request = new PATesterGarraNorParameterRequest(MessageBaseHelper.CreateMessageBase((int)PATesterGarraNorMessageType.GetPowerDetails, true))
         {
             Parameter = parameter
         };
@@ -41,7 +42,7 @@ public static class PATesterGarraNorMessage
     /// </summary>
     public static byte[] CreatePerformBeepTest(int parameter)
     {
-        var request = new PATesterGarraNorParameterRequest(MessageBaseHelper.CreateMessageBase(3, true))
+        var request = new PATesterGarraNorParameterRequest(MessageBaseHelper.CreateMessageBase((int)PATesterGarraNorMessageType.PerformBeepTest, true))
         {
             Parameter = parameter
         };
@@ -54,7 +55,7 @@ public static class PATesterGarraNorMessage
     /// </summary>
     public static byte[] CreatePerformDisplayTest(int screenMode, int autoSwitchScreen, int switchScreenTimeMs)
     {
-        var request = new PerformDisplayTestRequest(MessageBaseHelper.CreateMessageBase(4, true))
+        var request = new PerformDisplayTestRequest(MessageBaseHelper.CreateMessageBase((int)PATesterGarraNorMessageType.PerformDisplayTest, true))
         {
             ScreenMode = screenMode,
             AutoSwitchScreen = autoSwitchScreen,
@@ -70,7 +71,7 @@ public static class PATesterGarraNorMessage
     /// </summary>
     public static byte[] CreateGetKeypadStatus(int mode)
     {
-        var request = new GetKeypadStatusRequest(MessageBaseHelper.CreateMessageBase(5, true))
+        var request = new GetKeypadStatusRequest(MessageBaseHelper.CreateMessageBase((int)PATesterGarraNorMessageType.GetKeypadStatus, true))
         {
             Mode = mode
         };
@@ -83,7 +84,7 @@ public static class PATesterGarraNorMessage
     /// </summary>
     public static byte[] CreateGetTamperStatus(int parameter)
     {
-        var request = new PATesterGarraNorParameterRequest(MessageBaseHelper.CreateMessageBase(6, true))
+        var request = new PATesterGarraNorParameterRequest(MessageBaseHelper.CreateMessageBase((int)PATesterGarraNorMessageType.GetTamperStatus, true))
         {
             Parameter = parameter
         };
@@ -96,7 +97,7 @@ public static class PATesterGarraNorMessage
     /// </summary>
     public static byte[] CreatePerformBLETest(int parameter)
     {
-        var request = new PATesterGarraNorParameterRequest(MessageBaseHelper.CreateMessageBase(7, true))
+        var request = new PATesterGarraNorParameterRequest(MessageBaseHelper.CreateMessageBase((int)PATesterGarraNorMessageType.PerformBLETest, true))
         {
             Parameter = parameter
         };
@@ -109,7 +110,7 @@ public static class PATesterGarraNorMessage
     /// </summary>
     public static byte[] CreatePerformSRAMTest(int fileId, int timeout)
     {
-        var request = new PATesterGarraNorSRAMTestRequest(MessageBaseHelper.CreateMessageBase(8, true))
+        var request = new PATesterGarraNorSRAMTestRequest(MessageBaseHelper.CreateMessageBase((int)PATesterGarraNorMessageType.PerformSRAMTest, true))
         {
             FileId = fileId,
             Timeout = timeout
@@ -123,7 +124,7 @@ public static class PATesterGarraNorMessage
     /// </summary>
     public static byte[] CreatePerformQSPITest(int fileId, int timeout)
     {
-        var request = new PATesterGarraNorQSPITestRequest(MessageBaseHelper.CreateMessageBase(9, true))
+        var request = new PATesterGarraNorQSPITestRequest(MessageBaseHelper.CreateMessageBase((int)PATesterGarraNorMessageType.PerformQSPITest, true))
         {
             FileId = fileId,
             Timeout = timeout
@@ -137,7 +138,7 @@ public static class PATesterGarraNorMessage
     /// </summary>
     public static byte[] CreatePerformNFCTest(int mode, int timeout)
     {
-        var request = new PerformNFCTestRequest(MessageBaseHelper.CreateMessageBase(10, true))
+        var request = new PerformNFCTestRequest(MessageBaseHelper.CreateMessageBase((int)PATesterGarraNorMessageType.PerformNFCTest, true))
         {
             Mode = mode,
             Timeout = timeout
@@ -151,7 +152,7 @@ public static class PATesterGarraNorMessage
     /// </summary>
     public static byte[] CreateGetRTCDetails(int parameter)
     {
-        var request = new PATesterGarraNorParameterRequest(MessageBaseHelper.CreateMessageBase(11, true))
+        var request = new PATesterGarraNorParameterRequest(MessageBaseHelper.CreateMessageBase((int)PATesterGarraNorMessageType.GetRTCDetails, true))
         {
             Parameter = parameter
         };
@@ -164,7 +165,7 @@ public static class PATesterGarraNorMessage
     /// </summary>
     public static byte[] CreatePerformFactoryReset(int parameter)
     {
-        var request = new PATesterGarraNorParameterRequest(MessageBaseHelper.CreateMessageBase(12, true))
+        var request = new PATesterGarraNorParameterRequest(MessageBaseHelper.CreateMessageBase((int)PATesterGarraNorMessageType.PerformFactoryReset, true))
         {
             Parameter = parameter
         };
@@ -177,7 +178,7 @@ public static class PATesterGarraNorMessage
     /// </summary>
     public static byte[] CreatePing(string pingData)
     {
-        var request = new PerformPingRequest(MessageBaseHelper.CreateMessageBase(13, true))
+        var request = new PerformPingRequest(MessageBaseHelper.CreateMessageBase((int)PATesterGarraNorMessageType.Ping, true))
         {
             PingData = pingData
         };
@@ -190,7 +191,7 @@ public static class PATesterGarraNorMessage
     /// </summary>
     public static byte[] CreateSleep(int parameter)
     {
-        var request = new PATesterGarraNorParameterRequest(MessageBaseHelper.CreateMessageBase(14, true))
+        var request = new PATesterGarraNorParameterRequest(MessageBaseHelper.CreateMessageBase((int)PATesterGarraNorMessageType.Sleep, true))
         {
             Parameter = parameter
         };

@@ -10,6 +10,7 @@
  */
 using MsgPack.Serialization;
 using TransferService.Core.Models;
+using DorlaDex.Common.TransferService.Core.Enum;
 
 namespace DorlaDex.Common.TransferService.Core.Models
 {
@@ -274,7 +275,7 @@ namespace DorlaDex.Common.TransferService.Core.Models
         public static byte[] CreateGetDeviceDetails()
         {
             // Code 2000 needs no arguments, so the header built here is the whole message.
-            MessageBase messageBase = MessageBaseHelper.CreateMessageBase(2000, true);
+            MessageBase messageBase = MessageBaseHelper.CreateMessageBase((int)PATesterLantarioModMessageType.GetDeviceDetails, true);
 
             var data = MessageBaseHelper.PackMessage(messageBase);
 
@@ -288,7 +289,7 @@ namespace DorlaDex.Common.TransferService.Core.Models
         {
             // Code 2001 carries one argument, so the header is made first and then handed to the
             // request constructor, which passes it on to the MessageBase constructor.
-            MessageBase messageBase = MessageBaseHelper.CreateMessageBase(2001, true);
+            MessageBase messageBase = MessageBaseHelper.CreateMessageBase((int)PATesterLantarioModMessageType.GetPowerDetails, true);
             // The object initializer runs after the constructor, so EnablePOE is set on an object
             // that already holds the header; it is packed under key 2.
             GetPowerDetailsLantarioModRequest message = new GetPowerDetailsLantarioModRequest(messageBase)
@@ -309,7 +310,7 @@ namespace DorlaDex.Common.TransferService.Core.Models
         public static byte[] CreateGetTamperStatus()
         {
             // Code 2002 sends no arguments, so the bare header is packed.
-            MessageBase messageBase = MessageBaseHelper.CreateMessageBase(2002, true);
+            MessageBase messageBase = MessageBaseHelper.CreateMessageBase((int)PATesterLantarioModMessageType.GetTamperStatus, true);
 
             var data = MessageBaseHelper.PackMessage(messageBase);
 
@@ -323,7 +324,7 @@ namespace DorlaDex.Common.TransferService.Core.Models
         {
             // Code 2003 is header only, like 2002, so only the code number tells the two apart in
             // the packed bytes.
-            MessageBase messageBase = MessageBaseHelper.CreateMessageBase(2003, true);
+            MessageBase messageBase = MessageBaseHelper.CreateMessageBase((int)PATesterLantarioModMessageType.ResetTamper, true);
 
             var data = MessageBaseHelper.PackMessage(messageBase);
 
@@ -337,7 +338,7 @@ namespace DorlaDex.Common.TransferService.Core.Models
         {
             // The builders use 2000 to 2003, 2005, 2006 and 2010, so the codes are not contiguous
             // and each one must be taken as written.
-            MessageBase messageBase = MessageBaseHelper.CreateMessageBase(2005, true);
+            MessageBase messageBase = MessageBaseHelper.CreateMessageBase((int)PATesterLantarioModMessageType.GetUSBATestDetails, true);
 
             var data = MessageBaseHelper.PackMessage(messageBase);
 
@@ -351,7 +352,7 @@ namespace DorlaDex.Common.TransferService.Core.Models
         {
             // Code 2006 carries three strings, so it takes the same wrap-then-initialize path as
             // 2001.
-            MessageBase messageBase = MessageBaseHelper.CreateMessageBase(2006, true);
+            MessageBase messageBase = MessageBaseHelper.CreateMessageBase((int)PATesterLantarioModMessageType.ConfigureWifi, true);
 
             // Mode, Ssid and Pwd go to keys 2, 3 and 4 in that order; the properties are nullable,
             // so null arguments are accepted here without a check.
@@ -376,7 +377,7 @@ namespace DorlaDex.Common.TransferService.Core.Models
         {
             // Code 2010 has no arguments; this method only builds the bytes, and sending them is
             // up to the caller.
-            MessageBase messageBase = MessageBaseHelper.CreateMessageBase(2010, true);
+            MessageBase messageBase = MessageBaseHelper.CreateMessageBase((int)PATesterLantarioModMessageType.FactoryReset, true);
 
             var data = MessageBaseHelper.PackMessage(messageBase);
 
