@@ -5,7 +5,7 @@
 namespace WhiteLabel
 {
     /// <summary>
-    /// Brand constantss
+    /// Brand constants
     /// </summary>
     internal static class Brand
     {

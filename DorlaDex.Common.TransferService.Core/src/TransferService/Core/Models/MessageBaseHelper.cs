@@ -71,8 +71,7 @@ namespace TransferService.Core.Models
             var stream = new MemoryStream();
             var packer = MessagePackSerializer.Get<T>();
             packer.Pack(stream, data);
-            var responseBytes = stream.ToArray();
-            return responseBytes;
+            return stream.ToArray();
         }
 
         /// <summary>
@@ -95,10 +94,10 @@ namespace TransferService.Core.Models
                     response = leading.ToArray();
                 }
 
-                using (var memoryStream0 = new MemoryStream(response))
+                using (var memoryStream = new MemoryStream(response))
                 {
                     var unpackHelper = MessagePackSerializer.Get<T>();
-                    result = unpackHelper.Unpack(memoryStream0);
+                    result = unpackHelper.Unpack(memoryStream);
                 }
             }
             catch (Exception)
@@ -120,9 +119,9 @@ namespace TransferService.Core.Models
             List<MessagePackObject> result = new List<MessagePackObject>();
             try
             {
-                using (var memoryStream0 = new MemoryStream(response))
+                using (var memoryStream = new MemoryStream(response))
                 {
-                    var objRaw = Unpacking.UnpackObject(memoryStream0);
+                    var objRaw = Unpacking.UnpackObject(memoryStream);
                     if (objRaw.IsList)
                     {
                         result = objRaw.AsList().ToList();

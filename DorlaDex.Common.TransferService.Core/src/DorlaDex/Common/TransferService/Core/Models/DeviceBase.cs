@@ -102,7 +102,7 @@ namespace DorlaDex.Common.TransferService.Core.Models
         #endregion
 
 
-        #region Public Propertiess
+        #region Public Properties
 
         public byte[] FirmwareDownloadFileBuffer { get; set; }
         public List<Packet> SendDataBuffer { get; set; }
