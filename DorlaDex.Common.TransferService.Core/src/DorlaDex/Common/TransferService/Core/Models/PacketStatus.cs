@@ -33,7 +33,7 @@ public class PacketStatus
         {
             this.Status = (PacketStatusType)data[0];
             // Read from one byte, so the packet id is 0 to 255.
-            this.PacketId = (short)data[1];
+            this.PacketId = data[1];
             
             var bitmap = new byte[0];
             if (data.Length > 2)
